@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using Screens;
 using Renderer;
 
@@ -35,6 +34,7 @@ public class Game1 : Microsoft.Xna.Framework.Game
     {
         game = this;
         Graphics = new GraphicsDeviceManager(this);
+        Graphics.GraphicsProfile = GraphicsProfile.HiDef;
         Content.RootDirectory = "Content";
         // The Gamer Services component must be registered for Guide and Gamer.SignedInGamers, used
         // below, to work.

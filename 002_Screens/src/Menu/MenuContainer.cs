@@ -64,8 +64,8 @@ namespace Menu
             m_spr.SurfaceScale = largestSize + new Vector2(70, 0);
             if (m_title != null)
             {
-                m_spr2.SurfaceScale = new Vector2((Renderer.SceneRenderer.GetStringWidth(Renderer.fonts.SmallText,
-                    m_title) + 30.0f).X, 50);
+                m_spr2.SurfaceScale = new Vector2(Renderer.SceneRenderer.GetStringWidth(Renderer.fonts.SmallText,
+                    m_title).X + 30.0f, 50);
             }
         }
 

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Renderer;
 using Menu;
-using Renderer.Effects;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Screens

@@ -332,7 +332,7 @@ namespace Screens
                 return;
             }
             int startCommand = m_commands.Count;
-            for (int i = 0; i < (int)(COMMAND_TYPES.NUM_OF_COMMNDS); i++)
+            for (int i = 0; i < (int)(COMMAND_TYPES.MAX_COMMAND); i++)
             {
                 int idx = i % 8;
                 byte compare = (byte)Math.Pow(2, idx);
@@ -452,7 +452,7 @@ namespace Screens
             }
             writer.Write(c1);
             writer.Write(c2);
-            for (int i = 0; i < (int)(COMMAND_TYPES.NUM_OF_COMMNDS); i++)
+            for (int i = 0; i < (int)(COMMAND_TYPES.MAX_COMMAND); i++)
             {
                 for (int j = 0; j < m_localCommands.Count; j++)
                 {

@@ -5,9 +5,7 @@ namespace Screens
     using Microsoft.Xna.Framework.Input;
     using CustomAvatarAnimation;
     using MapTools;
-    using nn;
     using Renderer;
-    using Renderer.BVH;
     using Primitives3D;
     using System;
     using System.Collections.Generic;

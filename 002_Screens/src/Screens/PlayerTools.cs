@@ -20,8 +20,8 @@ namespace Screens
         /// also the first argument of the builder's gun definition.
         /// </summary>
         private const int CREATE_TIME = 250;
-        private MenuContainer m_menu;
-        private MenuContainer m_changeBlockMenu;
+        private Menu.MenuContainer m_menu;
+        private Menu.MenuContainer m_changeBlockMenu;
         private QuickEditor m_screen;
         private NetworkablePlayer m_player;
         private Gun m_gun;
@@ -68,7 +68,7 @@ namespace Screens
             g.BulletDefinition.BulletGraphicIndex = CharacterModelsContainer.GetModelIndex("Models/quickcube");
             g.BulletDefinition.ShotSize = 0.2f;
             m_gun = GunBulletPool.SpawnGun(g);
-            m_menu = new MenuContainer(null);
+            m_menu = new Menu.MenuContainer(null);
             m_menu.AddItem(new CharacterMotionController(m_screen, m_player));
             if (m_screen.IsLevelBuilder)
                 m_menu.AddItem(new GenericHeldAcivator(Buttons.LeftTrigger, CreateBlockHold, "Create", BUTTON_TYPES.LT));
@@ -84,7 +84,7 @@ namespace Screens
          
             m_menu.SetRenderScale();
 
-            m_changeBlockMenu = new MenuContainer(null);
+            m_changeBlockMenu = new Menu.MenuContainer(null);
             m_changeBlockMenu.AddItem(new GenericHeldAcivator(Buttons.LeftShoulder, ChangeBlock, "Change Block", BUTTON_TYPES.LB));
             m_changeBlockMenu.SetRenderScale();
 

@@ -13,7 +13,6 @@ using Renderer3D;
 using LevelEditor;
 using MapTools;
 using Microsoft.Xna.Framework.Input;
-using Avatars;
 using Microsoft.Xna.Framework.Audio;
 
 namespace Screens

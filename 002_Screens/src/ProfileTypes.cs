@@ -1,0 +1,9 @@
+public enum ProfileTypes
+{
+    Update,
+    Draw,
+    Total,
+    ChunkedMapBoxDrawChoose,
+    CompileRender,
+    Compile
+}
