@@ -14,6 +14,10 @@ public static class ControlManager
     /// </summary>
     private const float STICK_PRESS = 0.5f;
     /// <summary>
+    /// How deep a trigger must be pulled to count as Buttons.LeftTrigger/RightTrigger held.
+    /// </summary>
+    private const float TRIGGER_PRESS = 0.3f;
+    /// <summary>
     /// Vibration strength lost per second, so a shot's rumble dies out on its own.
     /// </summary>
     private const float VIBRATION_FADE = 4.0f;
@@ -87,12 +91,12 @@ public static class ControlManager
 
     public static bool PressedButton(int index, Buttons button)
     {
-        return m_current[index].IsButtonDown(button) && m_last[index].IsButtonUp(button);
+        return IsButtonDown(m_current[index], button) && !IsButtonDown(m_last[index], button);
     }
 
     public static bool HoldingButton(int index, Buttons button)
     {
-        return m_current[index].IsButtonDown(button);
+        return IsButtonDown(m_current[index], button);
     }
 
     public static bool PressedUp(int index)
@@ -144,6 +148,19 @@ public static class ControlManager
     {
         m_vibration[index] = strength;
         GamePadStandIn.SetVibration(GetPlayerIndex(index), strength, strength);
+    }
+
+    /// <summary>
+    /// A trigger also counts as down when pulled past TRIGGER_PRESS: a GamePadState built from a
+    /// trigger depth does not set the trigger button itself.
+    /// </summary>
+    private static bool IsButtonDown(GamePadState s, Buttons button)
+    {
+        if (button == Buttons.LeftTrigger && s.Triggers.Left > TRIGGER_PRESS)
+            return true;
+        if (button == Buttons.RightTrigger && s.Triggers.Right > TRIGGER_PRESS)
+            return true;
+        return s.IsButtonDown(button);
     }
 
     private static bool IsUp(GamePadState s)
