@@ -20,10 +20,15 @@ public sealed class GameDriver
 
     readonly BlockingCollection<Action> m_work = new BlockingCollection<Action>();
     public Game1 Game;
+    public string DataFolder;
 
     GameDriver()
     {
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        // Saved data and session registrations of this run stay in a folder of its own.
+        DataFolder = Path.Combine(Path.GetTempPath(), "MineNShootTests-" + Environment.ProcessId);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(DataFolder, "data"));
+        Environment.SetEnvironmentVariable("MINENSHOOT_NET_DIR", Path.Combine(DataFolder, "sessions"));
         Thread thread = new Thread(() =>
         {
             foreach (Action a in m_work.GetConsumingEnumerable())
