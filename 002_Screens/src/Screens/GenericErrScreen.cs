@@ -23,11 +23,6 @@ namespace Screens
             m_back.FlatColor = true;
         }
 
-        public string Message
-        {
-            get { return m_message; }
-        }
-
         public override void Draw(TimeTracker gameTime)
         {
             // The panel is the message's size plus a margin, in front of everything else.
