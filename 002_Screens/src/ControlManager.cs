@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
@@ -17,10 +16,6 @@ public static class ControlManager
     /// How deep a trigger must be pulled to count as Buttons.LeftTrigger/RightTrigger held.
     /// </summary>
     private const float TRIGGER_PRESS = 0.3f;
-    /// <summary>
-    /// Vibration strength lost per second, so a shot's rumble dies out on its own.
-    /// </summary>
-    private const float VIBRATION_FADE = 4.0f;
 
     private static readonly Buttons[] m_anyButton =
     {
@@ -32,7 +27,6 @@ public static class ControlManager
 
     private static GamePadState[] m_current;
     private static GamePadState[] m_last;
-    private static float[] m_vibration;
 
     /// <summary>
     /// The pad that drives the menus and the local player; -1 until a pad claims the menu.
@@ -43,23 +37,15 @@ public static class ControlManager
     {
         m_current = new GamePadState[NUM_PADS];
         m_last = new GamePadState[NUM_PADS];
-        m_vibration = new float[NUM_PADS];
         ActiveMenuIndex = -1;
     }
 
     public static void UpdateInput(GameTime gameTime)
     {
-        float seconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
         for (int x = 0; x < NUM_PADS; ++x)
         {
             m_last[x] = m_current[x];
             m_current[x] = GamePadStandIn.GetState(GetPlayerIndex(x));
-
-            if (m_vibration[x] > 0)
-            {
-                m_vibration[x] = Math.Max(0, m_vibration[x] - VIBRATION_FADE * seconds);
-                GamePadStandIn.SetVibration(GetPlayerIndex(x), m_vibration[x], m_vibration[x]);
-            }
         }
     }
 
@@ -146,7 +132,6 @@ public static class ControlManager
 
     public static void SetVibration(int index, float strength)
     {
-        m_vibration[index] = strength;
         GamePadStandIn.SetVibration(GetPlayerIndex(index), strength, strength);
     }
 
