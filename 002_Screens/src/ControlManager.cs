@@ -120,14 +120,17 @@ public static class ControlManager
         return m_current[index].ThumbSticks.Right;
     }
 
+    /// <summary>
+    /// How far the left stick leans left, 0 to 1.
+    /// </summary>
     public static float HoldingLeft(int index)
     {
-        return m_current[index].Triggers.Left;
+        return MathHelper.Max(0, -m_current[index].ThumbSticks.Left.X);
     }
 
     public static float HoldingRight(int index)
     {
-        return m_current[index].Triggers.Right;
+        return MathHelper.Max(0, m_current[index].ThumbSticks.Left.X);
     }
 
     public static void SetVibration(int index, float strength)
