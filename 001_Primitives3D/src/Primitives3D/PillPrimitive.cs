@@ -121,8 +121,8 @@ Vector3 transl = new Vector3(0, size/2,0);
             for (int i = 0; i < tesselation; i++)
             {
                 AddIndex(southPoleIndex);
-                AddIndex(southPoleIndex - 2 - i);
-                AddIndex(southPoleIndex - 2 - (i + 1) % tesselation);
+                AddIndex(southPoleIndex - 1 - i);
+                AddIndex(southPoleIndex - 1 - (i + 1) % tesselation);
             }
 
             // Middle

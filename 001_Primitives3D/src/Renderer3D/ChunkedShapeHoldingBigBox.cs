@@ -903,7 +903,7 @@ namespace Renderer3D
             {
                 if (xChange <= 0 || zChange < xChange)
                 {
-                    if (yChange <= 0 || zChange < yChange)
+                    if (yChange <= 0 || zChange <= yChange)
                     {
                         return pos + dir * zChange;
                     }
