@@ -69,8 +69,8 @@ namespace Menu.Tools
                 m_HeldItems[m_iInnerIndex].IsInside = true;
                 m_HeldItems[m_iInnerIndex].HandleInput(gameTime);
 
-                // Focus moves only when the child has let go of it or asked to move.
-                if (!m_HeldItems[m_iInnerIndex].IsInside || m_HeldItems[m_iInnerIndex].MoveDown || m_HeldItems[m_iInnerIndex].MoveUp)
+                // Focus moves only when the child has let go of it or asked to move, or B leaves.
+                if (!m_HeldItems[m_iInnerIndex].IsInside || m_HeldItems[m_iInnerIndex].MoveDown || m_HeldItems[m_iInnerIndex].MoveUp || ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B))
                 {
                     if (ControlManager.PressedDown(ControlManager.ActiveMenuIndex) || m_HeldItems[m_iInnerIndex].MoveDown)
                     {
@@ -100,6 +100,7 @@ namespace Menu.Tools
                     // B leaves the container and resets focus to the first item.
                     if (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B))
                     {
+                        m_HeldItems[m_iInnerIndex].IsInside = false;
                         m_iInnerIndex = 0;
                         IsInside = false;
                         return;
