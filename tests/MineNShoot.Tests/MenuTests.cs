@@ -65,12 +65,16 @@ public class MenuTests
     }
 
     [Fact]
-    public void DownFromTheLastEntryWrapsToTheFirst()
+    public void DownFromTheLastEntryWrapsToTheFirstAndBackReturns()
     {
         m_game.ToMainMenu();
         m_game.Press(Buttons.DPadUp, Buttons.DPadDown, Buttons.A);
         m_game.Frames(1);
         Assert.IsType<PracticeMenu>(m_game.Top);
+        Assert.Equal(new[] { "Level Exploration", "Target Practice", "Obstacle Course", "Back" }, Text());
+
+        m_game.Press(Buttons.DPadUp, Buttons.A);
+        Assert.IsType<StartScreen>(m_game.Top);
     }
 
     [Fact]
