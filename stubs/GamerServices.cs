@@ -1,10 +1,15 @@
 // Stands in for XNA's GamerServices (Microsoft.Xna.Framework.GamerServices): sign-in, Guide,
 // marketplace. This machine has one profile, signed in on PlayerIndex.One and not signed in to
 // Live. The Guide's overlays show nothing: they record what they were asked, for tests to read.
-// The system keyboard answers with Guide.KeyboardInputText, or the caller's default text.
+// The system keyboard answers with Guide.KeyboardInputText when a test sets it; otherwise it
+// takes what is typed into the game window (its prompt shows in the window title) until Enter,
+// Escape (cancel), or a few quiet seconds, and answers with the caller's default when nothing
+// was typed.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Text;
 using System.Threading;
 
 namespace Microsoft.Xna.Framework.GamerServices
@@ -14,6 +19,18 @@ namespace Microsoft.Xna.Framework.GamerServices
         public GamerServicesComponent(Game game)
             : base(game)
         {
+        }
+
+        public override void Initialize()
+        {
+            Game.Window.TextInput += Guide.OnTextInput;
+            base.Initialize();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            Guide.UpdateKeyboard(Game.Window);
+            base.Update(gameTime);
         }
     }
 
@@ -119,6 +136,37 @@ namespace Microsoft.Xna.Framework.GamerServices
         public bool IsCompleted { get { return true; } }
     }
 
+    /// <summary>
+    /// The stand-in keyboard while it is open: the keys typed into the game window so far.
+    /// </summary>
+    internal class KeyboardInput : IAsyncResult
+    {
+        public KeyboardInput(string title, string defaultText, AsyncCallback callback, object state)
+        {
+            Title = title;
+            DefaultText = defaultText;
+            Callback = callback;
+            AsyncState = state;
+            Typed = new StringBuilder();
+            SinceLastKey = Stopwatch.StartNew();
+        }
+
+        public string Title;
+        public string DefaultText;
+        public AsyncCallback Callback;
+        public StringBuilder Typed;
+        public Stopwatch SinceLastKey;
+        public string WindowTitle;
+        public bool Ended;
+        public bool Cancelled;
+        public string Result;
+
+        public object AsyncState { get; private set; }
+        public WaitHandle AsyncWaitHandle { get { return new ManualResetEvent(IsCompleted); } }
+        public bool CompletedSynchronously { get { return false; } }
+        public bool IsCompleted { get; set; }
+    }
+
     public static class Guide
     {
         /// <summary>
@@ -128,7 +176,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static bool SimulateTrialMode = true;
 
         /// <summary>
-        /// The text the system keyboard answers with; null answers with the caller's default.
+        /// The text the system keyboard answers with at once; null opens the stand-in keyboard.
         /// </summary>
         public static string KeyboardInputText;
 
@@ -149,11 +197,18 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// The overlays show nothing, so the Guide is never over the game.
+        /// Seconds the stand-in keyboard waits for the next key before it answers.
+        /// </summary>
+        public static double KeyboardWaitSeconds = 3;
+
+        static KeyboardInput m_keyboard;
+
+        /// <summary>
+        /// The overlays show nothing; only the stand-in keyboard is over the game while it is open.
         /// </summary>
         public static bool IsVisible
         {
-            get { return false; }
+            get { return m_keyboard != null; }
         }
 
         public static void ShowMarketplace(PlayerIndex player)
@@ -168,13 +223,18 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// Answers at once: the callback runs before this returns.
+        /// With KeyboardInputText set it answers at once: the callback runs before this returns.
+        /// Otherwise the keyboard opens and UpdateKeyboard answers later.
         /// </summary>
         public static IAsyncResult BeginShowKeyboardInput(PlayerIndex player, string title, string description,
             string defaultText, AsyncCallback callback, object state)
         {
-            string text = KeyboardInputText != null ? KeyboardInputText : defaultText;
-            IAsyncResult result = new CompletedAsyncResult(text, state);
+            if (KeyboardInputText == null)
+            {
+                m_keyboard = new KeyboardInput(title, defaultText, callback, state);
+                return m_keyboard;
+            }
+            IAsyncResult result = new CompletedAsyncResult(KeyboardInputText, state);
             if (callback != null)
             {
                 callback(result);
@@ -184,7 +244,78 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static string EndShowKeyboardInput(IAsyncResult result)
         {
+            KeyboardInput keyboard = result as KeyboardInput;
+            if (keyboard != null)
+            {
+                return keyboard.Result;
+            }
             return (string)((CompletedAsyncResult)result).Result;
+        }
+
+        /// <summary>
+        /// The game window's typed characters: Enter ends, Escape cancels, Backspace rubs out.
+        /// </summary>
+        internal static void OnTextInput(object sender, TextInputEventArgs e)
+        {
+            KeyboardInput keyboard = m_keyboard;
+            if (keyboard == null || keyboard.Ended)
+            {
+                return;
+            }
+            keyboard.SinceLastKey.Restart();
+            if (e.Character == '\r' || e.Character == '\n')
+            {
+                keyboard.Ended = true;
+            }
+            else if (e.Character == (char)27)
+            {
+                keyboard.Ended = true;
+                keyboard.Cancelled = true;
+            }
+            else if (e.Character == '\b')
+            {
+                if (keyboard.Typed.Length > 0)
+                {
+                    keyboard.Typed.Length--;
+                }
+            }
+            else if (!char.IsControl(e.Character))
+            {
+                keyboard.Typed.Append(e.Character);
+            }
+        }
+
+        /// <summary>
+        /// Once a frame: shows the prompt in the window title and answers once the typing ends.
+        /// A cancelled keyboard answers null, as XNA's does.
+        /// </summary>
+        internal static void UpdateKeyboard(GameWindow window)
+        {
+            KeyboardInput keyboard = m_keyboard;
+            if (keyboard == null)
+            {
+                return;
+            }
+            if (keyboard.WindowTitle == null)
+            {
+                keyboard.WindowTitle = window.Title;
+            }
+            if (!keyboard.Ended && keyboard.SinceLastKey.Elapsed.TotalSeconds < KeyboardWaitSeconds)
+            {
+                window.Title = keyboard.Title + ": " + keyboard.Typed + "_";
+                return;
+            }
+            window.Title = keyboard.WindowTitle;
+            m_keyboard = null;
+            if (!keyboard.Cancelled)
+            {
+                keyboard.Result = keyboard.Typed.Length > 0 ? keyboard.Typed.ToString() : keyboard.DefaultText;
+            }
+            keyboard.IsCompleted = true;
+            if (keyboard.Callback != null)
+            {
+                keyboard.Callback(keyboard);
+            }
         }
     }
 }

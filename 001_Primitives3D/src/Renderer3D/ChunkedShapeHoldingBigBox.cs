@@ -697,6 +697,10 @@ namespace Renderer3D
                 z -= 16 * chunkZ;
 
                 m_boxes[chunkX + chunkY * m_xNum + chunkZ * m_yNum * m_xNum].SetBlock((byte)x, (byte)y, (byte)z, data);
+                if (data.type == RESPAWN_TILE)
+                {
+                    m_respawnPoints.Add(new Vector3(chunkX * 16 + x, chunkY * 16 + y + 1.5f, chunkZ * 16 + z));
+                }
             }
         }
 

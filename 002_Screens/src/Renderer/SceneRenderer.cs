@@ -239,10 +239,23 @@ namespace Renderer
         }
 
         /// <summary>
+        /// The strings the last frame showed, back to front.
+        /// </summary>
+        public static List<string> LastFrameText = new List<string>();
+
+        /// <summary>
         /// Ends the frame: the queue starts empty for the next one.
         /// </summary>
         public static void EndRendering()
         {
+            LastFrameText = new List<string>();
+            foreach (QueuedItem item in m_queue)
+            {
+                if (item.Text != null)
+                {
+                    LastFrameText.Add(item.Text);
+                }
+            }
             m_queue.Clear();
         }
     }

@@ -202,7 +202,7 @@ namespace Screens
 
             if (nonBlank)
             {
-                return !SaveManager.DoesFileExist(s);
+                return !SaveManager.DoesFileExist("userlevels/" + s);
             }
 
             // Reached only when every character is a space, so this returns false.
