@@ -1,10 +1,10 @@
 // Stands in for XNA's GamerServices (Microsoft.Xna.Framework.GamerServices): sign-in, Guide,
 // marketplace. This machine has one profile, signed in on PlayerIndex.One and not signed in to
-// Live. The Guide's overlays show nothing: they record what they were asked, for tests to read.
-// The system keyboard answers with Guide.KeyboardInputText when a test sets it; otherwise it
-// takes what is typed into the game window (its prompt shows in the window title) until Enter,
-// Escape (cancel), or a few quiet seconds, and answers with the caller's default when nothing
-// was typed.
+// Live. The marketplace and message overlays show nothing: they record what they were asked,
+// for tests to read. The system keyboard answers with Guide.KeyboardInputText when a test sets
+// it; otherwise it takes what is typed into the game window (its prompt shows in the window
+// title) until Enter, Escape (cancel) or KeyboardWaitSeconds without a key, and answers with
+// the caller's default when nothing was typed.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -199,7 +199,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// <summary>
         /// Seconds the stand-in keyboard waits for the next key before it answers.
         /// </summary>
-        public static double KeyboardWaitSeconds = 3;
+        public static double KeyboardWaitSeconds = 5;
 
         static KeyboardInput m_keyboard;
 
