@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using CustomAvatarAnimation;
+using LevelPhysics;
+using MapTools;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using Screens;
+using Xunit;
+
+/// <summary>
+/// The rules play rests on, checked in a level of the running game.
+/// </summary>
+public class PlayRulesTests
+{
+    GameDriver m_game = GameDriver.Shared;
+
+    /// <summary>
+    /// The castle, standing before its front wall at (54, 50) and facing it.
+    /// </summary>
+    QuickEditor Castle()
+    {
+        QuickEditor ed = Play.Enter(m_game, 0, 0);
+        m_game.Do(() => { Play.Me(ed).Position = new Vector3(54, 21.4f, 50); ed.Camera.Yaw = 0; ed.Camera.Pitch = 0; });
+        m_game.Frames(2);
+        return ed;
+    }
+
+    [Fact]
+    public void BulletHitsWhicheverOfPlayerAndBlockComesFirst()
+    {
+        QuickEditor ed = Castle();
+        NetworkablePlayer me = Play.Me(ed);
+        NetworkablePlayer other = m_game.Get(() => new NetworkablePlayer(ed, false, 5, "Other", false));
+        m_game.Do(() => { other.Position = new Vector3(54, 21.4f, 47); other.DrawSelf = true; ed.Players.Add(other); });
+
+        // The player stands between the shooter and the wall: the player is tagged, the wall stays.
+        Play.Fire(m_game, ed, new Vector3(54, 21, 44));
+        Assert.True(m_game.Get(() => ed.Level.IsBlock(54, 21, 44) && me.Kills == 1));
+        Assert.Equal(Color.Red, Play.Get<Color>(other, "m_color"));
+
+        // The other player's avatar stands idle in its body, the gun at its right hand.
+        AnimatedAvatarHandler avatar = Play.Get<AnimatedAvatarHandler>(other, "m_avatar");
+        m_game.Do(() =>
+        {
+            Assert.True(avatar.Pose.Count >= 37);
+            Assert.Equal(AnimationType.IDLE, avatar.AnimType);
+            Vector3 hand = avatar.BonesWorldSpace(AvatarBone.SpecialRight).Translation;
+            Assert.True(Vector3.Distance(hand, other.Position) < 1.5f && Math.Abs(avatar.World.Translation.Y - 20.5f) < 0.1f, "hand " + hand);
+        });
+
+        // Shots that end short of the player, or any shot in the level builder, tag no one.
+        m_game.Do(() =>
+        {
+            GenericBullet bullet = new GenericBullet();
+            bullet.Init(Play.Get<BulletDefinition>(Play.Get<object>(Play.Get<PlayerTools>(ed, "m_playerTools"), "m_gun"), "m_bulletDefinition"), Vector3.Zero, Vector3.Zero, me);
+            List<NetworkableCommands> sent = Play.Get<List<NetworkableCommands>>(me, "m_commands");
+            sent.Clear();
+            bullet.ShootCheck(new Vector3(54, 22, 50), new Vector3(0, 0, -2), ed.Level, ed.Players);
+            ed.IsLevelBuilder = true;
+            bullet.ShootCheck(new Vector3(54, 22, 50), new Vector3(0, 0, -5), ed.Level, ed.Players);
+            ed.IsLevelBuilder = false;
+            Assert.Empty(sent);
+        });
+
+        // With the player out of the way the wall block is knocked out.
+        m_game.Do(() => other.Position = new Vector3(58, 21.4f, 47));
+        Play.Fire(m_game, ed, new Vector3(54, 21, 44));
+        Assert.True(m_game.Get(() => !ed.Level.IsBlock(54, 21, 44) && me.Kills == 1));
+    }
+
+    [Fact]
+    public void PickupsAreTakenOnePerUpdateAndRecycledBelowTheWorld()
+    {
+        QuickEditor ed = Castle();
+        NetworkablePlayer me = Play.Me(ed);
+        List<ItemPickup> live = Play.Pickups();
+        List<ItemPickup> free = Play.Get<List<ItemPickup>>(Play.GameType("MapTools.ItemPickupPool"), "m_pool");
+        int freeBefore = free.Count;
+        Func<int, int> ammo = type => m_game.Get(() => me.BlockAmmoAvail((byte)type));
+        m_game.Do(() =>
+        {
+            Type pool = Play.GameType("MapTools.ItemPickupPool");
+            pool.GetMethod("Spawn").Invoke(null, new object[] { me.Position, (byte)4, (short)1 });
+            pool.GetMethod("Spawn").Invoke(null, new object[] { me.Position, (byte)6, (short)2 });
+            pool.GetMethod("Spawn").Invoke(null, new object[] { new Vector3(20, -29, 20), (byte)7, (short)3 });
+        });
+        m_game.Frames(1);
+        Assert.True(ammo(4) == 1 && ammo(6) == 0 && m_game.Get(() => live.Count) == 2);
+        m_game.Frames(1);
+        Assert.True(ammo(4) == 1 && ammo(6) == 1 && m_game.Get(() => live.Count) == 1);
+
+        Assert.True(Play.Until(m_game, () => live.Count == 0, 300), "the dropped one is recycled");
+        Assert.Equal(0, ammo(7));
+        Assert.Equal(freeBefore, m_game.Get(() => free.Count));
+    }
+
+    [Fact]
+    public void PickerSelectsByStickAndPlacingSpendsAmmo()
+    {
+        QuickEditor ed = Castle();
+        NetworkablePlayer me = Play.Me(ed);
+        PlayerTools tools = Play.Get<PlayerTools>(ed, "m_playerTools");
+        Func<byte> selected = () => Play.Get<byte>(tools, "m_selectedBlockType");
+        m_game.Do(() =>
+        {
+            foreach (byte type in new byte[] { 4, 5, 6, 7, 7 })
+            {
+                me.AddBlockAmmo(type, -1);
+            }
+        });
+        m_game.Frames(1);
+        Assert.Equal(4, selected());
+
+        // The four types sit a quarter turn apart from the top, clockwise; the stick points.
+        Vector2[] sticks = { new Vector2(1, 0), new Vector2(0, -1), new Vector2(-1, 0), new Vector2(0, 1) };
+        byte[] types = { 5, 6, 7, 4 };
+        for (int i = 0; i < sticks.Length; i++)
+        {
+            m_game.Hold(Play.Pad(sticks[i], Vector2.Zero, 0, 0, Buttons.LeftShoulder), 2);
+            Assert.Equal(types[i], selected());
+        }
+        m_game.Hold(Play.Pad(new Vector2(-1, 0), Vector2.Zero, 0, 0, Buttons.LeftShoulder), 2);
+        m_game.Hold(Play.Pad(new Vector2(0.4f, 0), Vector2.Zero, 0, 0, Buttons.LeftShoulder), 2);
+        Assert.Equal(7, selected());
+
+        // Each LT places one of the selected type; when it runs out the lowest type left is taken.
+        Play.Aim(m_game, ed, new Vector3(54, 20.5f, 47));
+        m_game.Hold(Play.Pad(Vector2.Zero, Vector2.Zero, 1), 1);
+        Play.Aim(m_game, ed, new Vector3(55, 20.5f, 47));
+        m_game.Hold(Play.Pad(Vector2.Zero, Vector2.Zero, 1), 1);
+        Assert.True(m_game.Get(() => ed.Level.BlockType(54, 21, 47) == 7 && ed.Level.BlockType(55, 21, 47) == 7 && me.BlockAmmoAvail(7) == 0));
+        Assert.Equal(4, selected());
+
+        // A cell the player stands in is no place for a block.
+        m_game.Do(() => me.Position = new Vector3(54, 21.4f, 49.7f));
+        Play.Aim(m_game, ed, new Vector3(54, 20.5f, 49));
+        m_game.Hold(Play.Pad(Vector2.Zero, Vector2.Zero, 1), 1);
+        Assert.True(m_game.Get(() => !ed.Level.IsBlock(54, 21, 49) && me.BlockAmmoAvail(4) == 1));
+    }
+
+    [Fact]
+    public void CollisionPushesOutAlongOpenFacesOnly()
+    {
+        QuickEditor ed = Castle();
+        m_game.Do(() =>
+        {
+            LevelManager physics = new LevelManager(ed.Level);
+            Vector3 size = new Vector3(0.45f, 0.9f, 0.45f);
+            Func<Vector3, Vector3, Tuple<Vector3, Vector3>> resolve = (centre, vel) =>
+            {
+                Vector3 pos, newVel;
+                physics.FindValidObjectSpot(new BoundingBox(centre - size, centre + size), vel, out pos, out newVel, 0);
+                return Tuple.Create(pos, newVel);
+            };
+
+            // Falling into the floor lands on its top.
+            Tuple<Vector3, Vector3> r = resolve(new Vector3(60, 21.3f, 50), new Vector3(0, -5, 0));
+            Assert.True(Vector3.Distance(r.Item1, new Vector3(60, 21.401f, 50)) < 1e-4f && r.Item2 == Vector3.Zero, "landed at " + r.Item1);
+
+            // Running into the east wall stops against it.
+            r = resolve(new Vector3(83.4f, 21.45f, 60), new Vector3(5, 0, 1));
+            Assert.True(Vector3.Distance(r.Item1, new Vector3(83.049f, 21.45f, 60)) < 1e-4f && r.Item2 == new Vector3(0, 0, 1), "stopped at " + r.Item1);
+
+            // Sliding over the floor is not pushed back by floor blocks, whose sides are covered.
+            r = resolve(new Vector3(60, 21.38f, 50), new Vector3(5, 0, 0));
+            Assert.True(Vector3.Distance(r.Item1, new Vector3(60, 21.38f, 50)) < 1e-4f && r.Item2 == new Vector3(5, 0, 0), "slid to " + r.Item1);
+        });
+    }
+
+    [Fact]
+    public void FallingBelowTheWorldKillsOnceAndRespawnsAtASpawnTile()
+    {
+        QuickEditor ed = Castle();
+        NetworkablePlayer me = Play.Me(ed);
+        m_game.Do(() => me.Position = new Vector3(20, -21, 20));
+        Assert.True(Play.Until(m_game, () => me.Dead, 10));
+        Assert.Equal("sounds/fall", SoundManager.LastPlayed);
+
+        // Dead, the pad does nothing and the fall counts once.
+        object gun = Play.Get<object>(Play.Get<PlayerTools>(ed, "m_playerTools"), "m_gun");
+        int timer = m_game.Get(() => Play.Get<int>(gun, "m_iFireTimer"));
+        m_game.Hold(Play.Pad(Vector2.Zero, Vector2.Zero, 0, 1), 5);
+        Assert.True(m_game.Get(() => Play.Get<int>(gun, "m_iFireTimer")) > timer, "no shot while dead");
+        Assert.Equal(1, m_game.Get(() => me.Deaths));
+
+        Assert.True(Play.Until(m_game, () => !me.Dead, 2000), "back after three seconds");
+        m_game.Frames(1);
+        Vector3 at = m_game.Get(() => me.Position);
+        Assert.False(m_game.Get(() => me.Dead));
+        Assert.Equal((byte)LevelEditor.IndexedBlocktype.Spawn, m_game.Get(() => ed.Level.BlockType((int)Math.Round(at.X), 20, (int)Math.Round(at.Z))));
+    }
+
+    [Fact]
+    public void CommandRecordReadsBackEveryKind()
+    {
+        QuickEditor ed = Castle();
+        m_game.Do(() =>
+        {
+            NetworkablePlayer sender = new NetworkablePlayer(ed, true, 1, "Sender", false);
+            NetworkablePlayer receiver = new NetworkablePlayer(ed, false, 2, "Receiver", false);
+            List<NetworkableCommands> sent = new List<NetworkableCommands>();
+            for (int i = 0; i < (int)COMMAND_TYPES.MAX_COMMAND; i++)
+            {
+                NetworkableCommands c = new NetworkableCommands();
+                c.commandType = (COMMAND_TYPES)i;
+                c.v3 = new Vector3(i, i + 1, i + 2);
+                c.v2 = new Vector2(i, -i);
+                c.xPos = i + 10;
+                c.yPos = i + 20;
+                c.zPos = i + 30;
+                c.b = (byte)(i + 40);
+                c.s = (short)(i + 50);
+                c.s2 = (short)(i + 60);
+                c.f = 1;
+                sent.Add(c);
+            }
+            // Reversed, to show the record goes out in kind order whatever the order queued.
+            for (int i = sent.Count - 1; i >= 0; i--)
+            {
+                sender.AddLocalCommand(sent[i]);
+            }
+
+            PacketWriter writer = new PacketWriter();
+            Assert.False(sender.WriteData(writer));
+            PacketReader reader = new PacketReader();
+            reader.BaseStream.Write(((MemoryStream)writer.BaseStream).ToArray());
+            reader.BaseStream.Position = 0;
+            receiver.ReadData(reader);
+            Assert.Equal(reader.BaseStream.Length, reader.BaseStream.Position);
+
+            List<NetworkableCommands> read = Play.Get<List<NetworkableCommands>>(receiver, "m_commands");
+            Assert.Equal(sent.Count, read.Count);
+            for (int i = 0; i < sent.Count; i++)
+            {
+                NetworkableCommands a = sent[i], b = read[i];
+                Assert.Equal(a.commandType, b.commandType);
+                switch (a.commandType)
+                {
+                    case COMMAND_TYPES.GRAB_BLOCK: Assert.Equal(a.s, b.s); break;
+                    case COMMAND_TYPES.DESTROY_BLOCK: Assert.Equal(new[] { a.xPos, a.yPos, a.zPos }, new[] { b.xPos, b.yPos, b.zPos }); break;
+                    case COMMAND_TYPES.PLACE_BLOCK: Assert.Equal(new[] { a.b, a.xPos, a.yPos, a.zPos }, new[] { b.b, b.xPos, b.yPos, b.zPos }); break;
+                    case COMMAND_TYPES.MOVE_INPUT:
+                    case COMMAND_TYPES.LOOK_INPUT:
+                    case COMMAND_TYPES.ORIENTATION: Assert.Equal(a.v2, b.v2); break;
+                    case COMMAND_TYPES.EFFECT: Assert.Equal(a.b, b.b); break;
+                    case COMMAND_TYPES.DAMAGE_OTHER: Assert.Equal(new[] { a.b, a.f }, new[] { b.b, b.f }); break;
+                    case COMMAND_TYPES.SCORE: Assert.Equal(new[] { a.s, a.s2 }, new[] { b.s, b.s2 }); break;
+                    case COMMAND_TYPES.LOCATION:
+                    case COMMAND_TYPES.VELOCITY: Assert.Equal(a.v3, b.v3); break;
+                }
+            }
+
+            // A record with a move goes reliably; one with only a look may be dropped.
+            sender.ClearLocalCommands();
+            sender.SetLocalCommands();
+            Assert.True(sender.WriteData(new PacketWriter()) == false, "a move goes reliably");
+            sender.ClearLocalCommands();
+            NetworkableCommands look = new NetworkableCommands();
+            look.commandType = COMMAND_TYPES.LOOK_INPUT;
+            sender.AddLocalCommand(look);
+            Assert.True(sender.WriteData(new PacketWriter()));
+        });
+    }
+}
