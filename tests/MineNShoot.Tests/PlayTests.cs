@@ -90,6 +90,11 @@ public class PlayTests
         while (m_game.Get(() => drops.Count) > 0)
         {
             Vector3 drop = m_game.Get(() => drops[0].Position);
+            if (m_game.Get(() => me.Position.Z < 44) != drop.Z < 44)
+            {
+                Play.WalkTo(m_game, ed, new Vector3(54, 0, drop.Z < 44 ? 46 : 42), 400);
+                Play.WalkTo(m_game, ed, new Vector3(54, 0, drop.Z < 44 ? 42 : 46), 400);
+            }
             Assert.True(Play.WalkTo(m_game, ed, drop, 400), "reached the pickup at " + drop + " from " + me.Position);
         }
         Assert.Equal(2, m_game.Get(() => me.BlockAmmoAvail(5)));
@@ -240,8 +245,9 @@ public class PlayTests
             m_game.Hold(Play.Pad(Vector2.Zero, new Vector2(0, 1)), 2);
             Assert.Equal(!invert, m_game.Get(() => ed.Camera.Pitch) < 0);
 
-            m_game.Press(Buttons.Start, Buttons.DPadUp, Buttons.A);
-            Assert.IsType<StartScreen>(m_game.Top);
+            // Purchase keeps the trial check: this account may not buy.
+            m_game.Press(Buttons.Start, Buttons.DPadDown, Buttons.A);
+            Assert.StartsWith("The controller you are trying", ((GenericErrScreen)m_game.Top).Message);
         }
         finally
         {
