@@ -128,6 +128,7 @@ public class PlayRulesTests
         Assert.Equal(7, selected());
 
         // Each LT places one of the selected type; when it runs out the lowest type left is taken.
+        m_game.Do(() => me.Position = new Vector3(54, 21.4f, 50));
         Play.Aim(m_game, ed, new Vector3(54, 20.5f, 47));
         m_game.Hold(Play.Pad(Vector2.Zero, Vector2.Zero, 1), 1);
         Play.Aim(m_game, ed, new Vector3(55, 20.5f, 47));

@@ -78,7 +78,9 @@ public class PlayTests
         Assert.True(Play.Until(m_game, () => me.OnGround, 300), "and lands");
 
         // Two shots open a doorway in the wall; each knocked-out block drops a pickup of its type.
-        Play.Fire(m_game, ed, new Vector3(54, 21, 44.5f));
+        int played = SoundManager.PlayedCount;
+        Assert.Equal(30, Play.Fire(m_game, ed, new Vector3(54, 21, 44.5f)));
+        Assert.True(SoundManager.PlayedCount > played, "the shot sounds");
         Play.Fire(m_game, ed, new Vector3(54, 22, 44.5f));
         Assert.False(m_game.Get(() => ed.Level.IsBlock(54, 21, 44) || ed.Level.IsBlock(54, 22, 44)));
         List<ItemPickup> drops = Play.Pickups();
@@ -89,13 +91,14 @@ public class PlayTests
         Play.WalkTo(m_game, ed, new Vector3(54, 0, 42), 400);
         while (m_game.Get(() => drops.Count) > 0)
         {
-            Vector3 drop = m_game.Get(() => drops[0].Position);
-            if (m_game.Get(() => me.Position.Z < 44) != drop.Z < 44)
+            ItemPickup drop = m_game.Get(() => drops[0]);
+            bool north = m_game.Get(() => drop.Position.Z < 44);
+            if (m_game.Get(() => me.Position.Z < 44) != north)
             {
-                Play.WalkTo(m_game, ed, new Vector3(54, 0, drop.Z < 44 ? 46 : 42), 400);
-                Play.WalkTo(m_game, ed, new Vector3(54, 0, drop.Z < 44 ? 42 : 46), 400);
+                Play.WalkTo(m_game, ed, new Vector3(54, 0, north ? 46 : 42), 400);
+                Play.WalkTo(m_game, ed, new Vector3(54, 0, north ? 42 : 46), 400);
             }
-            Assert.True(Play.WalkTo(m_game, ed, drop, 400), "reached the pickup at " + drop + " from " + me.Position);
+            Assert.True(Play.WalkTo(m_game, ed, () => drop.Position, () => !drops.Contains(drop), 400), "reached the pickup at " + drop.Position + " from " + me.Position);
         }
         Assert.Equal(2, m_game.Get(() => me.BlockAmmoAvail(5)));
         m_game.Frames(1);
@@ -432,25 +435,40 @@ static class Play
     }
 
     /// <summary>
-    /// Aims at the point and holds RT until the gun fires, then lets the hit land.
+    /// Aims at the point and holds RT until the gun fires, then lets the hit land. Returns how many
+    /// muzzle particles flew as it fired.
     /// </summary>
-    public static void Fire(GameDriver game, QuickEditor ed, Vector3 point)
+    public static int Fire(GameDriver game, QuickEditor ed, Vector3 point)
     {
         Aim(game, ed, point);
         object gun = Get<object>(Get<PlayerTools>(ed, "m_playerTools"), "m_gun");
         int waited = game.Get(() => Get<int>(gun, "m_iFireTimer"));
-        Assert.True(HoldUntil(game, () => Pad(Vector2.Zero, Vector2.Zero, 0, 1),
-            () => { int t = Get<int>(gun, "m_iFireTimer"); bool fired = t < waited; waited = t; return fired; }, 200), "the gun fires");
+        int particles = 0;
+        Assert.True(HoldUntil(game, () => Pad(Vector2.Zero, Vector2.Zero, 0, 1), () =>
+        {
+            int t = Get<int>(gun, "m_iFireTimer");
+            bool fired = t < waited;
+            waited = t;
+            particles = Get<List<int>>(GameType("MapTools.ParticlePool"), "m_timers").Count;
+            return fired;
+        }, 200), "the gun fires");
         game.Frames(1);
+        return particles;
+    }
+
+    public static bool WalkTo(GameDriver game, QuickEditor ed, Vector3 point, int maxFrames)
+    {
+        return WalkTo(game, ed, () => point, () => false, maxFrames);
     }
 
     /// <summary>
-    /// Steers the left stick at the point (height aside) until the player stands within 0.2 of it.
+    /// Steers the left stick at the point (height aside) until the player stands within 0.2 of it
+    /// or done says so.
     /// </summary>
-    public static bool WalkTo(GameDriver game, QuickEditor ed, Vector3 point, int maxFrames)
+    public static bool WalkTo(GameDriver game, QuickEditor ed, Func<Vector3> point, Func<bool> done, int maxFrames)
     {
         NetworkablePlayer me = Me(ed);
-        Func<Vector3> offset = () => { Vector3 d = point - me.Position; d.Y = 0; return d; };
+        Func<Vector3> offset = () => { Vector3 d = point() - me.Position; d.Y = 0; return d; };
         return HoldUntil(game, () =>
         {
             Vector3 d = Vector3.Normalize(offset());
@@ -459,6 +477,6 @@ static class Play
             Vector3 right = new Vector3((float)Math.Cos(yaw), 0, -(float)Math.Sin(yaw));
             float speed = Math.Min(1, offset().Length());
             return Pad(new Vector2(Vector3.Dot(d, right), Vector3.Dot(d, forward)) * speed, Vector2.Zero);
-        }, () => offset().Length() < 0.2f, maxFrames);
+        }, () => done() || offset().Length() < 0.2f, maxFrames);
     }
 }
