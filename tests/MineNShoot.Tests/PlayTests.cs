@@ -50,7 +50,7 @@ public class PlayTests
                 Assert.True(m_game.Get(() => editor.Level.IsBlock(54, 21, 44) == (level == "LevelCastle")
                     && editor.Level.IsBlock(50, 21, 40) == (level != "LevelCastle")));
                 Vector3 at = m_game.Get(() => Play.Me(editor).Position);
-                Assert.Equal((byte)LevelEditor.IndexedBlocktype.Spawn, m_game.Get(() => editor.Level.BlockType((int)at.X, 20, (int)at.Z)));
+                Assert.Equal((byte)LevelEditor.IndexedBlocktype.Spawn, m_game.Get(() => editor.Level.BlockType((int)Math.Round(at.X), 20, (int)Math.Round(at.Z))));
             }
         }
         finally
