@@ -250,7 +250,9 @@ public class PlayTests
 
             // Purchase keeps the trial check: this account may not buy.
             m_game.Press(Buttons.Start, Buttons.DPadDown, Buttons.A);
-            Assert.StartsWith("The controller you are trying", ((GenericErrScreen)m_game.Top).Message);
+            Assert.IsType<GenericErrScreen>(m_game.Top);
+            m_game.Frames(1);
+            Assert.Contains(m_game.Get(() => Renderer.SceneRenderer.LastFrameText), s => s.StartsWith("The controller you are trying"));
         }
         finally
         {
