@@ -185,7 +185,7 @@ namespace MapTools
             Ray r = new Ray(startTranslation, direction);
 
 
-            // (-1,-1,-1) is a far-away sentinel so the first box hit always counts as closer.
+            // The first box hit always counts; after that only a closer one replaces it.
             Vector3 playerHitPos = new Vector3(-1, -1, -1);
             Screens.NetworkablePlayer target = null;
             for (int i = 0; i < players.Count; i++)
@@ -193,7 +193,7 @@ namespace MapTools
                 BoundingBox box = new BoundingBox(players[i].Position - players[i].Size / 2, players[i].Position + players[i].Size / 2);
                 
                 float? dist = r.Intersects(box);
-                if (dist.HasValue && dist.Value > 0 && dist.Value < (playerHitPos - r.Position).Length())
+                if (dist.HasValue && dist.Value > 0 && (target == null || dist.Value < (playerHitPos - r.Position).Length()))
                 {                    
                     target = players[i];
                     playerHitPos = r.Position + (dist.Value * r.Direction);
@@ -254,7 +254,7 @@ namespace MapTools
             {
                 BoundingBox box = new BoundingBox(players[i].Position - players[i].Size / 2, players[i].Position + players[i].Size / 2);
                 float? dist = r.Intersects(box);
-                if (dist.HasValue && dist.Value > 0 && dist.Value < (playerHitPos - r.Position).Length())
+                if (dist.HasValue && dist.Value > 0 && (target == null || dist.Value < (playerHitPos - r.Position).Length()))
                 {
                     target = players[i];
                     playerHitPos = r.Position + (dist.Value * r.Direction);
