@@ -22,13 +22,18 @@ public sealed class GameDriver
     public Game1 Game;
     public string DataFolder;
 
+    /// <summary>
+    /// Set before the first use of Shared to share a parent's session folder (a test's peer).
+    /// </summary>
+    public static string NetFolder;
+
     GameDriver()
     {
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
         // Saved data and session registrations of this run stay in a folder of its own.
         DataFolder = Path.Combine(Path.GetTempPath(), "MineNShootTests-" + Environment.ProcessId);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(DataFolder, "data"));
-        Environment.SetEnvironmentVariable("MINENSHOOT_NET_DIR", Path.Combine(DataFolder, "sessions"));
+        Environment.SetEnvironmentVariable("MINENSHOOT_NET_DIR", NetFolder ?? Path.Combine(DataFolder, "sessions"));
         Thread thread = new Thread(() =>
         {
             foreach (Action a in m_work.GetConsumingEnumerable())
@@ -83,6 +88,34 @@ public sealed class GameDriver
                 Game.RunOneFrame();
             }
         });
+    }
+
+    /// <summary>
+    /// Steps frames until the condition, checked on the game thread, holds; throws after ms.
+    /// </summary>
+    public void Until(Func<bool> condition, int ms)
+    {
+        System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+        while (!Get(condition))
+        {
+            if (watch.ElapsedMilliseconds > ms)
+            {
+                throw new TimeoutException("Condition not met in " + ms + " ms");
+            }
+            Frames(1);
+        }
+    }
+
+    /// <summary>
+    /// Steps frames for ms of real time (the game's timers run on real time).
+    /// </summary>
+    public void Wait(int ms)
+    {
+        System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+        while (watch.ElapsedMilliseconds < ms)
+        {
+            Frames(1);
+        }
     }
 
     /// <summary>

@@ -25,6 +25,7 @@ namespace Networking
 
         public static void Init()
         {
+            NetworkSession.InviteAccepted -= InviteAcceptedEventHandler;
             NetworkSession.InviteAccepted += InviteAcceptedEventHandler;
             
             m_playerData = new List<PlayerGameData>();

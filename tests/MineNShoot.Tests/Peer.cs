@@ -1,0 +1,213 @@
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+
+/// <summary>
+/// A second copy of the game for the online tests: this test assembly started as
+/// `dotnet MineNShoot.Tests.dll peer`. It boots the real Game1 behind the test switch, runs frames
+/// at about 60 a second and follows commands read from stdin, one a line, answering each with
+/// one line that starts with '@':
+///   press A DPadDown ...           presses the buttons one after another
+///   hold Buttons lx ly rx ry lt rt frames   holds a pad state (Buttons "0" for none)
+///   wait TypeName                  runs frames until that screen is on top (20 s at most)
+///   get path                       a field/property path read from the top screen
+///   invite HostTag                 accepts an invite through the Net stand-in's test hook
+///   quit
+/// It quits when stdin closes, so it never outlives the test process.
+/// </summary>
+public sealed class Peer : IDisposable
+{
+    Process m_process;
+
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0 || args[0] != "peer")
+        {
+            return 0;
+        }
+        GameDriver.NetFolder = Environment.GetEnvironmentVariable("MINENSHOOT_NET_DIR");
+        GameDriver game = GameDriver.Shared;
+        game.Do(Unlock);
+        BlockingCollection<string> lines = new BlockingCollection<string>();
+        Thread input = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                lines.Add(line);
+            }
+            lines.Add("quit");
+        });
+        input.IsBackground = true;
+        input.Start();
+        Stopwatch frame = Stopwatch.StartNew();
+        while (true)
+        {
+            string line;
+            if (!lines.TryTake(out line, Math.Max(0, 16 - (int)frame.ElapsedMilliseconds)))
+            {
+                frame.Restart();
+                game.Frames(1);
+                continue;
+            }
+            if (line == "quit")
+            {
+                return 0;
+            }
+            string answer;
+            try
+            {
+                answer = Run(game, line.Split(' '));
+            }
+            catch (Exception e)
+            {
+                answer = "error " + (e.InnerException ?? e).Message;
+            }
+            Console.WriteLine("@" + answer.Replace("\n", "\\n"));
+        }
+    }
+
+    static string Run(GameDriver game, string[] w)
+    {
+        string rest = string.Join(" ", w.Skip(1));
+        switch (w[0])
+        {
+            case "press":
+                game.Press(w.Skip(1).Select(b => Enum.Parse<Buttons>(b)).ToArray());
+                return "ok";
+            case "hold":
+                float[] f = w.Skip(2).Take(6).Select(float.Parse).ToArray();
+                game.Hold(new GamePadState(new Vector2(f[0], f[1]), new Vector2(f[2], f[3]), f[4], f[5],
+                    (Buttons)Enum.Parse(typeof(Buttons), w[1])), int.Parse(w[8]));
+                return "ok";
+            case "wait":
+                game.Until(() => Screens.ScreenStorage.TopScreen().GetType().Name == rest, 20000);
+                return rest;
+            case "get":
+                return game.Get(() => Show(Read(Screens.ScreenStorage.TopScreen(), rest)));
+            case "invite":
+                return game.Get(() => NetworkSession.AcceptInvite(rest)).ToString();
+        }
+        return "unknown " + w[0];
+    }
+
+    /// <summary>
+    /// The test switch: the game behind the trial check, the profile signed in to Live and allowed
+    /// online sessions. Only tests call it.
+    /// </summary>
+    public static void Unlock()
+    {
+        Guide.SimulateTrialMode = false;
+        Gamer.SignedInGamers[0].IsSignedInToLive = true;
+        Gamer.SignedInGamers[0].Privileges.AllowOnlineSessions = true;
+    }
+
+    /// <summary>
+    /// Follows a dotted path of fields or properties (public or not); a number indexes a list.
+    /// </summary>
+    public static object Read(object o, string path)
+    {
+        foreach (string name in path.Split('.'))
+        {
+            int index;
+            if (int.TryParse(name, out index))
+            {
+                o = ((IList)o)[index];
+                continue;
+            }
+            BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            Type t = o.GetType();
+            while (t.GetField(name, flags) == null && t.GetProperty(name, flags) == null)
+            {
+                t = t.BaseType;
+            }
+            FieldInfo field = t.GetField(name, flags);
+            o = field != null ? field.GetValue(o) : t.GetProperty(name, flags).GetValue(o);
+        }
+        return o;
+    }
+
+    /// <summary>
+    /// A menu as its item texts, a list as its items, joined with '|'.
+    /// </summary>
+    public static string Show(object o)
+    {
+        Screens.MenuContainer menu = o as Screens.MenuContainer;
+        if (menu != null)
+        {
+            return string.Join("|", Enumerable.Range(0, menu.NumItems).Select(i => ((Screens.BasicTextMenuItem)menu.GetItem(i)).Text));
+        }
+        if (o is IEnumerable && !(o is string))
+        {
+            return string.Join("|", ((IEnumerable)o).Cast<object>());
+        }
+        return o == null ? "null" : o.ToString();
+    }
+
+    /// <summary>
+    /// Starts a peer with its own gamertag, sharing this process's session folder.
+    /// </summary>
+    public static Peer Start(string gamertag)
+    {
+        ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
+        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "MineNShoot.Tests.dll"));
+        info.ArgumentList.Add("peer");
+        info.WorkingDirectory = AppContext.BaseDirectory;
+        info.Environment["MINENSHOOT_NET_DIR"] = Environment.GetEnvironmentVariable("MINENSHOOT_NET_DIR");
+        info.Environment["MINENSHOOT_GAMERTAG"] = gamertag;
+        info.RedirectStandardInput = true;
+        info.RedirectStandardOutput = true;
+        Peer peer = new Peer();
+        peer.m_process = Process.Start(info);
+        return peer;
+    }
+
+    /// <summary>
+    /// Sends one command and returns the peer's answer (without the '@').
+    /// </summary>
+    public string Send(string command)
+    {
+        m_process.StandardInput.WriteLine(command);
+        m_process.StandardInput.Flush();
+        while (true)
+        {
+            Task<string> line = m_process.StandardOutput.ReadLineAsync();
+            if (!line.Wait(60000) || line.Result == null)
+            {
+                throw new TimeoutException("The peer did not answer " + command);
+            }
+            if (line.Result.StartsWith("@"))
+            {
+                string answer = line.Result.Substring(1).Replace("\\n", "\n");
+                if (answer.StartsWith("error"))
+                {
+                    throw new Exception("The peer failed " + command + ": " + answer);
+                }
+                return answer;
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        try
+        {
+            m_process.Kill(true);
+            m_process.WaitForExit(10000);
+        }
+        catch (InvalidOperationException)
+        {
+        }
+        m_process.Dispose();
+    }
+}
