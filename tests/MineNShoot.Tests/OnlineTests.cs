@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Networking;
@@ -7,8 +10,8 @@ using Xunit;
 using static Microsoft.Xna.Framework.Input.Buttons;
 
 /// <summary>
-/// Online play between this test process's game and one peer process (Peer.cs) over loopback,
-/// both behind the trial check through the test switch.
+/// Online play between this test process's game and one peer process (Peer.cs, gamertag "Peer")
+/// over loopback, both behind the trial check through the test switch.
 /// </summary>
 public class OnlineTests : IDisposable
 {
@@ -25,8 +28,20 @@ public class OnlineTests : IDisposable
             }
             Guide.SimulateTrialMode = true;
             Gamer.SignedInGamers[0].IsSignedInToLive = false;
+            Screen(1280, 720, true);
         });
         m_game.ToTitle();
+    }
+
+    /// <summary>
+    /// Drawing is the slow part of a frame here (software GL): the online tests draw small.
+    /// </summary>
+    void Screen(int width, int height, bool vsync)
+    {
+        m_game.Game.Graphics.PreferredBackBufferWidth = width;
+        m_game.Game.Graphics.PreferredBackBufferHeight = height;
+        m_game.Game.Graphics.SynchronizeWithVerticalRetrace = vsync;
+        m_game.Game.Graphics.ApplyChanges();
     }
 
     string Get(string path)
@@ -40,22 +55,38 @@ public class OnlineTests : IDisposable
     }
 
     /// <summary>
-    /// Behind the trial check, at the main menu.
+    /// Behind the trial check, at the main menu, with "Online Arena" saved: a flat 32-block floor
+    /// with one spawn tile in its middle.
     /// </summary>
     void Unlock()
     {
-        m_game.Do(Peer.Unlock);
+        m_game.Do(() =>
+        {
+            Screen(320, 180, false);
+            Peer.Unlock();
+            SaveManager.GenerateFolder("userlevels");
+            using (BinaryWriter w = SaveManager.GetBinaryWriter("userlevels/Online Arena"))
+            {
+                w.Write(32);
+                w.Write(32);
+                w.Write(32);
+                for (int z = 0; z < 32; z++)
+                {
+                    Run(w, 0, 20 * 32);
+                    Run(w, 1, z == 16 ? 16 : 32);
+                    Run(w, 2, z == 16 ? 1 : 0);
+                    Run(w, 1, z == 16 ? 15 : 0);
+                    Run(w, 0, 11 * 32);
+                }
+            }
+        });
         m_game.ToMainMenu();
     }
 
-    /// <summary>
-    /// Main menu → Play Online → Create Server; the lobby takes input after its first second.
-    /// </summary>
-    void CreateServer()
+    static void Run(BinaryWriter w, byte type, int count)
     {
-        m_game.Press(DPadDown, DPadDown, A, A);
-        Assert.Equal("LobbyScreen", Top);
-        m_game.Wait(1100);
+        w.Write(type);
+        w.Write(count);
     }
 
     /// <summary>
@@ -71,11 +102,116 @@ public class OnlineTests : IDisposable
         m_game.Press(A);
     }
 
-    static void PeerFindServer(Peer peer)
+    /// <summary>
+    /// Main menu → Play Online → Create Server; the lobby takes input after its first second.
+    /// </summary>
+    void CreateServer()
     {
+        m_game.Press(DPadDown, DPadDown, A, A);
+        Assert.Equal("LobbyScreen", Top);
+        m_game.Wait(1100);
+    }
+
+    /// <summary>
+    /// (Main menu → Play Online →) Find Server: the list's items.
+    /// </summary>
+    string FindServer()
+    {
+        if (Top == "StartScreen")
+        {
+            m_game.Press(DPadDown, DPadDown, A);
+        }
+        m_game.Press(DPadDown, A);
+        Assert.Equal("ServerFinder", Top);
+        return Get("m_menu");
+    }
+
+    /// <summary>
+    /// The peer from its main menu (claiming it first at boot) to Play Online's menu.
+    /// </summary>
+    static void PeerOnline(Peer peer, bool claim)
+    {
+        if (claim)
+        {
+            peer.Send("press A");
+        }
+        peer.Send("press DPadDown DPadDown A");
+        Assert.Equal("OnlineMenu", peer.Send("wait OnlineMenu"));
+    }
+
+    /// <summary>
+    /// The peer joins this host's lobby; the host can start a second after the join.
+    /// </summary>
+    void PeerJoins(Peer peer)
+    {
+        PeerOnline(peer, true);
+        peer.Send("press DPadDown A");
+        Assert.Equal(m_tag + "|Refresh List|Back", peer.Send("get m_menu"));
         peer.Send("press A");
-        peer.Send("press DPadDown DPadDown A DPadDown A");
-        Assert.Equal("ServerFinder", peer.Send("wait ServerFinder"));
+        Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
+        m_game.Until(() => NetworkHandler.PlayerCount == 2, 5000);
+        m_game.Wait(1100);
+    }
+
+    /// <summary>
+    /// Host and peer in a match on Online Arena, the level streamed to the peer.
+    /// </summary>
+    QuickEditor StartMatch(Peer peer)
+    {
+        Unlock();
+        CreateServer();
+        PeerJoins(peer);
+        Pick("m_hostMenu", "Select Level");
+        Pick("m_levelsAvailable", "Online Arena");
+        Pick("m_hostMenu", "Start Game");
+        m_game.Until(() => ScreenStorage.TopScreen() is QuickEditor, 30000);
+        Assert.Equal("QuickEditor", peer.Send("wait QuickEditor"));
+        return (QuickEditor)m_game.Top;
+    }
+
+    static Vector3 Parse(string v)
+    {
+        string[] p = v.Trim('{', '}').Split(' ');
+        return new Vector3(float.Parse(p[0].Substring(2)), float.Parse(p[1].Substring(2)), float.Parse(p[2].Substring(2)));
+    }
+
+    /// <summary>
+    /// The peer looks about 0.6 down (its pitch setting may be inverted).
+    /// </summary>
+    static void PeerLooksDown(Peer peer)
+    {
+        string down = peer.Send("get m_Cam.InvertPitch") == "True" ? "1" : "-1";
+        for (int i = 0; i < 50 && float.Parse(peer.Send("get m_Cam.Pitch")) > -0.6f; i++)
+        {
+            peer.Send("hold 0 0 0 0 " + down + " 0 0 2");
+        }
+    }
+
+    /// <summary>
+    /// Turns this player's view onto the target with the right stick, then shoots (RT) until it
+    /// has tagged someone.
+    /// </summary>
+    void ShootAt(QuickEditor match, NetworkablePlayer target)
+    {
+        for (int i = 0; i < 300 && m_game.Get(() => match.Players.Count > 0 && match.GetPlayerKills()[0] == 0); i++)
+        {
+            Vector2 error = m_game.Get(() =>
+            {
+                Vector3 d = target.Position - match.Camera.Position;
+                float yaw = MathHelper.WrapAngle((float)Math.Atan2(-d.X, -d.Z) - match.Camera.Yaw);
+                float pitch = (float)Math.Asin(d.Y / d.Length()) - match.Camera.Pitch;
+                return new Vector2(yaw, match.Camera.InvertPitch ? -pitch : pitch);
+            });
+            if (error.Length() < 0.03f)
+            {
+                m_game.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 1, 0), 1);
+                m_game.Wait(100);
+                continue;
+            }
+            Vector2 stick = new Vector2(-Math.Sign(error.X) * (Math.Abs(error.X) > 0.1f ? 1 : 0.5f),
+                Math.Sign(error.Y) * (Math.Abs(error.Y) > 0.1f ? 1 : 0.5f));
+            m_game.Hold(new GamePadState(Vector2.Zero, stick, 0, 0, 0), Math.Abs(error.X) > 0.3f ? 5 : 1);
+        }
     }
 
     [Fact]
@@ -87,43 +223,126 @@ public class OnlineTests : IDisposable
         Assert.Equal("GenericErrScreen", Top);
         Assert.Contains("purchase", Get("Message"));
 
-        m_game.Do(() =>
-        {
-            SaveManager.GenerateFolder("userlevels");
-            using (System.IO.BinaryWriter w = SaveManager.GetBinaryWriter("userlevels/Online Arena"))
-            {
-                w.Write(System.IO.File.ReadAllBytes("Levels/Maze Level"));
-            }
-        });
         Unlock();
         CreateServer();
         Assert.Equal(m_tag, Get("m_joinedPlayerNames"));
         Assert.Equal("Select Level|Set Time Limit|Set Score Limit|Start Game|Exit", Get("m_hostMenu"));
-
         Pick("m_hostMenu", "Select Level");
         Assert.StartsWith("LevelCastle|Maze Level|", Get("m_levelsAvailable"));
-        Assert.Contains("Online Arena", Get("m_levelsAvailable"));
-        Pick("m_levelsAvailable", "Online Arena");
+        Assert.Contains("|Online Arena|", Get("m_levelsAvailable"));
+        Pick("m_levelsAvailable", "Maze Level");
         Pick("m_hostMenu", "Set Time Limit");
-        Pick("m_timeLimit", "15 minutes");
+        Assert.Equal("5 minutes|10 minutes|15 minutes|20 minutes|25 minutes|30 minutes|Back", Get("m_timeLimit"));
+        Pick("m_timeLimit", "30 minutes");
         Pick("m_hostMenu", "Set Score Limit");
         Pick("m_scoreLimit", "Score: 90");
-        Assert.Equal("Level: Online Arena\nTime Limit: 15\nScore Limit: 90", Get("m_activeLevel"));
+        Assert.Equal("Level: Maze Level\nTime Limit: 30\nScore Limit: 90", Get("m_activeLevel"));
+        Pick("m_hostMenu", "Set Time Limit");
+        Pick("m_timeLimit", "5 minutes");
+        Pick("m_hostMenu", "Set Score Limit");
+        Pick("m_scoreLimit", "Score: 10");
+        Assert.Equal("Level: Maze Level\nTime Limit: 5\nScore Limit: 10", Get("m_activeLevel"));
 
         Pick("m_hostMenu", "Start Game");
-        Assert.Equal("Need 2 players to start", Get("m_failMenu"));
         Assert.Equal("True", Get("m_bfailed"));
+        Assert.Equal("Need 2 players to start", Get("m_failMenu"));
         m_game.Press(A);
+        Assert.Equal("False", Get("m_bfailed"));
 
         using (Peer peer = Peer.Start("Peer"))
         {
-            PeerFindServer(peer);
-            peer.Send("press A");
-            Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
-            m_game.Until(() => ScreenStorage.TopScreen() is LobbyScreen && NetworkHandler.PlayerCount == 2, 5000);
-            m_game.Frames(1);
+            PeerJoins(peer);
             Assert.Equal(m_tag + "|Peer", Get("m_joinedPlayerNames"));
             Assert.Equal(m_tag + "|Peer", peer.Send("get m_joinedPlayerNames"));
+            Assert.Equal("Waiting for Host", peer.Send("get m_CurrentStatus"));
+        }
+    }
+
+    [Fact]
+    public void FindServerListsRefreshesAndJoinsTheLobby()
+    {
+        Unlock();
+        using (Peer peer = Peer.Start("Peer"))
+        {
+            Assert.Equal("No Servers Found", FindServer());
+            m_game.Press(A);
+            Assert.Equal("OnlineMenu", Top);
+
+            PeerOnline(peer, true);
+            peer.Send("press A");
+            Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
+            Assert.Equal("Peer|Refresh List|Back", FindServer());
+
+            // The peer's host leaves its lobby: a refresh finds nothing.
+            m_game.Wait(1100);
+            peer.Send("press DPadUp A");
+            Assert.Equal("StartScreen", peer.Send("wait StartScreen"));
+            Pick("m_menu", "Refresh List");
+            Assert.Equal("No Servers Found", Get("m_menu"));
+            m_game.Press(A);
+
+            PeerOnline(peer, false);
+            peer.Send("press A");
+            Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
+            Assert.Equal("Peer|Refresh List|Back", FindServer());
+            m_game.Press(A);
+            Assert.Equal("LobbyScreen", Top);
+            Assert.Equal("Waiting for Host", Get("m_CurrentStatus"));
+            m_game.Frames(2);
+            Assert.Equal("Peer|" + m_tag, Get("m_joinedPlayerNames"));
+        }
+    }
+
+    [Fact]
+    public void MatchStreamsTheLevelTagsAndEndsInTheLobby()
+    {
+        using (Peer peer = Peer.Start("Peer"))
+        {
+            QuickEditor match = StartMatch(peer);
+            string original = peer.Send("level");
+            Assert.Equal(m_game.Get(() => Peer.LevelHash(match.Level)), original);
+            NetworkablePlayer other = m_game.Get(() => match.Players[0]);
+
+            // The peer walks and turns; the host sees it where it is, facing where it faces.
+            peer.Send("hold 0 0 1 0.6 0 0 0 40");
+            m_game.Wait(400);
+            peer.Send("hold 0 0 0 0 0 0 0 30");
+            m_game.Wait(300);
+            Assert.InRange(Vector3.Distance(Parse(peer.Send("get m_player.Position")), m_game.Get(() => other.Position)), 0, 1f);
+            Assert.InRange(float.Parse(peer.Send("get m_player.m_yaw")) - float.Parse(Get("m_PlayerTargets.0.m_yaw")), -0.05f, 0.05f);
+
+            // The peer shoots the floor: the host clears the block and sends the edit back.
+            PeerLooksDown(peer);
+            peer.Send("hold 0 0 0 0 0 0 1 2");
+            m_game.Wait(400);
+            peer.Send("hold 0 0 0 0 0 0 0 10");
+            string edited = m_game.Get(() => Peer.LevelHash(match.Level));
+            Assert.NotEqual(original, edited);
+            Assert.Equal(edited, peer.Send("level"));
+
+            // The host tags the peer: a tag for the host, a knockout for the peer, on both.
+            ShootAt(match, other);
+            m_game.Wait(400);
+            string tagged = m_tag + " tagged Peer";
+            Assert.Contains(tagged, Get("m_stateText"));
+            Assert.Contains(tagged, peer.Send("get m_stateText"));
+            Assert.Equal("1 1", peer.Send("get m_player.Deaths") + " " + peer.Send("get m_PlayerTargets.0.Kills"));
+            m_game.Do(() => GamePadStandIn.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Back)));
+            m_game.Frames(2);
+            Assert.Equal("Scores", Get("m_scoreDisplay.m_title"));
+            Assert.Equal("Tags/Knockouts\n1/0\n0/1\n", Get("m_scoreDisplay.m_scores"));
+            m_game.Hold(new GamePadState(), 1);
+            Assert.Equal("null", Get("m_scoreDisplay"));
+
+            // The time limit runs out (set to 9 s past it): final scores on both, then the lobby.
+            m_game.Do(() => typeof(QuickEditor).GetField("m_iPlayTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(match, -9000));
+            m_game.Wait(300);
+            Assert.Equal("Round Over: Final Scores", Get("m_scoreDisplay.m_title"));
+            Assert.Equal("Round Over: Final Scores", peer.Send("get m_scoreDisplay.m_title"));
+            m_game.Until(() => ScreenStorage.TopScreen() is LobbyScreen, 5000);
+            Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
+            m_game.Frames(2);
+            Assert.Equal(m_tag + "|Peer", Get("m_joinedPlayerNames"));
         }
     }
 }

@@ -21,6 +21,7 @@ using Microsoft.Xna.Framework.Net;
 ///   hold Buttons lx ly rx ry lt rt frames   holds a pad state (Buttons "0" for none)
 ///   wait TypeName                  runs frames until that screen is on top (20 s at most)
 ///   get path                       a field/property path read from the top screen
+///   level                          a digest of the level in play
 ///   invite HostTag                 accepts an invite through the Net stand-in's test hook
 ///   quit
 /// It quits when stdin closes, so it never outlives the test process.
@@ -38,6 +39,7 @@ public sealed class Peer : IDisposable
         GameDriver.NetFolder = Environment.GetEnvironmentVariable("MINENSHOOT_NET_DIR");
         GameDriver game = GameDriver.Shared;
         game.Do(Unlock);
+        game.Do(() => { game.Game.Graphics.SynchronizeWithVerticalRetrace = false; game.Game.Graphics.PreferredBackBufferWidth = 320; game.Game.Graphics.PreferredBackBufferHeight = 180; game.Game.Graphics.ApplyChanges(); });
         BlockingCollection<string> lines = new BlockingCollection<string>();
         Thread input = new Thread(() =>
         {
@@ -54,7 +56,7 @@ public sealed class Peer : IDisposable
         while (true)
         {
             string line;
-            if (!lines.TryTake(out line, Math.Max(0, 16 - (int)frame.ElapsedMilliseconds)))
+            if (!lines.TryTake(out line, Math.Max(0, 8 - (int)frame.ElapsedMilliseconds)))
             {
                 frame.Restart();
                 game.Frames(1);
@@ -95,6 +97,8 @@ public sealed class Peer : IDisposable
                 return rest;
             case "get":
                 return game.Get(() => Show(Read(Screens.ScreenStorage.TopScreen(), rest)));
+            case "level":
+                return game.Get(() => LevelHash(((Screens.QuickEditor)Screens.ScreenStorage.TopScreen()).Level));
             case "invite":
                 return game.Get(() => NetworkSession.AcceptInvite(rest)).ToString();
         }
@@ -110,6 +114,16 @@ public sealed class Peer : IDisposable
         Guide.SimulateTrialMode = false;
         Gamer.SignedInGamers[0].IsSignedInToLive = true;
         Gamer.SignedInGamers[0].Privileges.AllowOnlineSessions = true;
+    }
+
+    /// <summary>
+    /// A short digest of the level as it would be saved: equal levels give equal digests.
+    /// </summary>
+    public static string LevelHash(Renderer3D.ChunkedShapeHoldingBigBox level)
+    {
+        MemoryStream stream = new MemoryStream();
+        level.Save(new BinaryWriter(stream));
+        return Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(stream.ToArray()));
     }
 
     /// <summary>
