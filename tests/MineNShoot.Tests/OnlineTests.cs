@@ -103,13 +103,23 @@ public class OnlineTests : IDisposable
     }
 
     /// <summary>
+    /// The lobby ignores input for its first second and a start for a second after a join (its
+    /// timers count whole milliseconds of each frame).
+    /// </summary>
+    void LobbyReady()
+    {
+        m_game.Until(() => (int)Peer.Read(ScreenStorage.TopScreen(), "m_iTimer") > 1000 &&
+            (int)Peer.Read(ScreenStorage.TopScreen(), "m_iTimeSinceLastJoin") > 1000, 5000);
+    }
+
+    /// <summary>
     /// Main menu → Play Online → Create Server; the lobby takes input after its first second.
     /// </summary>
     void CreateServer()
     {
         m_game.Press(DPadDown, DPadDown, A, A);
         Assert.Equal("LobbyScreen", Top);
-        m_game.Wait(1100);
+        LobbyReady();
     }
 
     /// <summary>
@@ -150,7 +160,8 @@ public class OnlineTests : IDisposable
         peer.Send("press A");
         Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
         m_game.Until(() => NetworkHandler.PlayerCount == 2, 5000);
-        m_game.Wait(1100);
+        m_game.Frames(1);
+        LobbyReady();
     }
 
     /// <summary>
@@ -274,7 +285,7 @@ public class OnlineTests : IDisposable
             Assert.Equal("Peer|Refresh List|Back", FindServer());
 
             // The peer's host leaves its lobby: a refresh finds nothing.
-            m_game.Wait(1100);
+            m_game.Wait(1500);
             peer.Send("press DPadUp A");
             Assert.Equal("StartScreen", peer.Send("wait StartScreen"));
             Pick("m_menu", "Refresh List");
@@ -344,5 +355,143 @@ public class OnlineTests : IDisposable
             m_game.Frames(2);
             Assert.Equal(m_tag + "|Peer", Get("m_joinedPlayerNames"));
         }
+    }
+
+    /// <summary>
+    /// This player looks about 0.6 down and shoots (RT): the host clears a floor block.
+    /// </summary>
+    void ShootTheFloor(QuickEditor match)
+    {
+        for (int i = 0; i < 100 && m_game.Get(() => match.Camera.Pitch) > -0.6f; i++)
+        {
+            m_game.Hold(new GamePadState(Vector2.Zero, new Vector2(0, m_game.Get(() => match.Camera.InvertPitch) ? 1 : -1), 0, 0, 0), 2);
+        }
+        m_game.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 1, 0), 1);
+        m_game.Wait(300);
+    }
+
+    [Fact]
+    public void JoinInProgressGetsTheRunningLevel()
+    {
+        using (Peer peer = Peer.Start("Peer"))
+        {
+            QuickEditor match = StartMatch(peer);
+            string original = peer.Send("level");
+            peer.Send("press Start DPadUp A");
+            Assert.Equal("StartScreen", peer.Send("wait StartScreen"));
+            m_game.Until(() => match.Players.Count == 0, 5000);
+            Assert.Contains("Peer has left", Get("m_stateText"));
+            ShootTheFloor(match);
+            string running = m_game.Get(() => Peer.LevelHash(match.Level));
+            Assert.NotEqual(original, running);
+
+            // The match in play is listed; joining it loads the running level, then plays it.
+            PeerOnline(peer, false);
+            peer.Send("press DPadDown A");
+            Assert.Equal(m_tag + "|Refresh List|Back", peer.Send("get m_menu"));
+            peer.Send("press A");
+            Assert.Equal("QuickEditor", peer.Send("wait QuickEditor"));
+            Assert.NotEqual("null", peer.Send("get m_levelReceiever"));
+            for (int i = 0; i < 200 && peer.Send("get m_levelReceiever") != "null"; i++)
+            {
+                m_game.Frames(5);
+            }
+            Assert.Equal(running, peer.Send("level"));
+            Assert.Contains("Peer has joined", Get("m_stateText"));
+            peer.Send("hold 0 0 1 0 0 0 0 20");
+            m_game.Wait(300);
+            Assert.InRange(Vector3.Distance(Parse(peer.Send("get m_player.Position")), m_game.Get(() => match.Players[0].Position)), 0, 1f);
+        }
+    }
+
+    /// <summary>
+    /// Main menu → Edit Levels → New → Size 128 Shallow Island → the given hosting item.
+    /// </summary>
+    const string EditNewIsland = "press DPadDown A DPadDown A DPadDown A";
+
+    [Fact]
+    public void EditSessionsAreHostedAndFoundFromTheEditMenu()
+    {
+        Unlock();
+        using (Peer peer = Peer.Start("Peer"))
+        {
+            foreach (string b in (EditNewIsland + " DPadDown A").Split(' ').AsSpan(1))
+            {
+                m_game.Press(Enum.Parse<Buttons>(b));
+            }
+            m_game.Until(() => ScreenStorage.TopScreen() is QuickEditor, 5000);
+            QuickEditor editor = (QuickEditor)m_game.Top;
+            Assert.True(editor.IsLevelBuilder && NetworkHandler.IsHost);
+
+            // Play Online's Find Server does not list edit sessions; the edit menu's does.
+            PeerOnline(peer, true);
+            peer.Send("press DPadDown A");
+            Assert.Equal("No Servers Found", peer.Send("get m_menu"));
+            peer.Send("press A DPadUp A");
+            Assert.Equal("StartScreen", peer.Send("wait StartScreen"));
+            peer.Send("press DPadDown A DPadDown DPadDown A");
+            Assert.Equal(m_tag + "|Refresh List|Back", peer.Send("get m_menu"));
+            peer.Send("press A");
+            for (int i = 0; i < 200 && peer.Send("get m_levelReceiever") != "null"; i++)
+            {
+                m_game.Frames(5);
+            }
+            Assert.Equal("True", peer.Send("get IsLevelBuilder"));
+            Assert.Equal(m_game.Get(() => Peer.LevelHash(editor.Level)), peer.Send("level"));
+
+            // A block the host places (LT) reaches the peer's level.
+            ShootTheFloor(editor);
+            m_game.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 1, 0, 0), 3);
+            m_game.Wait(300);
+            Assert.Equal(m_game.Get(() => Peer.LevelHash(editor.Level)), peer.Send("level"));
+        }
+    }
+
+    [Fact]
+    public void AnAcceptedInviteJoinsAPrivateEditSessionOnce()
+    {
+        Unlock();
+        using (Peer peer = Peer.Start("Peer"))
+        {
+            peer.Send("press A");
+            peer.Send(EditNewIsland + " DPadDown DPadDown A");
+            Assert.Equal("QuickEditor", peer.Send("wait QuickEditor"));
+
+            // Private slots are not found; Init runs again on each of its callers' paths.
+            m_game.Press(DPadDown, A, DPadDown, DPadDown, A);
+            Assert.Equal("No Servers Found", Get("m_menu"));
+            m_game.Do(() => NetworkHandler.Init());
+            Assert.True(m_game.Get(() => Microsoft.Xna.Framework.Net.NetworkSession.AcceptInvite("Peer")));
+            Assert.Equal("QuickEditor", Top);
+            m_game.Until(() => Peer.Read(ScreenStorage.TopScreen(), "m_levelReceiever") == null, 10000);
+            Assert.Equal(1, m_game.Get(() => NetworkHandler.Session.LocalGamers[0].Id));
+            m_game.Wait(300);
+            Assert.Equal(m_tag + " has joined", peer.Send("get m_stateText"));
+            Assert.Equal(peer.Send("level"), m_game.Get(() => Peer.LevelHash(((QuickEditor)ScreenStorage.TopScreen()).Level)));
+        }
+    }
+
+    [Fact]
+    public void LostConnectionInAMatchLeavesToTheTitle()
+    {
+        Unlock();
+        Peer peer = Peer.Start("Peer");
+        using (peer)
+        {
+            PeerOnline(peer, true);
+            peer.Send("press A");
+            Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
+            Assert.Equal("Peer|Refresh List|Back", FindServer());
+            m_game.Press(A);
+            m_game.Wait(1500);
+            peer.Send("press DPadDown DPadDown DPadDown A");
+            m_game.Until(() => ScreenStorage.TopScreen() is QuickEditor && Peer.Read(ScreenStorage.TopScreen(), "m_levelReceiever") == null, 30000);
+            m_game.Frames(5);
+        }
+        m_game.Until(() => ScreenStorage.TopScreen() is GenericErrScreen, 5000);
+        Assert.Equal("Lost Connection To Server", Get("Message"));
+        m_game.Press(A);
+        Assert.Equal("StartScreen", Top);
+        Assert.False(m_game.Get(() => NetworkHandler.IsNetworked));
     }
 }
