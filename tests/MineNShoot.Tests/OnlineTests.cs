@@ -4,6 +4,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
 using Networking;
 using Screens;
 using Xunit;
@@ -336,7 +337,7 @@ public class OnlineTests : IDisposable
             m_game.Wait(400);
             string tagged = m_tag + " tagged Peer";
             Assert.Contains(tagged, Get("m_stateText"));
-            Assert.Contains(tagged, peer.Send("get m_stateText"));
+            Assert.Contains(tagged, peer.Send("wait m_stateText~" + tagged));
             Assert.Equal("1 1", peer.Send("get m_player.Deaths") + " " + peer.Send("get m_PlayerTargets.0.Kills"));
             m_game.Do(() => GamePadStandIn.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Back)));
             m_game.Frames(2);
@@ -349,7 +350,7 @@ public class OnlineTests : IDisposable
             m_game.Do(() => typeof(QuickEditor).GetField("m_iPlayTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(match, -9000));
             m_game.Wait(300);
             Assert.Equal("Round Over: Final Scores", Get("m_scoreDisplay.m_title"));
-            Assert.Equal("Round Over: Final Scores", peer.Send("get m_scoreDisplay.m_title"));
+            Assert.Equal("Round Over: Final Scores", peer.Send("wait m_scoreDisplay.m_title=Round Over: Final Scores"));
             m_game.Until(() => ScreenStorage.TopScreen() is LobbyScreen, 5000);
             Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
             m_game.Frames(2);
@@ -465,6 +466,7 @@ public class OnlineTests : IDisposable
             Assert.Equal("QuickEditor", Top);
             m_game.Until(() => Peer.Read(ScreenStorage.TopScreen(), "m_levelReceiever") == null, 10000);
             Assert.Equal(1, m_game.Get(() => NetworkHandler.Session.LocalGamers[0].Id));
+            peer.Send("wait m_stateText~has joined");
             m_game.Wait(300);
             Assert.Equal(m_tag + " has joined", peer.Send("get m_stateText"));
             Assert.Equal(peer.Send("level"), m_game.Get(() => Peer.LevelHash(((QuickEditor)ScreenStorage.TopScreen()).Level)));
@@ -493,5 +495,126 @@ public class OnlineTests : IDisposable
         m_game.Press(A);
         Assert.Equal("StartScreen", Top);
         Assert.False(m_game.Get(() => NetworkHandler.IsNetworked));
+    }
+
+    [Fact]
+    public void LobbyDropsAGamerWhoLeavesAndEndsWithItsHost()
+    {
+        Unlock();
+        using (Peer peer = Peer.Start("Peer"))
+        {
+            PeerOnline(peer, true);
+            peer.Send("press A");
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal("Peer|Refresh List|Back", FindServer());
+                m_game.Press(A);
+                m_game.Until(() => NetworkHandler.PlayerCount == 2, 5000);
+                m_game.Frames(1);
+                Assert.Equal("Peer|" + m_tag, Get("m_joinedPlayerNames"));
+                Assert.Equal("Peer|" + m_tag, peer.Send("wait m_joinedPlayerNames=Peer|" + m_tag));
+                if (i == 0)
+                {
+                    LobbyReady();
+                    m_game.Press(B);
+                    Assert.Equal("StartScreen", Top);
+                    Assert.Equal("Peer", peer.Send("wait m_joinedPlayerNames=Peer"));
+                }
+            }
+            m_game.Wait(1500);
+            peer.Send("press DPadUp A");
+        }
+        m_game.Until(() => ScreenStorage.TopScreen() is GenericErrScreen, 5000);
+        m_game.Frames(2);
+        Assert.Equal("Disconnected from server", Get("Message"));
+        m_game.Press(A);
+        Assert.Equal("StartScreen", Top);
+    }
+
+    /// <summary>
+    /// One packet (the writer's, when given) sent to this process's own gamer and read back.
+    /// </summary>
+    static int Loop(PacketWriter w, PacketReader r)
+    {
+        LocalNetworkGamer me = NetworkHandler.Session.LocalGamers[0];
+        if (w != null)
+        {
+            me.SendData(w, SendDataOptions.ReliableInOrder, me);
+        }
+        NetworkHandler.Session.Update();
+        NetworkGamer sender;
+        return me.ReceiveData(r, out sender);
+    }
+
+    [Fact]
+    public void PacketsCarryTheLayoutsTheOtherSideReads()
+    {
+        Unlock();
+        CreateServer();
+        LobbyScreen host = (LobbyScreen)m_game.Top;
+        m_game.Do(() =>
+        {
+            PacketWriter w = new PacketWriter();
+            PacketReader r = new PacketReader();
+
+            // Lobby: a code byte, the Int64 length on the first packet only, 2000 bytes a packet.
+            LobbyScreen client = new LobbyScreen(m_game.Game, 8);
+            string sizes = "";
+            do
+            {
+                host.FillLevelPacket(w);
+                sizes += Loop(w, r) + " ";
+                Assert.Equal((byte)InterscreenMessageTypes.SEND_LEVEL_PACKET, r.ReadByte());
+                client.LoadLevelPacket(r);
+            }
+            while ((long)Peer.Read(host, "m_dataToRead") > 0);
+            Assert.Equal("2009 2001 2001 1283 ", sizes);
+            Assert.Equal(0L, (long)Peer.Read(client, "m_dataToRead"));
+            ((BinaryWriter)Peer.Read(client, "m_fileWriter")).Close();
+            using (BinaryReader buffer = SaveManager.GetBinaryReader("BufferLevel"))
+            {
+                Assert.Equal(File.ReadAllBytes("Levels/LevelCastle"), buffer.ReadBytes(100000));
+            }
+
+            // In play: two zero command bytes, the length first only, the chunk, a modification
+            // count of 0; the receiver rebuilds the running level.
+            Renderer3D.ChunkedShapeHoldingBigBox area = new Renderer3D.ChunkedShapeHoldingBigBox(new BinaryReader(File.OpenRead("Levels/Maze Level")), true);
+            area.ClearBlock(10, 20, 10, true);
+            LevelSender sender = new LevelSender(0, area);
+            LevelReceiver receiver = new LevelReceiver();
+            sizes = "";
+            while (!sender.DoneSending)
+            {
+                sender.SendPacket(NetworkHandler.Session.LocalGamers[0], NetworkHandler.Session.LocalGamers[0]);
+                sizes += Loop(null, r) + " ";
+                Assert.Equal(0, r.ReadInt16());
+                receiver.GetPacket(r);
+                Assert.Equal(0, r.ReadInt32());
+                Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
+            }
+            Assert.Matches("^2014 (2006 )+[0-9]+ $", sizes);
+            while (!receiver.IsCompleted)
+            {
+                receiver.Update();
+            }
+            Assert.Equal(Peer.LevelHash(area), Peer.LevelHash(receiver.Area));
+
+            // Commands: a bit each in two bytes (bit i of the first for command i < 8, bit i - 8 of
+            // the second), then each command's values in command order.
+            QuickEditor match = new QuickEditor(m_game.Game, area, true, false, true, 60000, 10);
+            NetworkablePlayer from = new NetworkablePlayer(match, true, 3, "From", false);
+            NetworkablePlayer to = new NetworkablePlayer(match, false, 3, "From", false);
+            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.SCORE, s = 3, s2 = 4 });
+            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.MOVE_INPUT, v2 = new Vector2(0.5f, -1) });
+            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.ORIENTATION, v2 = new Vector2(1.5f, 0.25f) });
+            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.DAMAGE_OTHER, b = 9 });
+            Assert.False(from.WriteData(w));
+            Assert.Equal(23, Loop(w, r));
+            Assert.Equal(new byte[] { 0x90, 0x11 }, r.ReadBytes(2));
+            r.BaseStream.Position = 0;
+            to.ReadData(r);
+            to.ProcessCommands(null);
+            Assert.Equal("3 4 1.5 {X:0.5 Y:-1}", to.Kills + " " + to.Deaths + " " + Peer.Read(to, "m_yaw") + " " + Peer.Read(to, "m_leftThumb"));
+        });
     }
 }

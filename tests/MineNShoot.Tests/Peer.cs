@@ -20,6 +20,7 @@ using Microsoft.Xna.Framework.Net;
 ///   press A DPadDown ...           presses the buttons one after another
 ///   hold Buttons lx ly rx ry lt rt frames   holds a pad state (Buttons "0" for none)
 ///   wait TypeName                  runs frames until that screen is on top (20 s at most)
+///   wait path=text, wait path~text runs frames until get path gives (or holds) the text
 ///   get path                       a field/property path read from the top screen
 ///   level                          a digest of the level in play
 ///   invite HostTag                 accepts an invite through the Net stand-in's test hook
@@ -93,8 +94,9 @@ public sealed class Peer : IDisposable
                     (Buttons)Enum.Parse(typeof(Buttons), w[1])), int.Parse(w[8]));
                 return "ok";
             case "wait":
-                game.Until(() => Screens.ScreenStorage.TopScreen().GetType().Name == rest, 20000);
-                return rest;
+                int at = rest.IndexOfAny(new[] { '=', '~' });
+                game.Until(() => at < 0 ? Screens.ScreenStorage.TopScreen().GetType().Name == rest : Holds(rest.Substring(0, at), rest[at], rest.Substring(at + 1)), 20000);
+                return at < 0 ? rest : game.Get(() => Show(Read(Screens.ScreenStorage.TopScreen(), rest.Substring(0, at))));
             case "get":
                 return game.Get(() => Show(Read(Screens.ScreenStorage.TopScreen(), rest)));
             case "level":
@@ -103,6 +105,19 @@ public sealed class Peer : IDisposable
                 return game.Get(() => NetworkSession.AcceptInvite(rest)).ToString();
         }
         return "unknown " + w[0];
+    }
+
+    static bool Holds(string path, char how, string value)
+    {
+        try
+        {
+            string now = Show(Read(Screens.ScreenStorage.TopScreen(), path));
+            return how == '=' ? now == value : now.Contains(value);
+        }
+        catch (Exception)
+        {
+            return false;
+        }
     }
 
     /// <summary>

@@ -402,7 +402,7 @@ namespace Networking
 
         public static bool IsHost
         {
-            get { return m_networkSession.IsHost; }
+            get { return m_networkSession != null && m_networkSession.IsHost; }
         }
         public static List<PlayerGameData> PlayerData
         {
