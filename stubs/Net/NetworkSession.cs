@@ -614,13 +614,21 @@ namespace Microsoft.Xna.Framework.Net
             return session;
         }
 
+        /// <summary>
+        /// The address is on this machine, so a plain connect answers at once (refused when no
+        /// host listens); it waits on no thread pool, which a busy process may keep waiting.
+        /// </summary>
         static Connection Open(int port)
         {
             TcpClient client = new TcpClient(Address.AddressFamily);
-            if (!client.ConnectAsync(Address, port).Wait(1000))
+            try
+            {
+                client.Connect(Address, port);
+            }
+            catch (SocketException)
             {
                 client.Close();
-                throw new IOException("The host did not answer.");
+                throw;
             }
             Connection connection = new Connection(client);
             connection.ReceiveTimeout = 5000;
