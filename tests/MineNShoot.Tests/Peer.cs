@@ -10,20 +10,18 @@ using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 
 /// <summary>
 /// A second copy of the game for the online tests: this test assembly started as
-/// `dotnet MineNShoot.Tests.dll peer`. It boots the real Game1 behind the test switch, runs frames
-/// at about 60 a second and follows commands read from stdin, one a line, answering each with
-/// one line that starts with '@':
+/// `dotnet MineNShoot.Tests.dll peer [small]`. It boots the real Game1 behind the test switch,
+/// runs a frame every 8 ms or more and follows commands read from stdin, one a line, answering
+/// each with one line that starts with '@':
 ///   press A DPadDown ...           presses the buttons one after another
 ///   hold Buttons lx ly rx ry lt rt frames   holds a pad state (Buttons "0" for none)
 ///   wait TypeName                  runs frames until that screen is on top (20 s at most)
 ///   wait path=text, wait path~text runs frames until get path gives (or holds) the text
 ///   get path                       a field/property path read from the top screen
 ///   level                          a digest of the level in play
-///   invite HostTag                 accepts an invite through the Net stand-in's test hook
 ///   quit
 /// It quits when stdin closes, so it never outlives the test process.
 /// </summary>
@@ -40,7 +38,17 @@ public sealed class Peer : IDisposable
         GameDriver.NetFolder = Environment.GetEnvironmentVariable("MINENSHOOT_NET_DIR");
         GameDriver game = GameDriver.Shared;
         game.Do(Unlock);
-        game.Do(() => { game.Game.Graphics.SynchronizeWithVerticalRetrace = false; game.Game.Graphics.PreferredBackBufferWidth = 320; game.Game.Graphics.PreferredBackBufferHeight = 180; game.Game.Graphics.ApplyChanges(); });
+        if (args.Length > 1)
+        {
+            // "peer small": drawing is the slow part of a frame here (software GL), so draw small.
+            game.Do(() =>
+            {
+                game.Game.Graphics.SynchronizeWithVerticalRetrace = false;
+                game.Game.Graphics.PreferredBackBufferWidth = 320;
+                game.Game.Graphics.PreferredBackBufferHeight = 180;
+                game.Game.Graphics.ApplyChanges();
+            });
+        }
         BlockingCollection<string> lines = new BlockingCollection<string>();
         Thread input = new Thread(() =>
         {
@@ -95,14 +103,13 @@ public sealed class Peer : IDisposable
                 return "ok";
             case "wait":
                 int at = rest.IndexOfAny(new[] { '=', '~' });
-                game.Until(() => at < 0 ? Screens.ScreenStorage.TopScreen().GetType().Name == rest : Holds(rest.Substring(0, at), rest[at], rest.Substring(at + 1)), 20000);
+                game.Until(() => at < 0 ? Screens.ScreenStorage.TopScreen().GetType().Name == rest :
+                    Holds(rest.Substring(0, at), rest[at], rest.Substring(at + 1)), 20000);
                 return at < 0 ? rest : game.Get(() => Show(Read(Screens.ScreenStorage.TopScreen(), rest.Substring(0, at))));
             case "get":
                 return game.Get(() => Show(Read(Screens.ScreenStorage.TopScreen(), rest)));
             case "level":
                 return game.Get(() => LevelHash(((Screens.QuickEditor)Screens.ScreenStorage.TopScreen()).Level));
-            case "invite":
-                return game.Get(() => NetworkSession.AcceptInvite(rest)).ToString();
         }
         return "unknown " + w[0];
     }
@@ -191,6 +198,7 @@ public sealed class Peer : IDisposable
         ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet");
         info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "MineNShoot.Tests.dll"));
         info.ArgumentList.Add("peer");
+        info.ArgumentList.Add("small");
         info.WorkingDirectory = AppContext.BaseDirectory;
         info.Environment["MINENSHOOT_NET_DIR"] = Environment.GetEnvironmentVariable("MINENSHOOT_NET_DIR");
         info.Environment["MINENSHOOT_GAMERTAG"] = gamertag;
