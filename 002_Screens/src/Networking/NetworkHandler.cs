@@ -25,6 +25,7 @@ namespace Networking
 
         public static void Init()
         {
+            NetworkSession.InviteAccepted -= InviteAcceptedEventHandler;
             NetworkSession.InviteAccepted += InviteAcceptedEventHandler;
             
             m_playerData = new List<PlayerGameData>();
@@ -401,7 +402,7 @@ namespace Networking
 
         public static bool IsHost
         {
-            get { return m_networkSession.IsHost; }
+            get { return m_networkSession != null && m_networkSession.IsHost; }
         }
         public static List<PlayerGameData> PlayerData
         {
