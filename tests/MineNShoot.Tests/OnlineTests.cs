@@ -233,7 +233,7 @@ public class OnlineTests : IDisposable
         m_game.ToMainMenu();
         m_game.Press(DPadDown, DPadDown, A);
         Assert.Equal("GenericErrScreen", Top);
-        Assert.Contains("purchase", Get("Message"));
+        Assert.Contains("purchase", Get("m_message"));
 
         Unlock();
         CreateServer();
@@ -491,7 +491,7 @@ public class OnlineTests : IDisposable
             m_game.Frames(5);
         }
         m_game.Until(() => ScreenStorage.TopScreen() is GenericErrScreen, 5000);
-        Assert.Equal("Lost Connection To Server", Get("Message"));
+        Assert.Equal("Lost Connection To Server", Get("m_message"));
         m_game.Press(A);
         Assert.Equal("StartScreen", Top);
         Assert.False(m_game.Get(() => NetworkHandler.IsNetworked));
@@ -526,7 +526,7 @@ public class OnlineTests : IDisposable
         }
         m_game.Until(() => ScreenStorage.TopScreen() is GenericErrScreen, 5000);
         m_game.Frames(2);
-        Assert.Equal("Disconnected from server", Get("Message"));
+        Assert.Equal("Disconnected from server", Get("m_message"));
         m_game.Press(A);
         Assert.Equal("StartScreen", Top);
     }
