@@ -14,7 +14,6 @@ using Microsoft.Xna.Framework.Input;
 public static class GamePadStandIn
 {
     private static GamePadState?[] m_override = new GamePadState?[4];
-    private static float[] m_vibration = new float[4];
 
     public static GamePadState GetState(PlayerIndex index)
     {
@@ -41,16 +40,10 @@ public static class GamePadStandIn
     }
 
     /// <summary>
-    /// There is no motor; the strength last asked for is kept so a test can read it.
+    /// The keyboard has no motor.
     /// </summary>
     public static void SetVibration(PlayerIndex index, float leftMotor, float rightMotor)
     {
-        m_vibration[(int)index] = System.Math.Max(leftMotor, rightMotor);
-    }
-
-    public static float GetVibration(PlayerIndex index)
-    {
-        return m_vibration[(int)index];
     }
 
     private static GamePadState FromKeyboard(KeyboardState k)
