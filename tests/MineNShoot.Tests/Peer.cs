@@ -12,18 +12,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 /// <summary>
-/// A second copy of the game for the online tests: this test assembly started as
-/// `dotnet MineNShoot.Tests.dll peer [small]`. It boots the real Game1 behind the test switch,
-/// runs a frame every 8 ms or more and follows commands read from stdin, one a line, answering
-/// each with one line that starts with '@':
-///   press A DPadDown ...           presses the buttons one after another
-///   hold Buttons lx ly rx ry lt rt frames   holds a pad state (Buttons "0" for none)
-///   wait TypeName                  runs frames until that screen is on top (20 s at most)
-///   wait path=text, wait path~text runs frames until get path gives (or holds) the text
-///   get path                       a field/property path read from the top screen
-///   level                          a digest of the level in play
-///   quit
-/// It quits when stdin closes, so it never outlives the test process.
+/// The online tests' second process, started by them.
 /// </summary>
 public sealed class Peer : IDisposable
 {
