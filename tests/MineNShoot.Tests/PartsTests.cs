@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Primitives3D;
 using Renderer;
@@ -178,7 +179,23 @@ public class PrimitivesTests
                 Func<Color[]> alone = () => PartsKit.Shot(() => cube.Draw(Matrix.Identity, PartsKit.View, PartsKit.Projection, 9, PartsKit.Eye, false));
                 Func<Color[]> instanced = () => PartsKit.Shot(() => handler.Draw(PartsKit.View, PartsKit.Projection, PartsKit.Eye));
 
+                // Right after InitEffect, every setting at its start (the setters skip equal
+                // values), the effect's own starting values light the cube.
+                GeometricPrimitive.AmbientColor = Color.Gray;
+                GeometricPrimitive.LightColor = Color.Gray;
+                GeometricPrimitive.DiffusePower = 6;
                 GeometricPrimitive.RenderStyle = 0;
+                GeometricPrimitive.SpecularPow = 15;
+                GeometricPrimitive.SpecularIntensity = 10;
+                Effect effect = m_game.Game.Content.Load<Effect>("InstancedModel");
+                using (ContentManager content = new ContentManager(m_game.Game.Services, m_game.Game.Content.RootDirectory))
+                {
+                    GeometricPrimitive.InitEffect(content.Load<Effect>("InstancedModel"));
+                    Color start = PartsKit.At(instanced(), 32, 32);
+                    GeometricPrimitive.InitEffect(effect);
+                    Assert.Equal(Color.White, start);
+                }
+
                 GeometricPrimitive.SpecularIntensity = 0;
                 GeometricPrimitive.SpecularPow = 4;
                 GeometricPrimitive.LightColor = Color.White;
@@ -191,6 +208,14 @@ public class PrimitivesTests
                 Assert.Equal(Color.White, PartsKit.At(instanced(), 32, 32));
                 Color brightAlone = PartsKit.At(alone(), 32, 32);
                 Assert.True(brightAlone.G > dimAlone.G + 50);
+                // The highlight: white where the face looks at the light (at the eye), less aside.
+                GeometricPrimitive.DiffusePower = 0;
+                GeometricPrimitive.SpecularIntensity = 10;
+                Color[] shiny = instanced();
+                Assert.Equal(Color.White, PartsKit.At(shiny, 32, 32));
+                Assert.True(PartsKit.At(shiny, 32, 32).G > PartsKit.At(shiny, 40, 40).G);
+                GeometricPrimitive.SpecularIntensity = 0;
+                GeometricPrimitive.DiffusePower = 10;
 
                 // Style 9 draws the tiles atlas: cube type 10 shows tile 10, not the white square.
                 GeometricPrimitive.RenderStyle = 9;

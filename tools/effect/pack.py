@@ -16,7 +16,8 @@ Parameters and where the shaders read them, in the one constant buffer `uniforms
     SpecularIntensity 14.z                    RenderStyle 14.w
 Texture is sampler ps_s0. NormMapTexture and the light struct {position, falloff,
 range, color} exist so the game can set them; MonoGame never uploads struct members
-and the plain shading does not use the normal map. The instance's world matrix comes in
+and the shading does not use the normal map. The shading is ambient + diffuse times the
+texture, plus a white specular highlight, all from a light at the camera. The instance's world matrix comes in
 vertex attributes BlendWeight0..3 (vs_v3..vs_v6). Technique: HardwareInstancing.
 """
 import os
@@ -47,14 +48,21 @@ def string(s):
     return bytes(out) + data
 
 
-def param(cls, typ, name, rows=0, cols=0, members=()):
+def param(cls, typ, name, rows=0, cols=0, members=(), start=None):
+    """start: the parameter's starting value (zeros when not given)."""
     out = struct.pack('<BB', cls, typ) + string(name) + string('') + struct.pack('<i', 0)
     out += struct.pack('<BB', rows, cols)
     out += struct.pack('<i', 0)  # elements
     out += struct.pack('<i', len(members)) + b''.join(members)
     if not members and typ == SINGLE:
-        out += struct.pack('<%df' % (rows * cols), *([0.0] * (rows * cols)))
+        out += struct.pack('<%df' % (rows * cols), *(start or [0.0] * (rows * cols)))
     return out
+
+
+# The values GeometricPrimitive's settings start with, which its setters skip writing again:
+# AmbientColor and LightColor Color.Gray, DiffusePower 6 and SpecularIntensity 10 (tenths),
+# SpecularPow 15, RenderStyle 0.
+GRAY = [128 / 255.0] * 3 + [1.0]
 
 
 # (parameter, constant buffer byte offset or None)
@@ -67,14 +75,14 @@ PARAMS = [
         param(VECTOR, SINGLE, 'position', 1, 4),
         param(SCALAR, SINGLE, 'falloff', 1, 1),
         param(SCALAR, SINGLE, 'range', 1, 1),
-        param(VECTOR, SINGLE, 'color', 1, 4)]), None),
+        param(VECTOR, SINGLE, 'color', 1, 4, start=GRAY)]), None),
     (param(OBJECT, TEXTURE2D, 'Texture'), None),
     (param(OBJECT, TEXTURE2D, 'NormMapTexture'), None),
     (param(SCALAR, SINGLE, 'RenderStyle', 1, 1), 14 * 16 + 12),
-    (param(SCALAR, SINGLE, 'SpecularPow', 1, 1), 14 * 16 + 4),
-    (param(SCALAR, SINGLE, 'SpecularIntensity', 1, 1), 14 * 16 + 8),
-    (param(SCALAR, SINGLE, 'DiffuseLight', 1, 1), 14 * 16),
-    (param(VECTOR, SINGLE, 'AmbientLight', 1, 4), 13 * 16),
+    (param(SCALAR, SINGLE, 'SpecularPow', 1, 1, start=[15.0]), 14 * 16 + 4),
+    (param(SCALAR, SINGLE, 'SpecularIntensity', 1, 1, start=[1.0]), 14 * 16 + 8),
+    (param(SCALAR, SINGLE, 'DiffuseLight', 1, 1, start=[0.6]), 14 * 16),
+    (param(VECTOR, SINGLE, 'AmbientLight', 1, 4, start=GRAY), 13 * 16),
 ]
 TEXTURE_PARAM = 5
 
