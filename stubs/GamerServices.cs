@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 
@@ -298,7 +299,8 @@ namespace Microsoft.Xna.Framework.GamerServices
             }
             if (keyboard.WindowTitle == null)
             {
-                keyboard.WindowTitle = window.Title;
+                // A window the game never titled reads null and shows its program's name.
+                keyboard.WindowTitle = window.Title ?? Assembly.GetEntryAssembly().GetName().Name;
             }
             if (!keyboard.Ended && keyboard.SinceLastKey.Elapsed.TotalSeconds < KeyboardWaitSeconds)
             {
