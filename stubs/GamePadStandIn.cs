@@ -18,10 +18,14 @@ public static class GamePadStandIn
     public static GamePadState GetState(PlayerIndex index)
     {
         if (m_override[(int)index].HasValue)
+        {
             return m_override[(int)index].Value;
+        }
 
         if (index != PlayerIndex.One)
+        {
             return new GamePadState();
+        }
 
         return FromKeyboard(Keyboard.GetState());
     }
@@ -52,14 +56,38 @@ public static class GamePadStandIn
         Vector2 right = Axis(k, Keys.J, Keys.L, Keys.K, Keys.I);
 
         Buttons b = 0;
-        if (k.IsKeyDown(Keys.Enter) || k.IsKeyDown(Keys.Space)) b |= Buttons.A;
-        if (k.IsKeyDown(Keys.Escape)) b |= Buttons.B;
-        if (k.IsKeyDown(Keys.X)) b |= Buttons.X;
-        if (k.IsKeyDown(Keys.Y)) b |= Buttons.Y;
-        if (k.IsKeyDown(Keys.Q)) b |= Buttons.LeftShoulder;
-        if (k.IsKeyDown(Keys.E)) b |= Buttons.RightShoulder;
-        if (k.IsKeyDown(Keys.Tab)) b |= Buttons.Back;
-        if (k.IsKeyDown(Keys.P)) b |= Buttons.Start;
+        if (k.IsKeyDown(Keys.Enter) || k.IsKeyDown(Keys.Space))
+        {
+            b |= Buttons.A;
+        }
+        if (k.IsKeyDown(Keys.Escape))
+        {
+            b |= Buttons.B;
+        }
+        if (k.IsKeyDown(Keys.X))
+        {
+            b |= Buttons.X;
+        }
+        if (k.IsKeyDown(Keys.Y))
+        {
+            b |= Buttons.Y;
+        }
+        if (k.IsKeyDown(Keys.Q))
+        {
+            b |= Buttons.LeftShoulder;
+        }
+        if (k.IsKeyDown(Keys.E))
+        {
+            b |= Buttons.RightShoulder;
+        }
+        if (k.IsKeyDown(Keys.Tab))
+        {
+            b |= Buttons.Back;
+        }
+        if (k.IsKeyDown(Keys.P))
+        {
+            b |= Buttons.Start;
+        }
 
         GamePadDPad dpad = new GamePadDPad(
             k.IsKeyDown(Keys.Up) ? ButtonState.Pressed : ButtonState.Released,
@@ -78,12 +106,26 @@ public static class GamePadStandIn
     private static Vector2 Axis(KeyboardState k, Keys left, Keys right, Keys down, Keys up)
     {
         Vector2 v = Vector2.Zero;
-        if (k.IsKeyDown(left)) v.X -= 1;
-        if (k.IsKeyDown(right)) v.X += 1;
-        if (k.IsKeyDown(down)) v.Y -= 1;
-        if (k.IsKeyDown(up)) v.Y += 1;
+        if (k.IsKeyDown(left))
+        {
+            v.X -= 1;
+        }
+        if (k.IsKeyDown(right))
+        {
+            v.X += 1;
+        }
+        if (k.IsKeyDown(down))
+        {
+            v.Y -= 1;
+        }
+        if (k.IsKeyDown(up))
+        {
+            v.Y += 1;
+        }
         if (v != Vector2.Zero)
+        {
             v.Normalize();
+        }
         return v;
     }
 }

@@ -86,9 +86,16 @@ namespace Microsoft.Xna.Framework.GamerServices
     /// </summary>
     public class GamerPrivileges
     {
-        public bool AllowPurchaseContent { get; set; } = true;
-        public bool AllowOnlineSessions { get; set; } = true;
-        public GamerPrivilegeSetting AllowCommunication { get; set; } = GamerPrivilegeSetting.Everyone;
+        public GamerPrivileges()
+        {
+            AllowPurchaseContent = true;
+            AllowOnlineSessions = true;
+            AllowCommunication = GamerPrivilegeSetting.Everyone;
+        }
+
+        public bool AllowPurchaseContent { get; set; }
+        public bool AllowOnlineSessions { get; set; }
+        public GamerPrivilegeSetting AllowCommunication { get; set; }
     }
 
     public class SignedInGamer : Gamer

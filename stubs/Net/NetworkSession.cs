@@ -34,6 +34,13 @@ namespace Microsoft.Xna.Framework.Net
             public Kind Kind;
             public byte Sender;
             public byte[] Data;
+
+            public Message(Kind kind, byte sender, byte[] data)
+            {
+                Kind = kind;
+                Sender = sender;
+                Data = data;
+            }
         }
 
         /// <summary>
@@ -202,7 +209,9 @@ namespace Microsoft.Xna.Framework.Net
             session.m_privateSlots = privateGamerSlots;
             session.SessionProperties = new NetworkSessionProperties();
             for (int i = 0; i < session.SessionProperties.Count; i++)
+            {
                 session.SessionProperties[i] = sessionProperties[i];
+            }
             session.AddGamer(HostId, LocalGamertag(localGamers), true);
             session.AnnounceAll();
 
@@ -234,11 +243,15 @@ namespace Microsoft.Xna.Framework.Net
                 for (int i = 0; i < searchProperties.Count; i++)
                 {
                     if (searchProperties[i] != null && searchProperties[i] != session.SessionProperties[i])
+                    {
                         matches = false;
+                    }
                 }
                 session.LocalGamers = localGamers;
                 if (matches)
+                {
                     found.Add(session);
+                }
             }
             return new AvailableNetworkSessionCollection(found);
         }
@@ -254,7 +267,9 @@ namespace Microsoft.Xna.Framework.Net
         public static NetworkSession JoinInvited(IEnumerable<SignedInGamer> localGamers)
         {
             if (m_invite == null)
+            {
                 throw new InvalidOperationException("No invite has been accepted.");
+            }
             return Connect(m_invite.Port, true, LocalGamertag(localGamers));
         }
 
@@ -271,7 +286,9 @@ namespace Microsoft.Xna.Framework.Net
                 {
                     m_invite = session;
                     if (InviteAccepted != null)
+                    {
                         InviteAccepted(null, new InviteAcceptedEventArgs(Gamer.SignedInGamers[0]));
+                    }
                     return true;
                 }
             }
@@ -301,9 +318,13 @@ namespace Microsoft.Xna.Framework.Net
                 {
                     case Kind.Joined:
                         if (gamer == null)
+                        {
                             gamer = AddGamer(message.Sender, Encoding.UTF8.GetString(message.Data), false);
+                        }
                         if (GamerJoined != null)
+                        {
                             GamerJoined(this, new GamerJoinedEventArgs(gamer));
+                        }
                         break;
                     case Kind.Left:
                         if (gamer != null)
@@ -311,29 +332,43 @@ namespace Microsoft.Xna.Framework.Net
                             m_allGamers.Remove(gamer);
                             m_remoteGamers.Remove(gamer);
                             if (GamerLeft != null)
+                            {
                                 GamerLeft(this, new GamerLeftEventArgs(gamer));
+                            }
                         }
                         break;
                     case Kind.Data:
                         if (gamer != null)
+                        {
                             m_localGamers[0].Deliver(message.Data, gamer);
+                        }
                         break;
                     case Kind.Started:
                         if (!IsHost)
+                        {
                             m_state = NetworkSessionState.Playing;
+                        }
                         if (GameStarted != null)
+                        {
                             GameStarted(this, new GameStartedEventArgs());
+                        }
                         break;
                     case Kind.Ended:
                         if (!IsHost)
+                        {
                             m_state = NetworkSessionState.Lobby;
+                        }
                         if (GameEnded != null)
+                        {
                             GameEnded(this, new GameEndedEventArgs());
+                        }
                         break;
                     case Kind.Closed:
                         m_state = NetworkSessionState.Ended;
                         if (SessionEnded != null)
+                        {
                             SessionEnded(this, new NetworkSessionEndedEventArgs());
+                        }
                         break;
                 }
             }
@@ -345,7 +380,9 @@ namespace Microsoft.Xna.Framework.Net
         public void Dispose()
         {
             if (m_disposed)
+            {
                 return;
+            }
             m_disposed = true;
             m_state = NetworkSessionState.Ended;
             if (IsHost)
@@ -355,7 +392,9 @@ namespace Microsoft.Xna.Framework.Net
                     m_listener.Stop();
                     File.Delete(m_registration);
                     foreach (Connection peer in m_peers)
+                    {
                         peer.Close();
+                    }
                     m_peers.Clear();
                 }
             }
@@ -368,14 +407,22 @@ namespace Microsoft.Xna.Framework.Net
         internal void Send(LocalNetworkGamer sender, byte[] data, NetworkGamer recipient)
         {
             if (recipient == null || recipient == sender)
-                m_incoming.Enqueue(new Message { Kind = Kind.Data, Sender = sender.Id, Data = data });
+            {
+                m_incoming.Enqueue(new Message(Kind.Data, sender.Id, data));
+            }
             if (recipient == sender)
+            {
                 return;
+            }
             byte to = recipient == null ? Everyone : recipient.Id;
             if (IsHost)
+            {
                 Relay(sender.Id, to, data, null);
+            }
             else
+            {
                 m_host.Send(Kind.Data, sender.Id, to, data);
+            }
         }
 
         NetworkGamer FindGamer(byte id)
@@ -383,7 +430,9 @@ namespace Microsoft.Xna.Framework.Net
             foreach (NetworkGamer gamer in m_allGamers)
             {
                 if (gamer.Id == id)
+                {
                     return gamer;
+                }
             }
             return null;
         }
@@ -412,7 +461,9 @@ namespace Microsoft.Xna.Framework.Net
         void AnnounceAll()
         {
             foreach (NetworkGamer gamer in m_allGamers)
-                m_incoming.Enqueue(new Message { Kind = Kind.Joined, Sender = gamer.Id });
+            {
+                m_incoming.Enqueue(new Message(Kind.Joined, gamer.Id, null));
+            }
         }
 
         static string LocalGamertag(IEnumerable<SignedInGamer> localGamers)
@@ -420,7 +471,9 @@ namespace Microsoft.Xna.Framework.Net
             foreach (SignedInGamer gamer in localGamers)
             {
                 if (gamer != null)
+                {
                     return gamer.Gamertag;
+                }
             }
             throw new ArgumentException("A session needs a signed-in gamer.");
         }
@@ -440,9 +493,11 @@ namespace Microsoft.Xna.Framework.Net
             {
                 m_state = state;
                 foreach (Connection peer in m_peers)
+                {
                     peer.Send(kind, HostId, Everyone, new byte[0]);
+                }
             }
-            m_incoming.Enqueue(new Message { Kind = kind, Sender = HostId });
+            m_incoming.Enqueue(new Message(kind, HostId, null));
         }
 
         // ---- Host side ----
@@ -475,10 +530,15 @@ namespace Microsoft.Xna.Framework.Net
                 {
                     return;
                 }
-                Thread serve = new Thread(() => Serve(new Connection(client)));
+                Thread serve = new Thread(ServeClient);
                 serve.IsBackground = true;
-                serve.Start();
+                serve.Start(client);
             }
+        }
+
+        void ServeClient(object client)
+        {
+            Serve(new Connection((TcpClient)client));
         }
 
         /// <summary>
@@ -509,9 +569,13 @@ namespace Microsoft.Xna.Framework.Net
                 if (kind == Kind.Data)
                 {
                     if (recipient == Everyone || recipient == HostId)
-                        m_incoming.Enqueue(new Message { Kind = Kind.Data, Sender = peer.Id, Data = payload });
+                    {
+                        m_incoming.Enqueue(new Message(Kind.Data, peer.Id, payload));
+                    }
                     if (recipient != HostId)
+                    {
                         Relay(peer.Id, recipient, payload, peer);
+                    }
                 }
             }
 
@@ -520,12 +584,18 @@ namespace Microsoft.Xna.Framework.Net
                 if (m_peers.Remove(peer))
                 {
                     if (peer.Private)
+                    {
                         m_privateUsed--;
+                    }
                     else
+                    {
                         m_publicUsed--;
+                    }
                     foreach (Connection other in m_peers)
+                    {
                         other.Send(Kind.Left, peer.Id, Everyone, new byte[0]);
-                    m_incoming.Enqueue(new Message { Kind = Kind.Left, Sender = peer.Id });
+                    }
+                    m_incoming.Enqueue(new Message(Kind.Left, peer.Id, null));
                 }
             }
             peer.Close();
@@ -538,42 +608,70 @@ namespace Microsoft.Xna.Framework.Net
             lock (m_lock)
             {
                 if (m_disposed || (!invited && m_state == NetworkSessionState.Playing && !m_allowJoinInProgress))
+                {
                     return false;
+                }
                 if (invited && m_privateUsed < m_privateSlots)
+                {
                     peer.Private = true;
+                }
                 else if (m_publicUsed >= m_maxGamers - m_privateSlots)
+                {
                     return false;
+                }
                 if (peer.Private)
+                {
                     m_privateUsed++;
+                }
                 else
+                {
                     m_publicUsed++;
+                }
 
-                while (m_nextId == HostId || m_nextId == Everyone || m_peers.Exists(p => p.Id == m_nextId))
+                while (m_nextId == HostId || m_nextId == Everyone || IsPeerId(m_nextId))
+                {
                     m_nextId++;
+                }
                 peer.Id = m_nextId++;
                 m_peers.Add(peer);
 
-                peer.Send(Kind.Welcome, HostId, peer.Id, Build(writer =>
-                {
-                    Describe(writer);
-                    writer.Write(m_peers.Count + 1);
-                    writer.Write(HostId);
-                    writer.Write(m_localGamers[0].Gamertag);
-                    foreach (Connection p in m_peers)
-                    {
-                        writer.Write(p.Id);
-                        writer.Write(p.Gamertag);
-                    }
-                }));
+                peer.Send(Kind.Welcome, HostId, peer.Id, Build(DescribeWithGamers));
                 byte[] tag = Encoding.UTF8.GetBytes(peer.Gamertag);
                 foreach (Connection other in m_peers)
                 {
                     if (other != peer)
+                    {
                         other.Send(Kind.Joined, peer.Id, Everyone, tag);
+                    }
                 }
-                m_incoming.Enqueue(new Message { Kind = Kind.Joined, Sender = peer.Id, Data = tag });
+                m_incoming.Enqueue(new Message(Kind.Joined, peer.Id, tag));
             }
             return true;
+        }
+
+        bool IsPeerId(byte id)
+        {
+            foreach (Connection peer in m_peers)
+            {
+                if (peer.Id == id)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        void DescribeWithGamers(BinaryWriter writer)
+        {
+            Describe(writer);
+            writer.Write(m_peers.Count + 1);
+            writer.Write(HostId);
+            writer.Write(m_localGamers[0].Gamertag);
+            foreach (Connection p in m_peers)
+            {
+                writer.Write(p.Id);
+                writer.Write(p.Gamertag);
+            }
         }
 
         /// <summary>
@@ -586,7 +684,9 @@ namespace Microsoft.Xna.Framework.Net
                 foreach (Connection peer in m_peers)
                 {
                     if (peer != from && (recipient == Everyone || recipient == peer.Id))
+                    {
                         peer.Send(Kind.Data, sender, recipient, data);
+                    }
                 }
             }
         }
@@ -609,7 +709,9 @@ namespace Microsoft.Xna.Framework.Net
                 bool hasValue = reader.ReadBoolean();
                 int value = reader.ReadInt32();
                 if (hasValue)
+                {
                     session.SessionProperties[i] = value;
+                }
             }
             return session;
         }
@@ -642,7 +744,9 @@ namespace Microsoft.Xna.Framework.Net
         {
             List<AvailableNetworkSession> sessions = new List<AvailableNetworkSession>();
             if (!Directory.Exists(RegistrationFolder))
+            {
                 return sessions;
+            }
             foreach (string file in Directory.GetFiles(RegistrationFolder, "*.session"))
             {
                 string[] parts = Path.GetFileNameWithoutExtension(file).Split('-');
@@ -668,7 +772,9 @@ namespace Microsoft.Xna.Framework.Net
                 catch (Exception)
                 {
                     if (!IsRunning(pid))
+                    {
                         File.Delete(file);
+                    }
                 }
             }
             return sessions;
@@ -689,11 +795,12 @@ namespace Microsoft.Xna.Framework.Net
         static NetworkSession Connect(int port, bool invited, string gamertag)
         {
             Connection host = Open(port);
-            host.Send(Kind.Hello, 0, 0, Build(writer =>
-            {
-                writer.Write(invited);
-                writer.Write(gamertag);
-            }));
+            MemoryStream hello = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(hello);
+            writer.Write(invited);
+            writer.Write(gamertag);
+            writer.Flush();
+            host.Send(Kind.Hello, 0, 0, hello.ToArray());
             Kind kind;
             byte sender, myId;
             byte[] welcome = host.Read(out kind, out sender, out myId);
@@ -720,19 +827,25 @@ namespace Microsoft.Xna.Framework.Net
             }
             session.AnnounceAll();
 
-            Thread read = new Thread(() =>
-            {
-                Kind k;
-                byte from, to;
-                byte[] payload;
-                while ((payload = host.Read(out k, out from, out to)) != null)
-                    session.m_incoming.Enqueue(new Message { Kind = k, Sender = from, Data = payload });
-                if (!session.m_disposed)
-                    session.m_incoming.Enqueue(new Message { Kind = Kind.Closed });
-            });
+            Thread read = new Thread(session.ReadLoop);
             read.IsBackground = true;
             read.Start();
             return session;
+        }
+
+        void ReadLoop()
+        {
+            Kind k;
+            byte from, to;
+            byte[] payload;
+            while ((payload = m_host.Read(out k, out from, out to)) != null)
+            {
+                m_incoming.Enqueue(new Message(k, from, payload));
+            }
+            if (!m_disposed)
+            {
+                m_incoming.Enqueue(new Message(Kind.Closed, 0, null));
+            }
         }
     }
 }

@@ -126,7 +126,9 @@ namespace Microsoft.Xna.Framework.Net
         {
             sender = null;
             if (m_inbox.Count == 0)
+            {
                 return 0;
+            }
             KeyValuePair<byte[], NetworkGamer> packet = m_inbox.Dequeue();
             data.Fill(packet.Key);
             sender = packet.Value;

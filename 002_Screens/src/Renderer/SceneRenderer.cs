@@ -199,6 +199,18 @@ namespace Renderer
         }
 
         /// <summary>
+        /// Back to front; List.Sort is not stable, so equal depths keep the order they were queued in.
+        /// </summary>
+        static int CompareDepth(QueuedItem a, QueuedItem b)
+        {
+            if (a.Depth != b.Depth)
+            {
+                return a.Depth.CompareTo(b.Depth);
+            }
+            return a.Order.CompareTo(b.Order);
+        }
+
+        /// <summary>
         /// Draws what was queued this frame over the current image, back to front, then puts the
         /// device back in the states the 3D drawing expects.
         /// </summary>
@@ -209,7 +221,7 @@ namespace Renderer
                 return;
             }
 
-            m_queue.Sort((a, b) => a.Depth != b.Depth ? a.Depth.CompareTo(b.Depth) : a.Order.CompareTo(b.Order));
+            m_queue.Sort(CompareDepth);
 
             Matrix transform = Matrix.CreateTranslation(-m_cameraPos.X, -m_cameraPos.Y, 0.0f) *
                 Matrix.CreateRotationZ(-m_cameraRot) *
