@@ -324,37 +324,6 @@ public class EditTests : IDisposable
         Assert.True(m_game.Get(() => SaveManager.DoesFileExist("userlevels/" + next)));
     }
 
-    // Save → load of a level keeps every block, and spawn tiles placed and cleared in the builder
-    // are the respawn points before and after.
-    [Fact]
-    public void ALevelSavedAndLoadedKeepsItsBlocksAndSpawnPoints()
-    {
-        m_game.Do(() =>
-        {
-            ChunkedShapeHoldingBigBox level = new ChunkedShapeHoldingBigBox(40, 20, 24);
-            while (!level.IsLoaded)
-            {
-                level.UpdateLoad();
-            }
-            level.AddBlock(3, 4, 5, new blockdata(7));
-            level.AddBlock(39, 19, 23, new blockdata(19));
-            level.AddBlock(17, 2, 16, new blockdata(2));
-            level.AddBlock(20, 2, 20, new blockdata(2));
-            Assert.True(level.ClearBlock(20, 2, 20, true));
-            Assert.Equal(new Vector3(17, 3.5f, 16), level.GetRespawnPoint());
-
-            byte[] saved = Bytes(level);
-            ChunkedShapeHoldingBigBox loaded = new ChunkedShapeHoldingBigBox(new BinaryReader(new MemoryStream(saved)), true);
-            Assert.Equal(new Vector3(17, 3.5f, 16), loaded.GetRespawnPoint());
-            Assert.Equal(1, loaded.NumTargets);
-            for (int x = 0; x < 40; x++)
-                for (int y = 0; y < 20; y++)
-                    for (int z = 0; z < 24; z++)
-                        Assert.Equal(level.BlockType(x, y, z), loaded.BlockType(x, y, z));
-            Assert.Equal(saved, Bytes(loaded));
-        });
-    }
-
     // Deleting and moving entries keeps every list of a group at the same index after a reload.
     [Fact]
     public void SaveManagerListsStayInStepAcrossAReload()
@@ -600,14 +569,12 @@ public class EditTests : IDisposable
 
     byte[] LevelBytes(ChunkedShapeHoldingBigBox level)
     {
-        return m_game.Get(() => Bytes(level));
-    }
-
-    static byte[] Bytes(ChunkedShapeHoldingBigBox level)
-    {
-        MemoryStream stream = new MemoryStream();
-        level.Save(new BinaryWriter(stream));
-        return stream.ToArray();
+        return m_game.Get(() =>
+        {
+            MemoryStream stream = new MemoryStream();
+            level.Save(new BinaryWriter(stream));
+            return stream.ToArray();
+        });
     }
 
     void WriteLevel(string name, byte[] bytes)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -600,21 +601,53 @@ public class OnlineTests : IDisposable
             Assert.Equal(Peer.LevelHash(area), Peer.LevelHash(receiver.Area));
 
             // Commands: a bit each in two bytes (bit i of the first for command i < 8, bit i - 8 of
-            // the second), then each command's values in command order.
+            // the second), then each command's values in command order, whatever the order queued.
             QuickEditor match = new QuickEditor(m_game.Game, area, true, false, true, 60000, 10);
             NetworkablePlayer from = new NetworkablePlayer(match, true, 3, "From", false);
             NetworkablePlayer to = new NetworkablePlayer(match, false, 3, "From", false);
-            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.SCORE, s = 3, s2 = 4 });
-            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.MOVE_INPUT, v2 = new Vector2(0.5f, -1) });
-            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.ORIENTATION, v2 = new Vector2(1.5f, 0.25f) });
-            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.DAMAGE_OTHER, b = 9 });
+            List<NetworkableCommands> sent = new List<NetworkableCommands>();
+            for (int i = (int)COMMAND_TYPES.MAX_COMMAND - 1; i >= 0; i--)
+            {
+                sent.Insert(0, new NetworkableCommands { commandType = (COMMAND_TYPES)i, v3 = new Vector3(i, i + 1, i + 2), v2 = new Vector2(i, -i),
+                    xPos = i + 10, yPos = i + 20, zPos = i + 30, b = (byte)(i + 40), s = (short)(i + 50), s2 = (short)(i + 60), f = 1 });
+                from.AddLocalCommand(sent[0]);
+            }
             Assert.False(from.WriteData(w));
-            Assert.Equal(23, Loop(w, r));
-            Assert.Equal(new byte[] { 0x90, 0x11 }, r.ReadBytes(2));
+            Assert.Equal(83, Loop(w, r));
+            Assert.Equal(new byte[] { 0xFF, 0x3F }, r.ReadBytes(2));
             r.BaseStream.Position = 0;
             to.ReadData(r);
+            List<NetworkableCommands> read = (List<NetworkableCommands>)Peer.Read(to, "m_commands");
+            Assert.Equal(sent.Count, read.Count);
+            for (int i = 0; i < sent.Count; i++)
+            {
+                NetworkableCommands a = sent[i], b = read[i];
+                Assert.Equal(a.commandType, b.commandType);
+                switch (a.commandType)
+                {
+                    case COMMAND_TYPES.GRAB_BLOCK: Assert.Equal(a.s, b.s); break;
+                    case COMMAND_TYPES.DESTROY_BLOCK: Assert.Equal(new[] { a.xPos, a.yPos, a.zPos }, new[] { b.xPos, b.yPos, b.zPos }); break;
+                    case COMMAND_TYPES.PLACE_BLOCK: Assert.Equal(new[] { a.b, a.xPos, a.yPos, a.zPos }, new[] { b.b, b.xPos, b.yPos, b.zPos }); break;
+                    case COMMAND_TYPES.MOVE_INPUT:
+                    case COMMAND_TYPES.LOOK_INPUT:
+                    case COMMAND_TYPES.ORIENTATION: Assert.Equal(a.v2, b.v2); break;
+                    case COMMAND_TYPES.EFFECT: Assert.Equal(a.b, b.b); break;
+                    case COMMAND_TYPES.DAMAGE_OTHER: Assert.Equal(new[] { a.b, a.f }, new[] { b.b, b.f }); break;
+                    case COMMAND_TYPES.SCORE: Assert.Equal(new[] { a.s, a.s2 }, new[] { b.s, b.s2 }); break;
+                    case COMMAND_TYPES.LOCATION:
+                    case COMMAND_TYPES.VELOCITY: Assert.Equal(a.v3, b.v3); break;
+                }
+            }
             to.ProcessCommands(null);
-            Assert.Equal("3 4 1.5 {X:0.5 Y:-1}", to.Kills + " " + to.Deaths + " " + Peer.Read(to, "m_yaw") + " " + Peer.Read(to, "m_leftThumb"));
+            Assert.Equal("62 72 8 {X:4 Y:-4}", to.Kills + " " + to.Deaths + " " + Peer.Read(to, "m_yaw") + " " + Peer.Read(to, "m_leftThumb"));
+
+            // A player's record, with its move, goes reliably; one with only a look may be dropped.
+            from.ClearLocalCommands();
+            from.SetLocalCommands();
+            Assert.False(from.WriteData(new PacketWriter()));
+            from.ClearLocalCommands();
+            from.AddLocalCommand(new NetworkableCommands { commandType = COMMAND_TYPES.LOOK_INPUT });
+            Assert.True(from.WriteData(new PacketWriter()));
         });
     }
 }

@@ -144,9 +144,9 @@ public class MenuWidgetTests
     {
         WidgetHost host = NestedMenu();
         host.Input = t => m_slider.HandleInput(t);
-        // HoldingLeft/HoldingRight: a full trigger (the stick pushed the same way as well).
-        GamePadState left = new GamePadState(new Vector2(-1, 0), Vector2.Zero, 1, 0, new Buttons[0]);
-        GamePadState right = new GamePadState(new Vector2(1, 0), Vector2.Zero, 0, 1, new Buttons[0]);
+        // HoldingLeft/HoldingRight: the left stick's lean, the triggers left alone.
+        GamePadState left = new GamePadState(new Vector2(-1, 0), Vector2.Zero, 0, 0, new Buttons[0]);
+        GamePadState right = new GamePadState(new Vector2(1, 0), Vector2.Zero, 0, 0, new Buttons[0]);
         int before = host.Seconds.Count;
         m_game.Hold(left, 2);
         float expected = 5;

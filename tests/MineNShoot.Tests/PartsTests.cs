@@ -50,6 +50,18 @@ static class PartsKit
         return px.Count(c => c.R + c.G + c.B > 0);
     }
 
+    /// <summary>
+    /// Three blocks in a row with one on top of the middle (a block's alpha is its type), meshed:
+    /// block (x, y, z) centred on (x, y, z).
+    /// </summary>
+    public static ProcessedCubeShape FourBlocks(GraphicsDevice d)
+    {
+        ShapeHoldingBigBox shape = new ShapeHoldingBigBox(3, 2, 1);
+        shape.FillArea(0, 3, 5, Color.Orange);
+        shape.SetBlock(1, 1, 0, 5, Color.Orange);
+        return new ProcessedCubeShape(d, shape, Vector3.One);
+    }
+
     static T Field<T>(GeometricPrimitive p, string name)
     {
         return (T)typeof(GeometricPrimitive).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p);
@@ -128,7 +140,7 @@ public class PrimitivesTests
         m_game.Do(() =>
         {
             List<GeometricPrimitive> all = PartsKit.AllPrimitives(m_game.Game.GraphicsDevice).ToList();
-            all.Add(Examples.ShapeExample.Build(m_game.Game.GraphicsDevice));
+            all.Add(PartsKit.FourBlocks(m_game.Game.GraphicsDevice));
             foreach (GeometricPrimitive p in all)
             {
                 Dictionary<string, int> edges = new Dictionary<string, int>();
@@ -240,7 +252,7 @@ public class PrimitivesTests
                 chunk.SetBlock(3, 4, 5, new blockdata(b));
                 AssertTile(b, new ProcessedCubeShape(d, chunk));
             }
-            AssertTile(63, Examples.ShapeExample.Build(d));
+            AssertTile(63, PartsKit.FourBlocks(d));
         });
     }
 
@@ -303,11 +315,11 @@ public class VoxelShapeTests
 
         m_game.Do(() =>
         {
-            ProcessedCubeShape mesh = Examples.ShapeExample.Build(m_game.Game.GraphicsDevice);
+            ProcessedCubeShape mesh = PartsKit.FourBlocks(m_game.Game.GraphicsDevice);
             // 4 blocks, 18 open faces.
             Assert.Equal(36, PartsKit.Triangles(mesh).Count);
             Matrix world = Matrix.CreateTranslation(-1, -0.5f, -3);
-            Color[] px = PartsKit.Shot(() => Examples.ShapeExample.Draw(mesh, world, PartsKit.View, PartsKit.Projection, PartsKit.Eye));
+            Color[] px = PartsKit.Shot(() => mesh.Draw(world, PartsKit.View, PartsKit.Projection, 0, PartsKit.Eye, false));
             Assert.True(PartsKit.At(px, 32, 40) != Color.Black && PartsKit.At(px, 32, 22) != Color.Black);
             Assert.True(PartsKit.At(px, 20, 22) == Color.Black && PartsKit.At(px, 44, 22) == Color.Black);
         });

@@ -141,11 +141,11 @@ public class WorldTests
 {
     GameDriver m_game = GameDriver.Shared;
 
-    ChunkedShapeHoldingBigBox EmptyWorld(int size)
+    ChunkedShapeHoldingBigBox EmptyWorld(int x, int y, int z)
     {
         return m_game.Get(() =>
         {
-            ChunkedShapeHoldingBigBox w = new ChunkedShapeHoldingBigBox(size, size, size);
+            ChunkedShapeHoldingBigBox w = new ChunkedShapeHoldingBigBox(x, y, z);
             while (!w.IsLoaded)
             {
                 w.UpdateLoad();
@@ -200,20 +200,25 @@ public class WorldTests
     [Fact]
     public void EditedWorldSavesAndLoadsBackTheSameBytes()
     {
-        ChunkedShapeHoldingBigBox w = EmptyWorld(32);
+        // Sides of three lengths, none a whole number of chunks.
+        ChunkedShapeHoldingBigBox w = EmptyWorld(40, 20, 24);
         w.AddBlock(1, 2, 3, new blockdata(5));
-        w.AddBlock(31, 31, 31, new blockdata(19));
+        w.AddBlock(39, 19, 23, new blockdata(19));
         w.AddBlock(16, 0, 15, new blockdata(ChunkedShapeHoldingBigBox.RESPAWN_TILE));
-        w.AddBlock(32, 0, 0, new blockdata(5));
+        w.AddBlock(20, 2, 20, new blockdata(ChunkedShapeHoldingBigBox.RESPAWN_TILE));
+        w.AddBlock(40, 0, 0, new blockdata(5));
         Assert.True(w.ClearBlock(1, 2, 3, false));
         w.AddBlock(1, 2, 4, new blockdata(6));
+        // Of two spawn tiles, the one cleared takes its spawn point with it.
+        Assert.True(w.ClearBlock(20, 2, 20, true));
+        Assert.Equal(new Vector3(16, 1.5f, 15), w.GetRespawnPoint());
         byte[] saved = Save(w);
 
         ChunkedShapeHoldingBigBox loaded = m_game.Get(() => new ChunkedShapeHoldingBigBox(new BinaryReader(new MemoryStream(saved)), true));
         Assert.Equal(saved, Save(loaded));
-        Assert.Equal(new byte[] { 0, 6, 19, 2 }, new[] { loaded.BlockType(1, 2, 3), loaded.BlockType(1, 2, 4), loaded.BlockType(31, 31, 31), loaded.BlockType(16, 0, 15) });
+        Assert.Equal(new byte[] { 0, 6, 19, 2, 0 }, new[] { loaded.BlockType(1, 2, 3), loaded.BlockType(1, 2, 4), loaded.BlockType(39, 19, 23), loaded.BlockType(16, 0, 15), loaded.BlockType(20, 2, 20) });
         Assert.Equal(1, loaded.NumTargets);
-        Assert.False(loaded.IsBlock(32, 0, 0));
+        Assert.False(loaded.IsBlock(40, 0, 0));
 
         // A spawn tile goes only when everything may be cleared, and its spawn point with it.
         Assert.Equal(new Vector3(16, 1.5f, 15), loaded.GetRespawnPoint());
@@ -227,7 +232,7 @@ public class WorldTests
     [Fact]
     public void RayWalksFindTheFaceTheyEnterAndStopAtTheWorldsEdge()
     {
-        ChunkedShapeHoldingBigBox w = EmptyWorld(32);
+        ChunkedShapeHoldingBigBox w = EmptyWorld(32, 32, 32);
         Vector3 block = new Vector3(10, 10, 10);
         w.AddBlock(10, 10, 10, new blockdata(1));
         foreach (Vector3 axis in new[] { Vector3.UnitX, Vector3.UnitY, Vector3.UnitZ, -Vector3.UnitX, -Vector3.UnitY, -Vector3.UnitZ })
@@ -259,7 +264,7 @@ public class WorldTests
     [Fact]
     public void LevelManagerPushesABoxOutOfBlocks()
     {
-        ChunkedShapeHoldingBigBox w = EmptyWorld(16);
+        ChunkedShapeHoldingBigBox w = EmptyWorld(16, 16, 16);
         for (int i = 0; i < 36; i++)
         {
             w.AddBlock(i % 6, 0, i / 6, new blockdata(1));
@@ -278,6 +283,11 @@ public class WorldTests
         manager.FindValidObjectSpot(new BoundingBox(new Vector3(4.6f, 1.6f, 2) - half, new Vector3(4.6f, 1.6f, 2) + half), new Vector3(0.5f, 0, 0), out pos, out vel, 0);
         Assert.True(Vector3.Distance(new Vector3(4.199f, 1.6f, 2), pos) < 1e-4f);
         Assert.Equal(Vector3.Zero, vel);
+
+        // Sliding over the floor, a little sunk in: the floor blocks' covered sides push nothing.
+        manager.FindValidObjectSpot(new BoundingBox(new Vector3(2, 0.75f, 2) - half, new Vector3(2, 0.75f, 2) + half), Vector3.UnitX, out pos, out vel, 0);
+        Assert.Equal(new Vector3(2, 0.75f, 2), pos);
+        Assert.Equal(Vector3.UnitX, vel);
 
         // In the open nothing changes.
         manager.FindValidObjectSpot(new BoundingBox(new Vector3(2, 3, 2) - half, new Vector3(2, 3, 2) + half), Vector3.One, out pos, out vel, 0);

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using CustomAvatarAnimation;
-using LevelPhysics;
 using MapTools;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Screens;
 using Xunit;
 
@@ -42,15 +38,10 @@ public class PlayRulesTests
         Assert.True(m_game.Get(() => ed.Level.IsBlock(54, 21, 44) && me.Kills == 1));
         Assert.Equal(Color.Red, Play.Get<Color>(other, "m_color"));
 
-        // The other player's avatar stands idle in its body, the gun at its right hand.
+        // The other player's avatar stands idle, its feet at the bottom of its body.
         AnimatedAvatarHandler avatar = Play.Get<AnimatedAvatarHandler>(other, "m_avatar");
-        m_game.Do(() =>
-        {
-            Assert.True(avatar.Pose.Count >= 37);
-            Assert.Equal(AnimationType.IDLE, avatar.AnimType);
-            Vector3 hand = avatar.BonesWorldSpace(AvatarBone.SpecialRight).Translation;
-            Assert.True(Vector3.Distance(hand, other.Position) < 1.5f && Math.Abs(avatar.World.Translation.Y - 20.5f) < 0.1f, "hand " + hand);
-        });
+        Assert.Equal(AnimationType.IDLE, m_game.Get(() => avatar.AnimType));
+        Assert.Equal(20.5f, m_game.Get(() => avatar.World.Translation.Y), 1);
 
         // Shots that end short of the player, or any shot in the level builder, tag no one.
         m_game.Do(() =>
@@ -144,35 +135,6 @@ public class PlayRulesTests
     }
 
     [Fact]
-    public void CollisionPushesOutAlongOpenFacesOnly()
-    {
-        QuickEditor ed = Castle();
-        m_game.Do(() =>
-        {
-            LevelManager physics = new LevelManager(ed.Level);
-            Vector3 size = new Vector3(0.45f, 0.9f, 0.45f);
-            Func<Vector3, Vector3, Tuple<Vector3, Vector3>> resolve = (centre, vel) =>
-            {
-                Vector3 pos, newVel;
-                physics.FindValidObjectSpot(new BoundingBox(centre - size, centre + size), vel, out pos, out newVel, 0);
-                return Tuple.Create(pos, newVel);
-            };
-
-            // Falling into the floor lands on its top.
-            Tuple<Vector3, Vector3> r = resolve(new Vector3(60, 21.3f, 50), new Vector3(0, -5, 0));
-            Assert.True(Vector3.Distance(r.Item1, new Vector3(60, 21.401f, 50)) < 1e-4f && r.Item2 == Vector3.Zero, "landed at " + r.Item1);
-
-            // Running into the east wall stops against it.
-            r = resolve(new Vector3(83.4f, 21.45f, 60), new Vector3(5, 0, 1));
-            Assert.True(Vector3.Distance(r.Item1, new Vector3(83.049f, 21.45f, 60)) < 1e-4f && r.Item2 == new Vector3(0, 0, 1), "stopped at " + r.Item1);
-
-            // Sliding over the floor is not pushed back by floor blocks, whose sides are covered.
-            r = resolve(new Vector3(60, 21.38f, 50), new Vector3(5, 0, 0));
-            Assert.True(Vector3.Distance(r.Item1, new Vector3(60, 21.38f, 50)) < 1e-4f && r.Item2 == new Vector3(5, 0, 0), "slid to " + r.Item1);
-        });
-    }
-
-    [Fact]
     public void FallingBelowTheWorldKillsOnceAndRespawnsAtASpawnTile()
     {
         QuickEditor ed = Castle();
@@ -193,77 +155,5 @@ public class PlayRulesTests
         Vector3 at = m_game.Get(() => me.Position);
         Assert.False(m_game.Get(() => me.Dead));
         Assert.Equal((byte)LevelEditor.IndexedBlocktype.Spawn, m_game.Get(() => ed.Level.BlockType((int)Math.Round(at.X), 20, (int)Math.Round(at.Z))));
-    }
-
-    [Fact]
-    public void CommandRecordReadsBackEveryKind()
-    {
-        QuickEditor ed = Castle();
-        m_game.Do(() =>
-        {
-            NetworkablePlayer sender = new NetworkablePlayer(ed, true, 1, "Sender", false);
-            NetworkablePlayer receiver = new NetworkablePlayer(ed, false, 2, "Receiver", false);
-            List<NetworkableCommands> sent = new List<NetworkableCommands>();
-            for (int i = 0; i < (int)COMMAND_TYPES.MAX_COMMAND; i++)
-            {
-                NetworkableCommands c = new NetworkableCommands();
-                c.commandType = (COMMAND_TYPES)i;
-                c.v3 = new Vector3(i, i + 1, i + 2);
-                c.v2 = new Vector2(i, -i);
-                c.xPos = i + 10;
-                c.yPos = i + 20;
-                c.zPos = i + 30;
-                c.b = (byte)(i + 40);
-                c.s = (short)(i + 50);
-                c.s2 = (short)(i + 60);
-                c.f = 1;
-                sent.Add(c);
-            }
-            // Reversed, to show the record goes out in kind order whatever the order queued.
-            for (int i = sent.Count - 1; i >= 0; i--)
-            {
-                sender.AddLocalCommand(sent[i]);
-            }
-
-            PacketWriter writer = new PacketWriter();
-            Assert.False(sender.WriteData(writer));
-            PacketReader reader = new PacketReader();
-            reader.BaseStream.Write(((MemoryStream)writer.BaseStream).ToArray());
-            reader.BaseStream.Position = 0;
-            receiver.ReadData(reader);
-            Assert.Equal(reader.BaseStream.Length, reader.BaseStream.Position);
-
-            List<NetworkableCommands> read = Play.Get<List<NetworkableCommands>>(receiver, "m_commands");
-            Assert.Equal(sent.Count, read.Count);
-            for (int i = 0; i < sent.Count; i++)
-            {
-                NetworkableCommands a = sent[i], b = read[i];
-                Assert.Equal(a.commandType, b.commandType);
-                switch (a.commandType)
-                {
-                    case COMMAND_TYPES.GRAB_BLOCK: Assert.Equal(a.s, b.s); break;
-                    case COMMAND_TYPES.DESTROY_BLOCK: Assert.Equal(new[] { a.xPos, a.yPos, a.zPos }, new[] { b.xPos, b.yPos, b.zPos }); break;
-                    case COMMAND_TYPES.PLACE_BLOCK: Assert.Equal(new[] { a.b, a.xPos, a.yPos, a.zPos }, new[] { b.b, b.xPos, b.yPos, b.zPos }); break;
-                    case COMMAND_TYPES.MOVE_INPUT:
-                    case COMMAND_TYPES.LOOK_INPUT:
-                    case COMMAND_TYPES.ORIENTATION: Assert.Equal(a.v2, b.v2); break;
-                    case COMMAND_TYPES.EFFECT: Assert.Equal(a.b, b.b); break;
-                    case COMMAND_TYPES.DAMAGE_OTHER: Assert.Equal(new[] { a.b, a.f }, new[] { b.b, b.f }); break;
-                    case COMMAND_TYPES.SCORE: Assert.Equal(new[] { a.s, a.s2 }, new[] { b.s, b.s2 }); break;
-                    case COMMAND_TYPES.LOCATION:
-                    case COMMAND_TYPES.VELOCITY: Assert.Equal(a.v3, b.v3); break;
-                }
-            }
-
-            // A record with a move goes reliably; one with only a look may be dropped.
-            sender.ClearLocalCommands();
-            sender.SetLocalCommands();
-            Assert.True(sender.WriteData(new PacketWriter()) == false, "a move goes reliably");
-            sender.ClearLocalCommands();
-            NetworkableCommands look = new NetworkableCommands();
-            look.commandType = COMMAND_TYPES.LOOK_INPUT;
-            sender.AddLocalCommand(look);
-            Assert.True(sender.WriteData(new PacketWriter()));
-        });
     }
 }

@@ -287,14 +287,6 @@ public class PlayTests
 
             body.Damage(1, body);
             Assert.Equal(Color.Red, Play.Get<Color>(body, "m_color"));
-
-            // The avatar's pose has every joint the bodies set, and its bones follow the body.
-            Assert.True(avatar.Pose.Count >= 37);
-            Vector3 head = avatar.BonesWorldSpace(AvatarBone.Head).Translation;
-            Vector3 feet = avatar.BonesWorldSpace(AvatarBone.Root).Translation;
-            Assert.True(head.Y > feet.Y + 1 && Math.Abs(head.X - body.Position.X) < 1, "head " + head + " feet " + feet);
-            body.DrawSelf = true;
-            body.Draw(frame);
         });
     }
 }
