@@ -100,7 +100,8 @@ public class PrimitivesTests
     {
         m_game.Do(() =>
         {
-            foreach (GeometricPrimitive p in PartsKit.AllPrimitives(m_game.Game.GraphicsDevice))
+            GeometricPrimitive[] all = PartsKit.AllPrimitives(m_game.Game.GraphicsDevice);
+            foreach (GeometricPrimitive p in all)
             {
                 string name = p.GetType().Name;
                 Color[] alone = PartsKit.Shot(() => p.Draw(Matrix.Identity, PartsKit.View, PartsKit.Projection, 9, PartsKit.Eye, false));
@@ -127,6 +128,22 @@ public class PrimitivesTests
                     Assert.True(PartsKit.At(two, 32, 32) == Color.Black, name);
                 }
             }
+
+            // Disposing one primitive leaves the effects they share to the others.
+            all[0].Dispose();
+            Assert.True(PartsKit.At(PartsKit.Shot(() => all[1].Draw(Matrix.Identity, PartsKit.View, PartsKit.Projection, 9, PartsKit.Eye, false)), 32, 32) != Color.Black);
+
+            // A mesh rebuilt bigger after an instanced draw is drawn whole: one block at x = -1,
+            // then a second at x = 0.
+            BoxChunk chunk = new BoxChunk();
+            chunk.SetBlock(0, 0, 0, new blockdata(1));
+            ProcessedCubeShape mesh = new ProcessedCubeShape(m_game.Game.GraphicsDevice, chunk);
+            ShapeInstanceHandler row = new ShapeInstanceHandler(0, mesh);
+            row.AddRegisteredShape(Matrix.CreateTranslation(-1, 0, 0));
+            Assert.Equal(Color.Black, PartsKit.At(PartsKit.Shot(() => row.Draw(PartsKit.View, PartsKit.Projection, PartsKit.Eye)), 32, 32));
+            chunk.SetBlock(1, 0, 0, new blockdata(1));
+            mesh.Init(m_game.Game.GraphicsDevice, chunk);
+            Assert.NotEqual(Color.Black, PartsKit.At(PartsKit.Shot(() => row.Draw(PartsKit.View, PartsKit.Projection, PartsKit.Eye)), 32, 32));
         });
     }
 

@@ -195,6 +195,18 @@ public class WorldTests
             Color[] px = m_game.Get(() => PartsKit.Shot(() => w.Draw(new TimeTracker(), Matrix.Identity, view, PartsKit.Projection, eye)));
             Assert.True(px.Skip(px.Length / 2).Count(c => c != Color.Black) > px.Length / 4, level);
         }
+
+        // Under a chunk high and not whole chunks wide: the floor of the last, partial chunk
+        // draws below the eye.
+        ChunkedShapeHoldingBigBox small = EmptyWorld(40, 8, 40);
+        for (int i = 0; i < 64; i++)
+        {
+            small.AddBlock(32 + i % 8, 0, 32 + i / 8, new blockdata(1));
+        }
+        Vector3 above = new Vector3(36, 5, 36);
+        Matrix down = Matrix.CreateLookAt(above, new Vector3(36, 0, 35.9f), Vector3.Up);
+        Color[] floor = m_game.Get(() => PartsKit.Shot(() => small.Draw(new TimeTracker(), Matrix.Identity, down, PartsKit.Projection, above)));
+        Assert.NotEqual(Color.Black, PartsKit.At(floor, 32, 32));
     }
 
     [Fact]
@@ -249,6 +261,10 @@ public class WorldTests
         // A slanted ray enters through the face it crosses last.
         Vector3 slant = Vector3.Normalize(new Vector3(-3, -1, -0.5f));
         Assert.Equal(new Vector3(11, 10, 10), w.FindNearestBlankAdjacent(block - slant * 4, slant, 10));
+        // Near the world's corner the entry point lands a float step past its plane.
+        w.AddBlock(1, 8, 8, new blockdata(1));
+        Vector3 corner = new Vector3(0.1f, 8, 8);
+        Assert.Equal(new Vector3(0, 8, 8), w.FindNearestBlankAdjacent(corner, Vector3.Normalize(new Vector3(0.4f, 0.2f, 0.3f)), 10));
         // Exactly along a diagonal, where two planes are crossed at once.
         Assert.Equal(block, w.FindNearestBlock(new Vector3(10, 7, 7), Vector3.Normalize(new Vector3(0, 1, 1)), 10));
 

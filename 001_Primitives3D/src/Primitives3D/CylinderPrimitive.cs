@@ -26,7 +26,7 @@ namespace Primitives3D
 				z = (float)System.Math.Sin(angle) * halfWidth;
 				AddVertex(new Vector3(x, halfHeight, z), Vector3.Up, Vector3.Forward, Vector3.Right, new Vector2(x + .5f, z + .5f));
 				AddVertex(new Vector3(x, halfHeight, z), new Vector3(x, 0, z), Vector3.Up, Vector3.Right, new Vector2(x + .5f, halfHeight + .5f));
-				AddVertex(new Vector3(x, -halfHeight, z), new Vector3(x, 0, z), Vector3.Up, Vector3.Right, new Vector2(x + .5f, -(halfHeight + .5f)));
+				AddVertex(new Vector3(x, -halfHeight, z), new Vector3(x, 0, z), Vector3.Up, Vector3.Right, new Vector2(x + .5f, -halfHeight + .5f));
 				AddVertex(new Vector3(x, -halfHeight, z), Vector3.Down, Vector3.Forward, Vector3.Right, new Vector2(x + .5f, z + .5f));
 			}
 

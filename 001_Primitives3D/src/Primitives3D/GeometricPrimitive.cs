@@ -35,8 +35,8 @@ namespace Primitives3D
         VertexBuffer vertexBuffer;
         IndexBuffer indexBuffer;
         /// <summary>
-        /// Both effects are static. Disposing any one primitive disposes this shared BasicEffect
-        /// for all of them.
+        /// Both effects are static and shared by every primitive, so disposing a primitive leaves
+        /// them alone; InitEffect disposes the BasicEffect it replaces.
         /// </summary>
         static BasicEffect m_myEffect;
         static Effect m_myEffect2;
@@ -346,6 +346,8 @@ namespace Primitives3D
             // "aaa7" are what RenderStyle % 8 indexes.
             m_normTex = Renderer.TextureContainer.GetTexture("images/aaa" + (m_iRenderStyle % 8));
             m_tex = Renderer.TextureContainer.GetTexture("images/whitesquare");
+            if (m_myEffect != null)
+                m_myEffect.Dispose();
             m_myEffect = new BasicEffect(e.GraphicsDevice);
             m_myEffect.PreferPerPixelLighting = true;
             m_myEffect2 = e;
@@ -379,6 +381,10 @@ namespace Primitives3D
             m_myEffect.DirectionalLight2.Enabled = false;
             m_myEffect.DirectionalLight0.Direction = Vector3.Normalize(new Vector3(-0.4f, -2, -1.5f));
 
+            // The colours' current values, since their setters skip a value equal to them.
+            m_myEffect.AmbientLightColor = m_ambientColor.ToVector3();
+            m_myEffect2.Parameters["AmbientLight"].SetValue(m_ambientColor.ToVector4());
+            m_myLightColor.SetValue(m_LightColor.ToVector4());
         }
         public static Effect GetEffect()
         {
@@ -451,8 +457,8 @@ namespace Primitives3D
                 if (indexBuffer != null)
                     indexBuffer.Dispose();
 
-                if (m_myEffect != null)
-                    m_myEffect.Dispose();
+                if (instanceVertexBuffer != null)
+                    instanceVertexBuffer.Dispose();
             }
         }
 
@@ -507,8 +513,8 @@ namespace Primitives3D
             // replaced below while still bound.
             device.SetVertexBuffers(null);
 
-            // The instance buffer only grows. m_bindings is rebuilt only here, so it captures
-            // vertexBufferBinding as it was at that moment.
+            // The instance buffer only grows. The mesh binding is set on every draw, since a rebuild
+            // may have replaced the mesh buffer.
             if (instanceVertexBuffer == null ||
                 numInstances > instanceVertexBuffer.VertexCount)
             {
@@ -523,9 +529,9 @@ namespace Primitives3D
                 // A step rate of 1 advances this stream once per instance rather than per vertex.
                 instanceBufferBinding = new VertexBufferBinding(instanceVertexBuffer, 0, 1);
                 m_bindings = new VertexBufferBinding[2];
-                m_bindings[0] = vertexBufferBinding;
                 m_bindings[1] = instanceBufferBinding;
             }
+            m_bindings[0] = vertexBufferBinding;
             instanceVertexBuffer.SetData(instances, 0, numInstances, SetDataOptions.None);
 
             device.SetVertexBuffers(m_bindings);

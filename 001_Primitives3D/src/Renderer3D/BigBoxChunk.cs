@@ -222,9 +222,9 @@ namespace Renderer3D
 		
 		        Color c = m_boxTransforms[index].Value;
 		        // The comparison includes alpha, which holds the block type. colorToReplace only
-		        // matches blocks of the type stored in its A.
+		        // matches blocks of the type stored in its A, and the block keeps that type.
 		        if (c == colorToReplace) {
-		            c = replacement;
+		            c = new Color(replacement.R, replacement.G, replacement.B, c.A);
 		            m_boxTransforms[index] = c;
 		        }
 		    }

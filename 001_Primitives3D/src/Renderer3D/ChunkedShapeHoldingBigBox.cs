@@ -439,13 +439,18 @@ namespace Renderer3D
         int drawRefreshCount = 0;
 
         /// <summary>
-        /// Recursively halves the box until it is exactly one 16-cube chunk. Regions outside the
-        /// 100-unit sphere around the camera are skipped whole. A chunk in the frustum is drawn and
-        /// sorted by squared distance; one only within 50 units is queued to compile without being
-        /// drawn.
+        /// Recursively halves the box, on chunk boundaries, until it is exactly one 16-cube chunk;
+        /// an axis already one chunk wide is not split, and the empty half is skipped. Regions
+        /// outside the 100-unit sphere around the camera are skipped whole. A chunk in the frustum
+        /// is drawn and sorted by squared distance; one only within 50 units is queued to compile
+        /// without being drawn.
         /// </summary>
         public void OctDrawChoose(int minx, int maxx, int miny, int maxy, int minz, int maxz, Matrix world, Vector3 camPos)
         {
+            if (maxx <= minx || maxy <= miny || maxz <= minz)
+            {
+                return;
+            }
             BoundingBox box = new BoundingBox(new Vector3(minx, miny, minz), new Vector3(maxx, maxy, maxz));
             m_boundingSphere.Radius = 100;
             if (m_boundingSphere.Intersects(box))
@@ -502,9 +507,9 @@ namespace Renderer3D
                     }
                     else
                     {
-                        int halfx = (maxx + minx) / 2;
-                        int halfy = (maxy + miny) / 2;
-                        int halfz = (maxz + minz) / 2;
+                        int halfx = minx + (maxx - minx) / 32 * 16;
+                        int halfy = miny + (maxy - miny) / 32 * 16;
+                        int halfz = minz + (maxz - minz) / 32 * 16;
 
                         OctDrawChoose(minx, halfx, miny, halfy, minz, halfz, world, camPos);
                         OctDrawChoose(halfx, maxx, miny, halfy, minz, halfz, world, camPos);
@@ -540,7 +545,8 @@ namespace Renderer3D
                 m_drawDistances.Clear();
                 m_bindingFrustrum.Matrix = view * proj;
                 m_boundingSphere.Center = camPos;
-                OctDrawChoose(0, (m_xNum - 1) * 16, 0, (m_yNum - 1) * 16, 0, (m_zNum - 1) * 16, world, camPos);
+                // Every chunk holding blocks, a last partial one included.
+                OctDrawChoose(0, (m_xDim + 15) / 16 * 16, 0, (m_yDim + 15) / 16 * 16, 0, (m_zDim + 15) / 16 * 16, world, camPos);
             }
             Profilehelper.EndTimer(ProfileTypes.ChunkedMapBoxDrawChoose);
 
@@ -804,14 +810,15 @@ namespace Renderer3D
                 Vector3 check = (pos + lastpos) / 2;
                 if (IsBlock((int)Math.Round(check.X), (int)Math.Round(check.Y), (int)Math.Round(check.Z)))
                 {
-                    // The axis whose plane was crossed sits on .5 and sets which face was hit, so
-                    // the empty cell is one step back against the ray along that axis.
-                    if (pos.X % 1 == .5)
+                    // The axis whose plane was crossed sits on .5 (within float rounding) and sets
+                    // which face was hit, so the empty cell is one step back against the ray along
+                    // that axis.
+                    if (Math.Abs(pos.X % 1 - .5f) < .0001f)
                     {
                         float xOff = -Math.Sign(dir.X);
                         return new Vector3((int)Math.Round(check.X) + xOff, (int)Math.Round(check.Y), (int)Math.Round(check.Z));
                     }
-                    else if (pos.Y % 1 == .5)
+                    else if (Math.Abs(pos.Y % 1 - .5f) < .0001f)
                     {
                         float yOff = -Math.Sign(dir.Y);
                         return new Vector3((int)Math.Round(check.X), (int)Math.Round(check.Y) + yOff, (int)Math.Round(check.Z));
