@@ -150,6 +150,7 @@ public static class SaveManager
         writer.Write(CamSensitivity);
 		writer.Write(BuildMusic);
         writer.Close();
+        iStorage.Dispose();
     }
 
 

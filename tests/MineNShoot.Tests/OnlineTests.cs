@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -297,12 +298,22 @@ public class OnlineTests : IDisposable
             PeerOnline(peer, false);
             peer.Send("press A");
             Assert.Equal("LobbyScreen", peer.Send("wait LobbyScreen"));
-            Assert.Equal("Peer|Refresh List|Back", FindServer());
-            m_game.Press(A);
-            Assert.Equal("LobbyScreen", Top);
-            Assert.Equal("Waiting for Host", Get("m_CurrentStatus"));
-            m_game.Frames(2);
-            Assert.Equal("Peer|" + m_tag, Get("m_joinedPlayerNames"));
+
+            // A second player is in the lobby first, so this one is the third.
+            using (Peer second = Peer.Start("Second"))
+            {
+                PeerOnline(second, true);
+                second.Send("press DPadDown A");
+                second.Send("press A");
+                Assert.Equal("LobbyScreen", second.Send("wait LobbyScreen"));
+                Assert.Equal("Peer|Refresh List|Back", FindServer());
+                m_game.Press(A);
+                Assert.Equal("LobbyScreen", Top);
+                Assert.Equal("Waiting for Host", Get("m_CurrentStatus"));
+                m_game.Frames(2);
+                Assert.Equal("Peer|Second|" + m_tag, Get("m_joinedPlayerNames"));
+                Assert.Equal(3, m_game.Get(() => NetworkHandler.PlayerData.Count(d => d.playerID != null)));
+            }
         }
     }
 
@@ -594,6 +605,7 @@ public class OnlineTests : IDisposable
                 Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
             }
             Assert.Matches("^2014 (2006 )+[0-9]+ $", sizes);
+            Assert.False(((BinaryReader)Peer.Read(sender, "m_reader")).BaseStream.CanRead);
             while (!receiver.IsCompleted)
             {
                 receiver.Update();
@@ -601,7 +613,8 @@ public class OnlineTests : IDisposable
             Assert.Equal(Peer.LevelHash(area), Peer.LevelHash(receiver.Area));
 
             // Commands: a bit each in two bytes (bit i of the first for command i < 8, bit i - 8 of
-            // the second), then each command's values in command order, whatever the order queued.
+            // the second), a count byte for each kind present, then each command's values in
+            // command order, whatever the order queued; here two blocks destroyed in one frame.
             QuickEditor match = new QuickEditor(m_game.Game, area, true, false, true, 60000, 10);
             NetworkablePlayer from = new NetworkablePlayer(match, true, 3, "From", false);
             NetworkablePlayer to = new NetworkablePlayer(match, false, 3, "From", false);
@@ -612,8 +625,10 @@ public class OnlineTests : IDisposable
                     xPos = i + 10, yPos = i + 20, zPos = i + 30, b = (byte)(i + 40), s = (short)(i + 50), s2 = (short)(i + 60), f = 1 });
                 from.AddLocalCommand(sent[0]);
             }
+            sent.Insert(3, new NetworkableCommands { commandType = COMMAND_TYPES.DESTROY_BLOCK, xPos = 5, yPos = 6, zPos = 7 });
+            from.AddLocalCommand(sent[3]);
             Assert.False(from.WriteData(w));
-            Assert.Equal(83, Loop(w, r));
+            Assert.Equal(109, Loop(w, r));
             Assert.Equal(new byte[] { 0xFF, 0x3F }, r.ReadBytes(2));
             r.BaseStream.Position = 0;
             to.ReadData(r);

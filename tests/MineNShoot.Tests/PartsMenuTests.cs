@@ -104,6 +104,13 @@ public class MenuWidgetTests
         m_game.Press(Buttons.A, Buttons.A);
         Assert.Same(m_fire, Focused);
         Assert.Equal(12, m_fired);
+
+        // The focused last item removed: the item now last takes the focus.
+        m_game.Press(Buttons.DPadDown, Buttons.DPadDown, Buttons.DPadDown, Buttons.DPadDown, Buttons.DPadDown, Buttons.DPadDown);
+        Assert.Same(m_slider, Focused);
+        m_game.Do(() => m_top.RemoveItem(3));
+        m_game.Frames(1);
+        Assert.True(m_spin.IsInside);
     }
 
     [Fact]

@@ -61,6 +61,27 @@ public class PlayRulesTests
         m_game.Do(() => other.Position = new Vector3(58, 21.4f, 47));
         Play.Fire(m_game, ed, new Vector3(54, 21, 44));
         Assert.True(m_game.Get(() => !ed.Level.IsBlock(54, 21, 44) && me.Kills == 1));
+
+        // A bullet that hits the wall in the frame its range runs out is destroyed once: its death
+        // gun (which fires nothing) goes back to the pool once.
+        m_game.Do(() =>
+        {
+            Type pool = Play.GameType("MapTools.GunBulletPool");
+            BulletDefinition def = new BulletDefinition(0);
+            def.BulletGraphicIndex = CharacterModelsContainer.GetModelIndex("Models/quickcube");
+            def.BulletMaxDistance = 1;
+            def.DeathGun = new GunDefinition(300, false, null, false, 0, -1, 0, 0, 1, false, Vector3.Zero, Vector3.Zero, -1, Vector3.Zero, 1, new BulletDefinition(0), 0, 0, 0);
+            GenericBullet bullet = new GenericBullet();
+            bullet.Init(def, new Vector3(54, 22, 45.2f), new Vector3(0, 0, -2), me);
+            TimeTracker second = new TimeTracker();
+            second.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1)));
+            Assert.True(ed.Level.IsBlock(54, 22, 44));
+            bullet.Update(second, ed.Level, new List<NetworkablePlayer>());
+            object gun = pool.GetMethod("SpawnGun").Invoke(null, new object[] { def.DeathGun });
+            Assert.NotSame(gun, pool.GetMethod("SpawnGun").Invoke(null, new object[] { def.DeathGun }));
+        });
+        m_game.Frames(1);
+        Assert.False(m_game.Get(() => ed.Level.IsBlock(54, 22, 44)));
     }
 
     [Fact]

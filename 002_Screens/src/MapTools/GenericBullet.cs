@@ -162,7 +162,8 @@ namespace MapTools
                 // skipped between frames.
                 ShootCheck(startPos, Position - startPos, worldGeom, players);
 
-                if (m_iExpireTimer < 0 || m_fDistanceAvailable < 0)
+                // A hit in ShootCheck may have destroyed it already.
+                if (!m_bDestroy && (m_iExpireTimer < 0 || m_fDistanceAvailable < 0))
                 {
                     DestroySelf();
                 }

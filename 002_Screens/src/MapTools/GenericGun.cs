@@ -44,9 +44,9 @@ namespace MapTools
             m_bRandomizePitch = randPitch;
             m_sfx = sfx;
             m_iWaitBetweenShots = waitTime;
-            // Starting the timer at the full wait lets the first Fire succeed at once and leaves
-            // burst shots already past.
-            m_iFireTimer = m_iWaitBetweenShots;
+            // Starting the timer at the full wait, and past the burst shots, lets the first Fire
+            // succeed at once and leaves burst shots already past.
+            m_iFireTimer = Math.Max(m_iWaitBetweenShots, burstDelay * (numBurstBullets - 1));
             m_bManualFire = manualFire;
             m_kickBack = kickBack;
             // Rumble strength scales with recoil, e.g. a kickback of length 500 gives 0.5.
@@ -60,15 +60,15 @@ namespace MapTools
 
         /// <summary>
         /// Fires follow-up burst shots: each time the timer crosses a multiple of m_iBurstTime
-        /// while still under NumBurstBullets such steps, one extra shot is forced. With burst delay
-        /// 100 and 3 burst bullets, shots occur as the timer passes 100 and 200. A burst delay of
-        /// zero would divide by zero here.
+        /// while still under NumBurstBullets - 1 such steps, one extra shot is forced. With burst
+        /// delay 100 and 3 burst bullets, shots occur as the timer passes 100 and 200. A burst delay
+        /// of zero would divide by zero here.
         /// </summary>
         public void Update(TimeTracker gameTime, Vector3 firePosition, Vector3 dir, LevelObject fireer, LevelObject target)
         {
             int lastTimer = m_iFireTimer;
             m_iFireTimer += gameTime.ElapsedMilli;
-            if (lastTimer < m_iBurstTime * m_iNumBurstBullets && lastTimer/m_iBurstTime != m_iFireTimer/m_iBurstTime)
+            if (lastTimer < m_iBurstTime * (m_iNumBurstBullets - 1) && lastTimer/m_iBurstTime != m_iFireTimer/m_iBurstTime)
             {
                 ForceShot(firePosition, dir, fireer, target);
             }

@@ -12,7 +12,7 @@ namespace Networking
 {
     /// <summary>
     /// Static wrapper around one XNA NetworkSession; Init must run once before use because it
-    /// creates the two player slots and subscribes to invites.
+    /// creates the player slots and subscribes to invites.
     /// </summary>
     public static class NetworkHandler
     {
@@ -29,9 +29,8 @@ namespace Networking
             NetworkSession.InviteAccepted += InviteAcceptedEventHandler;
             
             m_playerData = new List<PlayerGameData>();
-            // Only two slots exist, although sessions are created with 8 player slots; the slot
-            // loops below stop at two.
-            for (int i = 0; i < 2; i++)
+            // One slot for each of the 8 player slots sessions are created with.
+            for (int i = 0; i < 8; i++)
                 m_playerData.Add(new PlayerGameData());
 
             m_packetReader = new PacketReader();
@@ -106,6 +105,8 @@ namespace Networking
             }
             catch (Exception e)
             {
+                // No list rather than the last search's.
+                m_availableSessions = null;
             }
         }
 
@@ -129,6 +130,11 @@ namespace Networking
             catch (Exception e)
             {
                 string mesg = e.Message ?? "";
+                // A session joined before the failure is left, so none is held.
+                if (m_networkSession != null)
+                {
+                    Disconnect();
+                }
             }
             return false;
         }
@@ -194,6 +200,10 @@ namespace Networking
             }
             catch (Exception e)
             {
+                if (m_networkSession != null)
+                {
+                    Disconnect();
+                }
             }
 
             return false;
@@ -210,7 +220,11 @@ namespace Networking
             ControlManager.ActiveMenuIndex = ControlManager.GetControllerIndex( e.Gamer.PlayerIndex);
             ScreenStorage.ClearScreens();
 
-            JoinInvitedSession();
+            // A join that fails leaves the title screen in place of the screens cleared.
+            if (!JoinInvitedSession())
+            {
+                new StartScreen(SceneRenderer.GetGraphicsDevice(), Game1.game.Camera, Game1.game);
+            }
         }
 
         public static bool CreateSession(bool isEditMode)
@@ -240,6 +254,10 @@ namespace Networking
             {
                 string mesg = e.Message;
                 mesg += " ";
+                if (m_networkSession != null)
+                {
+                    Disconnect();
+                }
             }
             return false;
         }
@@ -270,6 +288,10 @@ namespace Networking
             }
             catch (Exception e)
             {
+                if (m_networkSession != null)
+                {
+                    Disconnect();
+                }
             }
             return false;
         }
@@ -280,7 +302,7 @@ namespace Networking
         static public void FillPlayerList()
         {
             int i = 0;
-            // Indexes m_playerData by gamer count, so more gamers than slots throws out of range.
+            // Indexes m_playerData by gamer count; there is a slot for each of a session's gamers.
             foreach (NetworkGamer g in AllGamers)
             {
                 m_playerData[i].Init();

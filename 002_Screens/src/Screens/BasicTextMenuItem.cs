@@ -34,8 +34,8 @@ namespace Screens
             }
             set
             {
-                // Size is not recomputed here. It is only updated the next time the scale changes.
                 m_text = value;
+                Size = (m_scale) * SceneRenderer.GetStringWidth(fonts.SmallText, m_text);
             }
         }
 

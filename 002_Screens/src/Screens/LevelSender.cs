@@ -73,6 +73,10 @@ namespace Screens
                     int len = m_reader.Read(m_buffer, 0, PACKET_LEN);
                     writer.Write(m_buffer, 0, len);
                     m_dataToRead -= len;
+                    if (DoneSending)
+                    {
+                        m_reader.Close();
+                    }
                     writer.Write((int)0);
                     // Reliable in-order delivery matters because the receiver appends chunks in
                     // arrival order and gets the length only from the first packet.

@@ -310,13 +310,15 @@ namespace Screens
             //if host, and has to send data
             if (m_dataToRead > 0 && NetworkHandler.Session.SessionState == NetworkSessionState.Playing && NetworkHandler.IsHost)
             {
-                // The host sends one chunk per local gamer per frame while bytes remain. With more
-                // than one local gamer, each call reads a further chunk of the same file.
+                // The host sends one chunk per frame while bytes remain, through the hosting gamer,
+                // since clients take level packets only from the host.
                 foreach (LocalNetworkGamer gamer in session.LocalGamers)
                 {
-
-                    FillLevelPacket(writer);
-                    gamer.SendData(writer, SendDataOptions.ReliableInOrder);
+                    if (gamer.IsHost)
+                    {
+                        FillLevelPacket(writer);
+                        gamer.SendData(writer, SendDataOptions.ReliableInOrder);
+                    }
                 }
             }
            foreach (LocalNetworkGamer gamer in session.LocalGamers)
@@ -336,16 +338,17 @@ namespace Screens
                         //get level packet
                         if (code == (byte)InterscreenMessageTypes.SEND_LEVEL_PACKET)
                         {
-                            // only the host streams the level file
-                            if (sender != null && sender.IsHost && !NetworkHandler.IsHost)
+                            // only the host streams the level file; each local gamer gets a copy,
+                            // and the first one's is written
+                            if (sender != null && sender.IsHost && !NetworkHandler.IsHost && gamer == session.LocalGamers[0])
                             {
                                 LoadLevelPacket(reader);
                             }
                         }
-                        else if (code == (byte)InterscreenMessageTypes.LOAD_READY)
+                        else if (code == (byte)InterscreenMessageTypes.LOAD_READY && sender != null)
                         {
                             // The sender can be added more than once; AllPlayersLoaded only checks
-                            // that it is present.
+                            // that it is present. A sender who has left is null.
                             m_loadedIDs.Add(sender.Id);
                         }
                     }

@@ -123,9 +123,7 @@ namespace Screens
             for (int i = 0; i < Math.Min(MaxDraw,m_menuItems.Count - startIndex); i++)
             {
                 m_menuItems[i + startIndex].Draw(gameTime, pos);
-                // Row height is read from the unscrolled index i, not i + startIndex, so spacing
-                // follows the item sizes from the top of the list.
-                pos += new Vector2(0, m_menuItems[i].Size.Y);
+                pos += new Vector2(0, m_menuItems[i + startIndex].Size.Y);
             }
 
         }

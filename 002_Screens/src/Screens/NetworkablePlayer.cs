@@ -340,18 +340,27 @@ namespace Screens
                 {
                     if ((c1 & compare) == compare)
                     {
-                        NetworkableCommands a = new NetworkableCommands();
-                        a.commandType = (COMMAND_TYPES)i;
-                        m_commands.Add(a);
+                        // A kind's bit is followed by how many of it the packet holds.
+                        byte count = reader.ReadByte();
+                        for (int n = 0; n < count; n++)
+                        {
+                            NetworkableCommands a = new NetworkableCommands();
+                            a.commandType = (COMMAND_TYPES)i;
+                            m_commands.Add(a);
+                        }
                     }
                 }
                 else
                 {
                     if ((c2 & compare) == compare)
                     {
-                        NetworkableCommands a = new NetworkableCommands();
-                        a.commandType = (COMMAND_TYPES)i;
-                        m_commands.Add(a);
+                        byte count = reader.ReadByte();
+                        for (int n = 0; n < count; n++)
+                        {
+                            NetworkableCommands a = new NetworkableCommands();
+                            a.commandType = (COMMAND_TYPES)i;
+                            m_commands.Add(a);
+                        }
                     }
                 }
             }
@@ -452,6 +461,23 @@ namespace Screens
             }
             writer.Write(c1);
             writer.Write(c2);
+            // For each kind present, in kind order, how many of it follow, since a frame can
+            // hold two of a kind, such as two blocks grabbed.
+            for (int i = 0; i < (int)(COMMAND_TYPES.MAX_COMMAND); i++)
+            {
+                byte count = 0;
+                for (int j = 0; j < m_localCommands.Count; j++)
+                {
+                    if ((int)m_localCommands[j].commandType == i)
+                    {
+                        count++;
+                    }
+                }
+                if (count > 0)
+                {
+                    writer.Write(count);
+                }
+            }
             for (int i = 0; i < (int)(COMMAND_TYPES.MAX_COMMAND); i++)
             {
                 for (int j = 0; j < m_localCommands.Count; j++)

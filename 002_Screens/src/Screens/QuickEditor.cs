@@ -515,7 +515,7 @@ namespace Screens
                             c.A = (byte)(255 * (m_stateTimers[i] / (float)(3000)));
 
                         if (m_bIsOnline && m_scoreDisplay == null && m_pause==null)
-                            SceneRenderer.DrawString(fonts.Font, m_stateText[i], new Vector2(-200, -200 + i * 30), Color.Black, 2000);
+                            SceneRenderer.DrawString(fonts.Font, m_stateText[i], new Vector2(-200, -200 + i * 30), c, 2000);
                     }
                 }
             }
@@ -632,7 +632,11 @@ namespace Screens
         {
             if (m_levelReceiever!=null)
             {
-                NetworkHandler.Session.Update();
+                // With the connection lost there is no session; ReceieveData reports it.
+                if (NetworkHandler.IsNetworked)
+                {
+                    NetworkHandler.Session.Update();
+                }
                 ReceieveData();
                 AddNeededGamers();
                 m_levelReceiever.Update();
@@ -766,7 +770,7 @@ namespace Screens
                 if (m_iPlayTimer < 0)
                     ShowFinalScores=true;//final scores
 
-                if (m_player.Kills > m_iKillCounter)
+                if (m_player.Kills >= m_iKillCounter)
                 {
                     ShowFinalScores=true;//final scores
 
@@ -777,7 +781,7 @@ namespace Screens
 
                 for (int i = 0; i < m_PlayerTargets.Count; i++)
                 {
-                    if (m_PlayerTargets[i].Kills > m_iKillCounter)
+                    if (m_PlayerTargets[i].Kills >= m_iKillCounter)
                     {
                         ShowFinalScores = true;
                         if (m_iPlayTimer > 0)
@@ -860,7 +864,7 @@ namespace Screens
         {
             if (player == attacker.ID)
             {
-                if(m_player.CanDamage()==true)
+                if(attacker.CanDamage()==true)
                 {
                     m_stateText.Add(attacker.PlayerName + " went somewhere bad");
                     m_stateTimers.Add((int)6000);

@@ -118,7 +118,7 @@ namespace Menu.Tools
             button.Add(b);
 
             m_size = new Vector2(250, 30);
-            if (m_spr == null)
+            if (m_spr[0] == null)
                 m_size = Vector2.Zero;
         }
         public void AddButton(Buttons b, PressActivator activate, BUTTON_TYPES t)

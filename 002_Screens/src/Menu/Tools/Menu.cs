@@ -57,9 +57,10 @@ namespace Menu.Tools
         public void RemoveItem(int index)
         {
             // The height is reduced before removal because the item is gone afterwards. An
-            // out-of-range index throws.
+            // out-of-range index throws. Focus stays within the items left.
             Height -= m_HeldItems[index].Height;
             m_HeldItems.RemoveAt(index);
+            m_iInnerIndex = Math.Max(0, Math.Min(m_iInnerIndex, m_HeldItems.Count - 1));
         }
 
         public override void HandleInput(TimeTracker gameTime)
