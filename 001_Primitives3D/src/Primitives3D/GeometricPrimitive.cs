@@ -347,7 +347,9 @@ namespace Primitives3D
             m_normTex = Renderer.TextureContainer.GetTexture("images/aaa" + (m_iRenderStyle % 8));
             m_tex = Renderer.TextureContainer.GetTexture("images/whitesquare");
             if (m_myEffect != null)
+            {
                 m_myEffect.Dispose();
+            }
             m_myEffect = new BasicEffect(e.GraphicsDevice);
             m_myEffect.PreferPerPixelLighting = true;
             m_myEffect2 = e;
@@ -458,7 +460,9 @@ namespace Primitives3D
                     indexBuffer.Dispose();
 
                 if (instanceVertexBuffer != null)
+                {
                     instanceVertexBuffer.Dispose();
+                }
             }
         }
 

@@ -340,7 +340,8 @@ namespace Screens
                 {
                     if ((c1 & compare) == compare)
                     {
-                        // A kind's bit is followed by how many of it the packet holds.
+                        // After the two bytes, each kind set in them has a count of how many of
+                        // it follow.
                         byte count = reader.ReadByte();
                         for (int n = 0; n < count; n++)
                         {
