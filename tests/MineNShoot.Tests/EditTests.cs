@@ -37,7 +37,7 @@ public class EditTests : IDisposable
         });
     }
 
-    // Job 8: Edit Levels → New → size/island → Local.
+    // Edit Levels → New → size/island → Local.
     [Fact]
     public void NewIslandOpensInTheBuilderWhereLtPlacesPickedBlocksAndShotsClearThem()
     {
@@ -103,7 +103,7 @@ public class EditTests : IDisposable
         Assert.Equal(new[] { new Vector3(64, 21.5f, 64) }, RespawnPoints(editor));
     }
 
-    // Job 9: Edit Levels → Load → stock or saved level → Local.
+    // Edit Levels → Load → stock or saved level → Local.
     [Fact]
     public void LoadOpensStockAndSavedLevelsInTheBuilder()
     {
@@ -133,7 +133,7 @@ public class EditTests : IDisposable
         Assert.Equal(File.ReadAllBytes("Levels/LevelCastle"), LevelBytes(((QuickEditor)m_game.Top).Level));
     }
 
-    // Job 10: Pause → Save Level → New; the level is listed and loads back block for block.
+    // Pause → Save Level → New; the level is listed and loads back block for block.
     [Fact]
     public void SavedLevelIsListedEverywhereAndLoadsBackBlockForBlock()
     {
@@ -188,7 +188,7 @@ public class EditTests : IDisposable
         Assert.Equal(built, LevelBytes(played.Level));
     }
 
-    // Job 24: every store of SaveManager is read back by the next start.
+    // Every store of SaveManager is read back by the next start.
     [Fact]
     public void SaveManagerKeepsSettingsLevelsPropsAndScenesAcrossAStart()
     {

@@ -9,8 +9,8 @@ using Screens;
 using Xunit;
 
 /// <summary>
-/// The title, the main menu and what it opens (jobs 1, 2, 11, 12, 13), and the screen stack, pad
-/// and 2D rules they rest on.
+/// The title, the main menu and what it opens, and the screen stack, pad and 2D rules they
+/// rest on.
 /// </summary>
 public class MenuTests
 {
