@@ -19,15 +19,15 @@ namespace Primitives3D
 
         /// <summary>
         /// Maps a 1-based tile number to one tile of an 8×8 atlas, row by row, inset 1/1024 on
-        /// every edge. Example: b = 10 gives column 1, row 1, with u and v from about 0.126 to
+        /// every edge. Example: tile = 10 gives column 1, row 1, with u and v from about 0.126 to
         /// 0.249. Numbers above 64 land past the last row.
         /// </summary>
-        public void GetTexCoords(byte b)
+        public void GetTexCoords(byte tile)
         {
-            texCoordBuffer[0] = new Vector2((b -1)% 8 * 0.125f + 0.125f / 128, (b - 1) / 8 * 0.125f + 0.125f / 128);
-            texCoordBuffer[1] = new Vector2((b - 1) % 8 * 0.125f + 0.125f / 128, ((b - 1) / 8 + 1) * 0.125f - 0.125f / 128);
-            texCoordBuffer[2] = new Vector2(((b - 1) % 8 + 1) * 0.125f - 0.125f / 128, ((b - 1) / 8 + 1) * 0.125f - 0.125f / 128);
-            texCoordBuffer[3] = new Vector2(((b - 1) % 8 + 1) * 0.125f - 0.125f / 128, (b - 1) / 8 * 0.125f + 0.125f / 128);
+            texCoordBuffer[0] = new Vector2((tile -1)% 8 * 0.125f + 0.125f / 128, (tile - 1) / 8 * 0.125f + 0.125f / 128);
+            texCoordBuffer[1] = new Vector2((tile - 1) % 8 * 0.125f + 0.125f / 128, ((tile - 1) / 8 + 1) * 0.125f - 0.125f / 128);
+            texCoordBuffer[2] = new Vector2(((tile - 1) % 8 + 1) * 0.125f - 0.125f / 128, ((tile - 1) / 8 + 1) * 0.125f - 0.125f / 128);
+            texCoordBuffer[3] = new Vector2(((tile - 1) % 8 + 1) * 0.125f - 0.125f / 128, (tile - 1) / 8 * 0.125f + 0.125f / 128);
         }
         public CubePrimitive(GraphicsDevice graphicsDevice, float size, byte type)
         {

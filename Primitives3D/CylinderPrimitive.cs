@@ -13,7 +13,7 @@ namespace Primitives3D
 		public CylinderPrimitive(GraphicsDevice graphicsDevice, float size)
 		{
             int tessellation = 24;
-			float halfHeight = size / 2, tsin = (float)System.Math.PI * 2 / tessellation, halfWidth = size / 2;
+			float halfHeight = size / 2, angleStep = (float)System.Math.PI * 2 / tessellation, halfWidth = size / 2;
 			float angle;
 			float x, z;
 
@@ -21,7 +21,7 @@ namespace Primitives3D
 			// caps and walls keep separate normals. That makes 96 vertices in all.
 			for(int i = 0; i < tessellation; i++)
 			{
-				angle = i * tsin;
+				angle = i * angleStep;
 				x = (float)System.Math.Cos(angle) * halfWidth;
 				z = (float)System.Math.Sin(angle) * halfWidth;
 				AddVertex(new Vector3(x, halfHeight, z), Vector3.Up, Vector3.Forward, Vector3.Right, new Vector2(x + .5f, z + .5f));

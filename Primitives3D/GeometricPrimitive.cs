@@ -92,9 +92,9 @@ namespace Primitives3D
             {
                 // The old value is kept so that textures are only reloaded, and effect parameters
                 // only written, when the style actually changes.
-                int tmp = m_iRenderStyle;
+                int oldStyle = m_iRenderStyle;
                 m_iRenderStyle = value;
-                if (m_iRenderStyle != tmp)
+                if (m_iRenderStyle != oldStyle)
                 {
                     if (m_iRenderStyle == 9)
                     {
@@ -159,7 +159,7 @@ namespace Primitives3D
                 if (m_SpecularPow != value)
                 {
                     m_SpecularPow = value;
-                    m_myEffect.SpecularPower = (float)m_SpecularPow;
+                    m_myEffect.SpecularPower = m_SpecularPow;
                     m_myEffect2.Parameters["SpecularPow"].SetValue((float)m_SpecularPow);
                 }
             }
@@ -358,7 +358,7 @@ namespace Primitives3D
             {
                 m_normTextures.Add(Renderer.TextureContainer.GetTexture("images/aaa" +i));
             }
-            m_myEffect.Texture = (Texture2D)m_tex;
+            m_myEffect.Texture = m_tex;
             m_myEffect.TextureEnabled = true;
             m_myEffect.FogColor = Color.SkyBlue.ToVector3();
             m_myEffect.FogEnabled = true;

@@ -32,7 +32,7 @@ namespace Primitives3D
             // is 15 degrees. Each hemisphere then has 6 rings.
             const int tesselation = 24;
 
-Vector3 vect3 = new Vector3();
+Vector3 normal = new Vector3();
 
             // North pole.
             float latitude = MathHelper.PiOver2;
@@ -65,21 +65,21 @@ Vector3 transl = new Vector3(0, size/2,0);
                     float dx = (float)Math.Cos(longitude) * dxz;
                     float dz = (float)Math.Sin(longitude) * dxz;
 
-                    vect3.X = dx;
-                    vect3.Y = dy;
-                    vect3.Z = dz;
+                    normal.X = dx;
+                    normal.Y = dy;
+                    normal.Z = dz;
 
                     // Texture coordinates are a flat projection of the vertex X and Y, shifted by
                     // 0.5. Example: a radius of 0.5 on a unit middle gives U from 0 to 1 and V
                     // from -0.5 to 1.5.
-                    Vector2 texcoord = new Vector2((vect3 * radius + transl).X,(vect3 * radius + transl).Y)  + new Vector2(0.5f, 0.5f);
+                    Vector2 texcoord = new Vector2((normal * radius + transl).X,(normal * radius + transl).Y)  + new Vector2(0.5f, 0.5f);
 
-                    Vector3 u = Vector3.Normalize(Vector3.Cross(vect3, new Vector3(1,1,0)));
-                    Vector3 v = Vector3.Normalize(Vector3.Cross(vect3, u));
+                    Vector3 u = Vector3.Normalize(Vector3.Cross(normal, new Vector3(1,1,0)));
+                    Vector3 v = Vector3.Normalize(Vector3.Cross(normal, u));
                                  
                                             
                     // The tangent and binormal are fixed as Up and Right for every vertex.
-                    AddVertex(vect3*radius + transl, vect3, Vector3.Up, Vector3.Right, texcoord);
+                    AddVertex(normal*radius + transl, normal, Vector3.Up, Vector3.Right, texcoord);
                 }
             }
 
@@ -99,14 +99,14 @@ Vector3 transl = new Vector3(0, size/2,0);
                     float dx = (float)Math.Cos(longitude) * dxz;
                     float dz = (float)Math.Sin(longitude) * dxz;
 
-                    vect3.X = dx;
-                    vect3.Y = dy;
-                    vect3.Z = dz;
+                    normal.X = dx;
+                    normal.Y = dy;
+                    normal.Z = dz;
 
-                    Vector3 u = Vector3.Normalize(Vector3.Cross(vect3, new Vector3(1, 1, 0)));
-                    Vector3 v = Vector3.Normalize(Vector3.Cross(vect3, u));
+                    Vector3 u = Vector3.Normalize(Vector3.Cross(normal, new Vector3(1, 1, 0)));
+                    Vector3 v = Vector3.Normalize(Vector3.Cross(normal, u));
 
-                    AddVertex(vect3 * radius - transl, vect3, Vector3.Up, Vector3.Right, new Vector2(0.5f, 0.5f) + new Vector2((vect3 * radius - transl).X, (vect3 * radius - transl).Y));
+                    AddVertex(normal * radius - transl, normal, Vector3.Up, Vector3.Right, new Vector2(0.5f, 0.5f) + new Vector2((normal * radius - transl).X, (normal * radius - transl).Y));
                 }
             }
             
@@ -130,13 +130,13 @@ Vector3 transl = new Vector3(0, size/2,0);
             {
                 for (int j = 0; j < tesselation; j++)
                 {
-					int pi = (j+1)%tesselation;
-                    AddIndex(i * tesselation + pi + 1);
+					int nextJ = (j+1)%tesselation;
+                    AddIndex(i * tesselation + nextJ + 1);
                     AddIndex(i * tesselation + j + 1);
                     AddIndex((i + 1) * tesselation + j + 1);
 
-                    AddIndex((i + 1) * tesselation + pi + 1);
-                    AddIndex(i * tesselation + pi + 1);
+                    AddIndex((i + 1) * tesselation + nextJ + 1);
+                    AddIndex(i * tesselation + nextJ + 1);
                     AddIndex((i + 1) * tesselation + j + 1);
                 }
             }

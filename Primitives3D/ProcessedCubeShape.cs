@@ -40,24 +40,24 @@ namespace Primitives3D
         
         public int DrawCount;
         
-        public void GetTexCoords(byte b){
-            // The atlas is an 8 by 8 grid of tiles 0.125 wide, and the type is 1-based. Example: b
-            // = 10 gives column 1 and row 1, so U runs from 0.125 to 0.25. Each edge is pulled in
+        public void GetTexCoords(byte tile){
+            // The atlas is an 8 by 8 grid of tiles 0.125 wide, and the type is 1-based. Example:
+            // tile = 10 gives column 1 and row 1, so U runs from 0.125 to 0.25. Each edge is pulled in
             // by 1/1024 so that neighbouring tiles are not sampled.
-            texCoordBuffer[0] = new Vector2((float)((b - 1) % 8) * 0.125f + (1f / 1024f), (float)((b - 1) / 8) * 0.125f + (1f / 1024f));
-            texCoordBuffer[1] = new Vector2((float)((b - 1) % 8) * 0.125f + (1f / 1024f), (float)(((b - 1) / 8) + 1) * 0.125f - (1f / 1024f));
-            texCoordBuffer[2] = new Vector2((float)(((b - 1) % 8) + 1) * 0.125f - (1f / 1024f), (float)(((b - 1) / 8) + 1) * 0.125f - (1f / 1024f));
-            texCoordBuffer[3] = new Vector2((float)(((b - 1) % 8) + 1) * 0.125f - (1f / 1024f), (float)((b - 1) / 8) * 0.125f + (1f / 1024f));
+            texCoordBuffer[0] = new Vector2(((tile - 1) % 8) * 0.125f + (1f / 1024f), ((tile - 1) / 8) * 0.125f + (1f / 1024f));
+            texCoordBuffer[1] = new Vector2(((tile - 1) % 8) * 0.125f + (1f / 1024f), (((tile - 1) / 8) + 1) * 0.125f - (1f / 1024f));
+            texCoordBuffer[2] = new Vector2((((tile - 1) % 8) + 1) * 0.125f - (1f / 1024f), (((tile - 1) / 8) + 1) * 0.125f - (1f / 1024f));
+            texCoordBuffer[3] = new Vector2((((tile - 1) % 8) + 1) * 0.125f - (1f / 1024f), ((tile - 1) / 8) * 0.125f + (1f / 1024f));
         }
 
-        public ProcessedCubeShape(GraphicsDevice graphicsDevice, BoxChunk self)
+        public ProcessedCubeShape(GraphicsDevice graphicsDevice, BoxChunk chunk)
         {
             normalsInd = new List<int>();
-            Init(graphicsDevice, self);
+            Init(graphicsDevice, chunk);
         }
 
         //returns true if a primitive and vertex were able to be generated
-        public bool Init(GraphicsDevice graphicsDevice, BoxChunk self)
+        public bool Init(GraphicsDevice graphicsDevice, BoxChunk chunk)
         {        
 			// The second side vector of each face is built once and shared by all instances.
 			if( staticSide2 == null ) {
@@ -80,38 +80,38 @@ namespace Primitives3D
                 {
                     for (short k = 0; k < 16; k++)
                     {
-                        if (self.IsFilled((Byte)(i), (Byte)(j), (Byte)(k)))
+                        if (chunk.IsFilled(i, j, k))
                         {
 							// gen normals here
 							normalsInd.Clear();
 
 							// xyz neg directions
-							if( !self.IsFilled((short)( i - 1 ), j, k ) ) {
+							if( !chunk.IsFilled((short)( i - 1 ), j, k ) ) {
 								// A face is emitted only where the neighbour in that direction is
 								// not filled, so hidden inner faces add no vertices. The list
 								// index picks from staticNormals.
 								normalsInd.Add(0);
 							}
-							if( !self.IsFilled( (short)( i + 1 ), j, k ) ) {
+							if( !chunk.IsFilled( (short)( i + 1 ), j, k ) ) {
 								normalsInd.Add(1);
 							}
-							if( !self.IsFilled( i, (short)( j - 1 ), k ) ) {
+							if( !chunk.IsFilled( i, (short)( j - 1 ), k ) ) {
 								normalsInd.Add(2);
 							}
-							if( !self.IsFilled( i, (short)( j + 1 ), k ) ) {
+							if( !chunk.IsFilled( i, (short)( j + 1 ), k ) ) {
 								normalsInd.Add(3);	
 							}
 
-							if( !self.IsFilled( i, j, (short)( k - 1 ) ) ) { 								
+							if( !chunk.IsFilled( i, j, (short)( k - 1 ) ) ) { 								
 								normalsInd.Add(4);
 							}
-							if( !self.IsFilled( i, j, (short)( k + 1 ) ) ) {
+							if( !chunk.IsFilled( i, j, (short)( k + 1 ) ) ) {
 								normalsInd.Add(5);
 							}
                            
-                            Vector3 temp = new Vector3(i, j,  k);
+                            Vector3 blockPos = new Vector3(i, j,  k);
 
-                            GetTexCoords(self.BlockType(i,j,k));
+                            GetTexCoords(chunk.BlockType(i,j,k));
                             
 							// now use those normal indecies to proc the normals of the vertex
 							for( int ii = 0; ii < normalsInd.Count; ii++ ) {
@@ -123,7 +123,7 @@ namespace Primitives3D
 
                                 // This is the centre of the face: half a cell out from the block
                                 // centre along its normal.
-                                Vector3 topLeft = temp + n / 2;
+                                Vector3 faceCenter = blockPos + n / 2;
 
 								//works with positive and negative cube CDM
 		                        if(side1.Y != 0)
@@ -137,12 +137,12 @@ namespace Primitives3D
 		                            side2 = -side2;
 		                          }
 	                           
-		                           AddSquareVertices(topLeft + (-side1 + side2) / 2, topLeft + (side1 + side2) / 2, topLeft + (side1 - side2) / 2, topLeft + (-side1 - side2) / 2, n,
+		                           AddSquareVertices(faceCenter + (-side1 + side2) / 2, faceCenter + (side1 + side2) / 2, faceCenter + (side1 - side2) / 2, faceCenter + (-side1 - side2) / 2, n,
 		                           texCoordBuffer[0],texCoordBuffer[1],texCoordBuffer[2],texCoordBuffer[3],chunkOffs);
 		                        }
 		                        else
 		                        {
-		                          AddSquareVertices(topLeft + (-side1 - side2) / 2, topLeft + (-side1 + side2) / 2, topLeft + (side1 + side2) / 2, topLeft + (side1 - side2) / 2, n,
+		                          AddSquareVertices(faceCenter + (-side1 - side2) / 2, faceCenter + (-side1 + side2) / 2, faceCenter + (side1 + side2) / 2, faceCenter + (side1 - side2) / 2, n,
 		                          texCoordBuffer[0],texCoordBuffer[1],texCoordBuffer[2],texCoordBuffer[3],chunkOffs);
 		                        }                     
 								
@@ -172,55 +172,55 @@ namespace Primitives3D
         public ProcessedCubeShape(GraphicsDevice graphicsDevice, ShapeHoldingBigBox box, Vector3 scale ) {
             // easy top bottom outside right left back front quad render method 3
             // the list holds the normals of the visible faces
-            List<Vector3> vertices = new List<Vector3>();
+            List<Vector3> faceNormals = new List<Vector3>();
 			ClearIndexes();
 			ClearVertexes();
 
             // Only the filled bounding range is scanned. The +1 is needed because Max is
             // inclusive, and Math.Min keeps the loop inside the box.
-            BoundingBox box1 = box.GetFilledRect();
+            BoundingBox filledRect = box.GetFilledRect();
             
-            for (int x = (int)Math.Floor(box1.Min.X); x < Math.Min(box.XDim, box1.Max.X + 1); x++) {
-                for (int y = (int)Math.Floor(box1.Min.Y); y < Math.Min(box.YDim, box1.Max.Y + 1); y++) {
-                    for (int z = (int)Math.Floor(box1.Min.Z); z < Math.Min(box.ZDim, box1.Max.Z + 1); z++) {
+            for (int x = (int)Math.Floor(filledRect.Min.X); x < Math.Min(box.XDim, filledRect.Max.X + 1); x++) {
+                for (int y = (int)Math.Floor(filledRect.Min.Y); y < Math.Min(box.YDim, filledRect.Max.Y + 1); y++) {
+                    for (int z = (int)Math.Floor(filledRect.Min.Z); z < Math.Min(box.ZDim, filledRect.Max.Z + 1); z++) {
                         
-                        byte? t = box.GetBlockType(x, y, z);
-                        if (t != null) {
-                            vertices.Clear();
+                        byte? blockType = box.GetBlockType(x, y, z);
+                        if (blockType != null) {
+                            faceNormals.Clear();
         					Color chunkOffs = Color.White;
                             // The border test comes first, so the neighbour lookup never reads
                             // outside the grid. Edges of the box count as exposed.
                             if (x == 0 || box.GetBlockType(x - 1, y, z) == null) {
-                                vertices.Add(new Vector3(-1, 0, 0));
+                                faceNormals.Add(new Vector3(-1, 0, 0));
                             }
                             if (x == box.XDim - 1 || box.GetBlockType(x + 1, y, z) == null) {
-                                vertices.Add(new Vector3(1, 0, 0));
+                                faceNormals.Add(new Vector3(1, 0, 0));
                             }
                             if (y == 0 || box.GetBlockType(x, y - 1, z) == null) {
-                                vertices.Add(new Vector3(0, -1, 0));
+                                faceNormals.Add(new Vector3(0, -1, 0));
                             }
                             if (y == box.YDim - 1 || box.GetBlockType(x, y + 1, z) == null) {
-                                vertices.Add(new Vector3(0, 1, 0));
+                                faceNormals.Add(new Vector3(0, 1, 0));
                             }
                             if (z == 0 || box.GetBlockType(x, y, z - 1) == null) {
-                                vertices.Add(new Vector3(0, 0, -1));
+                                faceNormals.Add(new Vector3(0, 0, -1));
                             }
                             if (z == box.ZDim - 1 || box.GetBlockType(x, y, z + 1) == null) {
-                                vertices.Add(new Vector3(0, 0, 1));
+                                faceNormals.Add(new Vector3(0, 0, 1));
                             }
                             // Scale stretches both the block position and the face size, so scaled
                             // blocks still touch.
-                            Vector3 vector = scale * new Vector3(x, y, z);
+                            Vector3 blockPos = scale * new Vector3(x, y, z);
 							// Every block in this mesh uses the same atlas tile, whatever its
 							// type.
 							GetTexCoords( 63 );
 							
-                            foreach (Vector3 vector2 in vertices)
+                            foreach (Vector3 normal in faceNormals)
                             {
                                 // This is the same component cycle as the inverted cube. With
                                 // indices ordered 0,1,2 / 0,2,3, the faces point outward.
-                                Vector3 vector3 = new Vector3(vector2.Y, vector2.Z, vector2.X);
-                                Vector3 vector4 = Vector3.Cross(vector2, vector3);
+                                Vector3 side1 = new Vector3(normal.Y, normal.Z, normal.X);
+                                Vector3 side2 = Vector3.Cross(normal, side1);
                                 
                                 // Normal render method
 
@@ -232,10 +232,10 @@ namespace Primitives3D
                                 AddIndex(CurrentVertex+3);
                                 
                                     // dont remove the redundancy here. it provides one less multiplication procress.
-                                AddVertex( vector + scale * ((vector2 - vector3 - vector4) * 1 / 2), Vector3.Normalize(vector2), vector3, vector4, texCoordBuffer[0], chunkOffs);
-								AddVertex( vector + scale * ((vector2 - vector3 + vector4) * 1 / 2), Vector3.Normalize(vector2), vector3, vector4, texCoordBuffer[1], chunkOffs);
-								AddVertex( vector + scale * ((vector2 + vector3 + vector4) * 1 / 2), Vector3.Normalize(vector2), vector3, vector4, texCoordBuffer[2], chunkOffs);
-								AddVertex( vector + scale * ((vector2 + vector3 - vector4) * 1 / 2), Vector3.Normalize(vector2), vector3, vector4, texCoordBuffer[3], chunkOffs);                               
+                                AddVertex( blockPos + scale * ((normal - side1 - side2) * 1 / 2), Vector3.Normalize(normal), side1, side2, texCoordBuffer[0], chunkOffs);
+								AddVertex( blockPos + scale * ((normal - side1 + side2) * 1 / 2), Vector3.Normalize(normal), side1, side2, texCoordBuffer[1], chunkOffs);
+								AddVertex( blockPos + scale * ((normal + side1 + side2) * 1 / 2), Vector3.Normalize(normal), side1, side2, texCoordBuffer[2], chunkOffs);
+								AddVertex( blockPos + scale * ((normal + side1 - side2) * 1 / 2), Vector3.Normalize(normal), side1, side2, texCoordBuffer[3], chunkOffs);                               
                             }
                         }
                     }

@@ -69,14 +69,14 @@ namespace Primitives3D
             {
                 for (int j = 0; j < circleLines; j++)
                 {
-                    int nextI = (j + 1) % circleLines;
+                    int nextJ = (j + 1) % circleLines;
 
-                    AddIndex((ushort)(i * circleLines + nextI + 1));
+                    AddIndex((ushort)(i * circleLines + nextJ + 1));
                     AddIndex((ushort)(i * circleLines + j + 1));
                     AddIndex((ushort)((i + 1) * circleLines + j + 1));
 
-                    AddIndex((ushort)((i + 1) * circleLines + nextI + 1));
-                    AddIndex((ushort)(i * circleLines + nextI + 1));
+                    AddIndex((ushort)((i + 1) * circleLines + nextJ + 1));
+                    AddIndex((ushort)(i * circleLines + nextJ + 1));
                     AddIndex((ushort)((i + 1) * circleLines + j + 1));
                 }
             }

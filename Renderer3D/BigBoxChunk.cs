@@ -294,10 +294,9 @@ namespace Renderer3D
             Color? textureColor = m_boxTransforms[x + y * m_xDim + z * m_yDim * m_xDim];
 
             if (textureColor != null) {
-                short3 arg = new short3((short)x, (short)y, (short)z);
                 // Removes the first entry equal to this coordinate. Because SetBlock never adds
                 // duplicates, that is the only one.
-                m_registeredBlocks.Remove(arg);
+                m_registeredBlocks.Remove(new short3((short)x, (short)y, (short)z));
                 m_boxTransforms[x + y * m_xDim + z * m_yDim * m_xDim] = null;
                 return true;
             }

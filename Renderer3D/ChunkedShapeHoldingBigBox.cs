@@ -477,7 +477,7 @@ namespace Renderer3D
 
                             float dist = (camPos - center).LengthSquared();
 
-                            bool added = true;
+                            bool needsAppend = true;
 
                             for (int i = 0; i < m_drawDistances.Count; i++)
                             {
@@ -487,12 +487,12 @@ namespace Renderer3D
                                     m_boxesToDraw.Insert(i, m_boxes[boxID]);
                                     m_drawDistances.Insert(i, dist);
                                     m_boxesToCompile0.Insert(i, m_boxes[boxID]);
-                                    added = false;
+                                    needsAppend = false;
                                     break;
                                 }
                             }
 
-                            if (added)
+                            if (needsAppend)
                             {
                                 m_matricesToDraw.Add(localWorld);
                                 m_boxesToDraw.Add(m_boxes[boxID]);

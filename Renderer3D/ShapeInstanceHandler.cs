@@ -13,12 +13,12 @@ namespace Renderer3D
         private byte m_typeId;
         private Matrix[] m_savedTransforms;
         private int m_iTransformsIndexed;
-        private Color c;
+        private Color m_color;
         public ShapeInstanceHandler(byte typeId, GeometricPrimitive drawShape)
         {
             m_typeId = typeId;
             m_drawShape = drawShape;
-            c = new Color(RandomGen.GetRandInt(0, 256), RandomGen.GetRandInt(0, 256), RandomGen.GetRandInt(0, 256));
+            m_color = new Color(RandomGen.GetRandInt(0, 256), RandomGen.GetRandInt(0, 256), RandomGen.GetRandInt(0, 256));
             m_savedTransforms = new Matrix[MAX_TRANS];
             
             m_iTransformsIndexed = 0;
@@ -43,13 +43,13 @@ namespace Renderer3D
         /// <summary>
         /// function to add a transform instance of the shape used for this handler
         /// </summary>
-        /// <param name="m"></param>
-        public void AddRegisteredShape(Matrix m)
+        /// <param name="transform"></param>
+        public void AddRegisteredShape(Matrix transform)
         {
             // Past 8000 transforms, further shapes are dropped without notice.
             if (m_iTransformsIndexed < MAX_TRANS)
             {
-                m_savedTransforms[m_iTransformsIndexed] = m;
+                m_savedTransforms[m_iTransformsIndexed] = transform;
                 m_iTransformsIndexed++;
             }
         }

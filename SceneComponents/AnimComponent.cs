@@ -144,13 +144,13 @@ namespace SceneComponents
                 m_frames.Add(new ShapeHoldingBigBox(xdim, ydim, zdim));
                 int count = ydim * zdim;
                 int offset = 0;
-                int framex = i / framesX;
-                int framey = i % framesX;
+                int frameRow = i / framesX;
+                int frameCol = i % framesX;
                 while (count > 0)
                 {
                     // Row stride in the sheet is framesX * width pixels, and each sheet row of
                     // frames spans height such rows.
-                    Color col = base_cols[framey * width + (offset % width) + (framex * (framesX * width) * height) + (framesX * width * (offset / width))];
+                    Color col = base_cols[frameCol * width + (offset % width) + (frameRow * (framesX * width) * height) + (framesX * width * (offset / width))];
                     
                     // Fully transparent pixels leave the cell empty.
                     if (col.A > 0)
@@ -262,10 +262,10 @@ namespace SceneComponents
         {
             BoundingBox box = GetCommonRect(frames);
             // Placeholder int matching the first value the reader reads and ignores.
-            writer.Write((int)0);
-            writer.Write((int)frames.Count);
-            writer.Write((bool)repeats);
-            writer.Write((float)frameTime);
+            writer.Write(0);
+            writer.Write(frames.Count);
+            writer.Write(repeats);
+            writer.Write(frameTime);
 
             List<ShapeHoldingBigBox> boxes = new List<ShapeHoldingBigBox>();
             for (int i = 0; i < frames.Count; i++)
@@ -274,9 +274,9 @@ namespace SceneComponents
             }
 
             // Dimensions come from the first cropped frame; frames must be non-empty.
-            writer.Write((int)boxes[0].XDim);
-            writer.Write((int)boxes[0].YDim);
-            writer.Write((int)boxes[0].ZDim);
+            writer.Write(boxes[0].XDim);
+            writer.Write(boxes[0].YDim);
+            writer.Write(boxes[0].ZDim);
             for (int i = 0; i < frames.Count; i++)
             {
                 AnimComponent.SaveFrame(writer, boxes[i]);
@@ -289,9 +289,9 @@ namespace SceneComponents
         /// </summary>
         public static void SaveFrame(BinaryWriter writer, ShapeHoldingBigBox frame)
         {
-            List<byte> lengths = new List<byte>();
+            List<byte> runTypes = new List<byte>();
             List<Color> colors = new List<Color>();
-            List<int> lengths2 = new List<int>();
+            List<int> runLengths = new List<int>();
             int length = 0;
             byte last = 0;
             Color? lastCol = null;
@@ -322,8 +322,8 @@ namespace SceneComponents
                             // the starting state.
                             if (length > 0)
                             {
-                                lengths2.Add(length);
-                                lengths.Add(last);
+                                runLengths.Add(length);
+                                runTypes.Add(last);
                                 if (last > 0)
                                 {
                                     colors.Add(lastCol.Value);
@@ -347,8 +347,8 @@ namespace SceneComponents
             // Flushes the last open run, which the loop never emits itself.
             if (length > 0)
             {
-                lengths2.Add(length);
-                lengths.Add(last);
+                runLengths.Add(length);
+                runTypes.Add(last);
                 if (last > 0)
                 {
                     colors.Add(lastCol.Value);
@@ -357,15 +357,15 @@ namespace SceneComponents
 
             // at walks colours separately because empty runs add no entry to the colour list.
             int at = 0;
-            for (int i = 0; i < lengths.Count; i++)
+            for (int i = 0; i < runTypes.Count; i++)
             {
-                writer.Write((int)(lengths2[i]));
-                writer.Write((byte)lengths[i]);
-                if (lengths[i] > 0)
+                writer.Write(runLengths[i]);
+                writer.Write(runTypes[i]);
+                if (runTypes[i] > 0)
                 {
-                    writer.Write((byte)(colors[at].R));
-                    writer.Write((byte)(colors[at].G));
-                    writer.Write((byte)(colors[at].B));
+                    writer.Write(colors[at].R);
+                    writer.Write(colors[at].G);
+                    writer.Write(colors[at].B);
                     at++;
                 }
             }
@@ -379,30 +379,30 @@ namespace SceneComponents
 
             for (int i = 1; i < frames.Count; i++)
             {
-                BoundingBox gap = frames[i].GetFilledRect();
-                if (gap.Min.X < main.Min.X)
+                BoundingBox rect = frames[i].GetFilledRect();
+                if (rect.Min.X < main.Min.X)
                 {
-                    main.Min.X = gap.Min.X;
+                    main.Min.X = rect.Min.X;
                 }
-                if (gap.Min.Y < main.Min.Y)
+                if (rect.Min.Y < main.Min.Y)
                 {
-                    main.Min.Y = gap.Min.Y;
+                    main.Min.Y = rect.Min.Y;
                 }
-                if (gap.Min.Z < main.Min.Z)
+                if (rect.Min.Z < main.Min.Z)
                 {
-                    main.Min.Z = gap.Min.Z;
+                    main.Min.Z = rect.Min.Z;
                 }
-                if (gap.Max.X > main.Max.X)
+                if (rect.Max.X > main.Max.X)
                 {
-                    main.Max.X = gap.Max.X;
+                    main.Max.X = rect.Max.X;
                 }
-                if (gap.Max.Y > main.Max.Y)
+                if (rect.Max.Y > main.Max.Y)
                 {
-                    main.Max.Y = gap.Max.Y;
+                    main.Max.Y = rect.Max.Y;
                 }
-                if (gap.Max.Z > main.Max.Z)
+                if (rect.Max.Z > main.Max.Z)
                 {
-                    main.Max.Z = gap.Max.Z;
+                    main.Max.Z = rect.Max.Z;
                 }
             }
             // An inverted box means nothing was filled anywhere, so it collapses to a single cell
