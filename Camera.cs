@@ -103,7 +103,7 @@ public class Camera
         Vector2 stickPos = ControlManager.RightStick(ControlManager.ActiveMenuIndex);
         // The squared length is rescaled past the deadzone: 0.3² = 0.09, so a full push of 1 gives
         // (1-0.09)/0.91 = 1, and anything at or under 0.3 gives 0.
-        float magnitude = (float)System.Math.Max(deadzone, stickPos.LengthSquared() - STICK_DEADZONE * STICK_DEADZONE) / (1 - STICK_DEADZONE * STICK_DEADZONE);
+        float magnitude = System.Math.Max(deadzone, stickPos.LengthSquared() - STICK_DEADZONE * STICK_DEADZONE) / (1 - STICK_DEADZONE * STICK_DEADZONE);
         
         if (magnitude == 0)
             return new Vector2(0, 0); 

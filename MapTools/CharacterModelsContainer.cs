@@ -92,17 +92,17 @@ namespace MapTools
         }
 
 
-        public static AnimComponent GetAnimComponent(int drawIndexA)
+        public static AnimComponent GetAnimComponent(int modelIndex)
         {
-            return m_animComponents[drawIndexA];
+            return m_animComponents[modelIndex];
         }
 
         /// <summary>
         /// Only queues an instance. The colour c is not used, and the queue is emptied in Draw.
         /// </summary>
-        public static void AddDraw(int drawIndexA, int innerDrawIndex, Matrix transform, Color c)
+        public static void AddDraw(int modelIndex, int innerDrawIndex, Matrix transform, Color c)
         {
-            m_shapeInstanceHandlers[drawIndexA][innerDrawIndex].AddRegisteredShape(transform);
+            m_shapeInstanceHandlers[modelIndex][innerDrawIndex].AddRegisteredShape(transform);
         }
 
 

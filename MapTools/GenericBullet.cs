@@ -153,8 +153,7 @@ namespace MapTools
                 base.Update(gameTime);
 
 
-                float dist = (startPos - Position).Length();                 
-                m_fDistanceAvailable -= dist;
+                m_fDistanceAvailable -= (startPos - Position).Length();
 
 
 
@@ -246,9 +245,9 @@ namespace MapTools
         /// Returns the nearest point along the aim: a player or world collision within 1000 units,
         /// otherwise a point 200 direction lengths ahead.
         /// </summary>
-        public Vector3 GetTarget(Vector3 camPos, Vector3 aimDirection, ChunkedShapeHoldingBigBox worldGeom, List<Screens.NetworkablePlayer> players)
+        public Vector3 GetTarget(Vector3 startPos, Vector3 aimDirection, ChunkedShapeHoldingBigBox worldGeom, List<Screens.NetworkablePlayer> players)
         {
-            Ray r = new Ray(camPos, aimDirection);
+            Ray r = new Ray(startPos, aimDirection);
             Vector3 playerHitPos = new Vector3(-1, -1, -1);
             Screens.NetworkablePlayer target = null;
             for (int i = 0; i < players.Count; i++)
@@ -263,13 +262,12 @@ namespace MapTools
             }
 
 
-            ChunkedShapeHoldingBigBox m_gameObjectMap = worldGeom;
-            Vector3 result = m_gameObjectMap.FindCollidePoint(camPos, aimDirection, 1000);
+            Vector3 result = worldGeom.FindCollidePoint(startPos, aimDirection, 1000);
             if (result.X >= 0)
             {
                 if (target != null)
                 {
-                    if ((playerHitPos - camPos).LengthSquared() > (result - camPos).LengthSquared())
+                    if ((playerHitPos - startPos).LengthSquared() > (result - startPos).LengthSquared())
                     {
                         return result;
                     }
@@ -290,7 +288,7 @@ namespace MapTools
                     return playerHitPos;
                 }
             }
-            return camPos + aimDirection * 200;
+            return startPos + aimDirection * 200;
         }
 
 

@@ -61,8 +61,7 @@ namespace MapTools
         /// <summary>
         /// Fires follow-up burst shots: each time the timer crosses a multiple of m_iBurstTime
         /// while still under NumBurstBullets - 1 such steps, one extra shot is forced. With burst
-        /// delay 100 and 3 burst bullets, shots occur as the timer passes 100 and 200. A burst delay
-        /// of zero would divide by zero here.
+        /// delay 100 and 3 burst bullets, shots occur as the timer passes 100 and 200.
         /// </summary>
         public void Update(TimeTracker gameTime, Vector3 firePosition, Vector3 dir, LevelObject fireer, LevelObject target)
         {
@@ -79,7 +78,6 @@ namespace MapTools
         /// </summary>
         public void ForceShot(Vector3 firePosition, Vector3 dir, LevelObject fireer, LevelObject target)
         {
-            Vector3 kickBack = m_kickBack;
             if (m_sfx != null)
             {
                 if (m_bRandomizePitch)
@@ -91,16 +89,16 @@ namespace MapTools
                     SoundManager.AddSoundToPlay(m_sfx, 0.6f);
                 }
             }
-            // A fixed light rumble is always set; a local player in collision group 1 then gets
-            // the recoil-scaled strength instead.
+            // A fixed light rumble is always set; a local player in the PLAYER collision group then
+            // gets the recoil-scaled strength instead.
             ControlManager.SetVibration(ControlManager.ActiveMenuIndex, 0.5f);
             if (fireer != null)
             {
                 // Recoil is added to the shooter's velocity, so kickBack usually points against
                 // the shot.
-                fireer.Velocity += kickBack;
+                fireer.Velocity += m_kickBack;
             }
-            if (fireer != null && fireer.CollisionGroup == 1)
+            if (fireer != null && fireer.CollisionGroup == (int)OBJECT_GROUPS.PLAYER)
             {
                 ControlManager.SetVibration(ControlManager.ActiveMenuIndex, m_vibration);
             }

@@ -51,14 +51,14 @@ namespace MapTools
             }
 
             // Taking from the end keeps removal O(1); RemoveAt on the last index shifts nothing.
-            GenericBullet e = m_pool.Last();
+            GenericBullet bullet = m_pool.Last();
             m_pool.RemoveAt(m_pool.Count - 1);
 
-            e.Init(def, pos, vel, p);
+            bullet.Init(def, pos, vel, p);
 
-            m_usedbullets.Add(e);
+            m_usedbullets.Add(bullet);
 
-            return e;
+            return bullet;
         }
 
         public static GenericBulletGun SpawnGun(GunDefinition def)
@@ -76,11 +76,11 @@ namespace MapTools
             return g;
         }
 
-        public static void ReturnToPool(GenericBullet e)
+        public static void ReturnToPool(GenericBullet bullet)
         {
-            m_pool.Add(e);
+            m_pool.Add(bullet);
             // Linear search of the live list; costs grow with the number of bullets in flight.
-            m_usedbullets.Remove(e);
+            m_usedbullets.Remove(bullet);
         }
 
         public static void ReturnToPool(GenericBulletGun g)

@@ -36,15 +36,15 @@ namespace MapTools
             {
                 m_pool.Add(new Screens.ItemPickup());
             }
-            Screens.ItemPickup m = m_pool.Last();
+            Screens.ItemPickup pickup = m_pool.Last();
             m_pool.RemoveAt(m_pool.Count - 1);
-            m.Position = loc;
-            m.Velocity = new Vector3(RandomGen.GetRand(-1.0f, 1.0f), 3.0f, RandomGen.GetRand(-1.0f, 1.0f));
+            pickup.Position = loc;
+            pickup.Velocity = new Vector3(RandomGen.GetRand(-1.0f, 1.0f), 3.0f, RandomGen.GetRand(-1.0f, 1.0f));
 
-            m.ReInit(type, indexNum);
-            m_usedItems.Add(m);
+            pickup.ReInit(type, indexNum);
+            m_usedItems.Add(pickup);
 
-            return m;
+            return pickup;
         }
 
         public static void ReturnToPool(Screens.ItemPickup pickup)

@@ -81,19 +81,19 @@ namespace MapTools
             m_instanceHandle.Draw(cam.ViewMatrix, cam.ProjectionMatrix, cam.Position);
             
             m_instanceHandle.ClearList();
-            Matrix identMatrix=Matrix.Identity;
+            Matrix staticViewMatrix=Matrix.Identity;
             for (int i = 0; i < m_positions.Count; i++)
             {
                 if (m_staticView[i])
                 {
                     // Only the last static particle's stored view is used for the whole static
                     // batch; with none, Identity is used.
-                    identMatrix = m_views[i];
+                    staticViewMatrix = m_views[i];
                     Matrix shapeMat = viewMatr * Matrix.CreateScale((0.15f) * (m_timers[i] / (float)300)) * Matrix.CreateTranslation(m_positions[i]);
                     m_instanceHandle.AddRegisteredShape(shapeMat);
                 }
             }
-            m_instanceHandle.Draw(identMatrix, cam.ProjectionMatrix, cam.Position);
+            m_instanceHandle.Draw(staticViewMatrix, cam.ProjectionMatrix, cam.Position);
             
         }
     }

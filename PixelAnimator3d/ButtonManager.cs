@@ -14,7 +14,7 @@ namespace PixelAnimator3d
             return GetButton(t, false);
         }
 
-        private static SpriteInstance GetIt(int i,bool isBig)
+        private static SpriteInstance GetIcon(int i,bool isBig)
         {
             Rectangle rect = new Rectangle(i * 31 + 1, 1, 30, 30);
             string texname = "images/BP3_SSTRIP_32";
@@ -34,35 +34,35 @@ namespace PixelAnimator3d
             switch (t)
             {
                 case BUTTON_TYPES.A:
-                    return GetIt(0,isBig);
+                    return GetIcon(0,isBig);
                 case BUTTON_TYPES.B:
-                    return GetIt(1,isBig);
+                    return GetIcon(1,isBig);
                 case BUTTON_TYPES.X:
-                    return GetIt(2,isBig);
+                    return GetIcon(2,isBig);
                 case BUTTON_TYPES.Y:
-                    return GetIt(3,isBig);
+                    return GetIcon(3,isBig);
                 // These strip slots are not in enum order. For example, LS uses slot 5 and RS uses
                 // slot 4, and slot 6 is never used.
                 case BUTTON_TYPES.LS:
-                    return GetIt(5,isBig);
+                    return GetIcon(5,isBig);
                 case BUTTON_TYPES.RS:
-                    return GetIt(4,isBig);
+                    return GetIcon(4,isBig);
                 case BUTTON_TYPES.DPAD_LR:
-                    return GetIt(13,isBig);
+                    return GetIcon(13,isBig);
                 case BUTTON_TYPES.DPAD_UD:
-                    return GetIt(14,isBig);
+                    return GetIcon(14,isBig);
                 case BUTTON_TYPES.RB:
-                    return GetIt(7,isBig);
+                    return GetIcon(7,isBig);
                 case BUTTON_TYPES.LB:
-                    return GetIt(8,isBig);
+                    return GetIcon(8,isBig);
                 case BUTTON_TYPES.RT:
-                    return GetIt(9,isBig);
+                    return GetIcon(9,isBig);
                 case BUTTON_TYPES.LT:
-                    return GetIt(10,isBig);
+                    return GetIcon(10,isBig);
                 case BUTTON_TYPES.BACK:
-                    return GetIt(11,isBig);
+                    return GetIcon(11,isBig);
                 case BUTTON_TYPES.START:
-                    return GetIt(12,isBig);
+                    return GetIcon(12,isBig);
                 // Button types not listed here return null, so callers must handle null.
                 default:
                     return null;

@@ -261,10 +261,10 @@ namespace Screens
         {
             if (m_bIsLocal)
             {
-                NetworkableCommands l = new NetworkableCommands();
-                l.b = b;
-                l.commandType = COMMAND_TYPES.EFFECT;
-                AddLocalCommand(l);
+                NetworkableCommands command = new NetworkableCommands();
+                command.b = b;
+                command.commandType = COMMAND_TYPES.EFFECT;
+                AddLocalCommand(command);
             }
             m_iShootEffectTimer = 50;
             for (int i = 0; i < 30; i++)
@@ -293,19 +293,19 @@ namespace Screens
 
         public void ClearBlock(int x, int y, int z)
         {
-            NetworkableCommands l = new NetworkableCommands();
-            l.xPos = x;
-            l.yPos = y;
-            l.zPos = z;
-            l.s = (short)RandomGen.GetRandInt(0, 0x7FFF);
-            l.commandType = COMMAND_TYPES.DESTROY_BLOCK;
+            NetworkableCommands command = new NetworkableCommands();
+            command.xPos = x;
+            command.yPos = y;
+            command.zPos = z;
+            command.s = (short)RandomGen.GetRandInt(0, 0x7FFF);
+            command.commandType = COMMAND_TYPES.DESTROY_BLOCK;
             if (m_Screen.IsHost)
             {
-                AddCommand(l);
+                AddCommand(command);
             }
             else
             {
-                AddLocalCommand(l);
+                AddLocalCommand(command);
             }
         }
 
@@ -313,12 +313,12 @@ namespace Screens
         {
             if (!m_Screen.IsLevelBuilder)
             {
-                NetworkableCommands l = new NetworkableCommands();
-                l.b = hitPlayer.ID;
-                l.f = dmg;
-                l.commandType = COMMAND_TYPES.DAMAGE_OTHER;
-                AddLocalCommand(l);
-                AddCommand(l);
+                NetworkableCommands command = new NetworkableCommands();
+                command.b = hitPlayer.ID;
+                command.f = dmg;
+                command.commandType = COMMAND_TYPES.DAMAGE_OTHER;
+                AddLocalCommand(command);
+                AddCommand(command);
             }
         }
 
@@ -345,9 +345,9 @@ namespace Screens
                         byte count = reader.ReadByte();
                         for (int n = 0; n < count; n++)
                         {
-                            NetworkableCommands a = new NetworkableCommands();
-                            a.commandType = (COMMAND_TYPES)i;
-                            m_commands.Add(a);
+                            NetworkableCommands command = new NetworkableCommands();
+                            command.commandType = (COMMAND_TYPES)i;
+                            m_commands.Add(command);
                         }
                     }
                 }
@@ -358,84 +358,84 @@ namespace Screens
                         byte count = reader.ReadByte();
                         for (int n = 0; n < count; n++)
                         {
-                            NetworkableCommands a = new NetworkableCommands();
-                            a.commandType = (COMMAND_TYPES)i;
-                            m_commands.Add(a);
+                            NetworkableCommands command = new NetworkableCommands();
+                            command.commandType = (COMMAND_TYPES)i;
+                            m_commands.Add(command);
                         }
                     }
                 }
             }
             for (int i = startCommand; i < m_commands.Count; i++)
             {
-                NetworkableCommands l = m_commands[i];
-                switch (l.commandType)
+                NetworkableCommands command = m_commands[i];
+                switch (command.commandType)
                 {
 
                     case COMMAND_TYPES.GRAB_BLOCK:
                         {
-                            l.s = reader.ReadInt16();
+                            command.s = reader.ReadInt16();
                         }
                         break;
                     case COMMAND_TYPES.DESTROY_BLOCK:
                         {
-                            l.xPos = reader.ReadInt32();
-                            l.yPos = reader.ReadInt32();
-                            l.zPos = reader.ReadInt32();
+                            command.xPos = reader.ReadInt32();
+                            command.yPos = reader.ReadInt32();
+                            command.zPos = reader.ReadInt32();
                         }
                         break;
                     case COMMAND_TYPES.PLACE_BLOCK:
                         {
-                            l.b = reader.ReadByte();
-                            l.xPos = reader.ReadInt32();
-                            l.yPos = reader.ReadInt32();
-                            l.zPos = reader.ReadInt32();
+                            command.b = reader.ReadByte();
+                            command.xPos = reader.ReadInt32();
+                            command.yPos = reader.ReadInt32();
+                            command.zPos = reader.ReadInt32();
                         }
                         break;
                     case COMMAND_TYPES.MOVE_INPUT:
                         {
-                            l.v2 = reader.ReadVector2();
+                            command.v2 = reader.ReadVector2();
                         }
                         break;
                     case COMMAND_TYPES.LOOK_INPUT:
                         {
-                            l.v2 = reader.ReadVector2();
+                            command.v2 = reader.ReadVector2();
                         }
                         break;
                     case COMMAND_TYPES.EFFECT:
                         {
-                            l.b = reader.ReadByte();
+                            command.b = reader.ReadByte();
                         }
                         break;
                     case COMMAND_TYPES.DAMAGE_OTHER:
                         {
-                            l.b = reader.ReadByte();
-                            l.f = 1;
+                            command.b = reader.ReadByte();
+                            command.f = 1;
                         }
                         break;
                     case COMMAND_TYPES.ORIENTATION:
                         {
-                            l.v2 = reader.ReadVector2();
+                            command.v2 = reader.ReadVector2();
                         }
                         break;
                     case COMMAND_TYPES.SCORE:
                         {
-                            l.s = reader.ReadInt16();
-                            l.s2 = reader.ReadInt16();
+                            command.s = reader.ReadInt16();
+                            command.s2 = reader.ReadInt16();
                         }
                         break;
                     case COMMAND_TYPES.LOCATION:
                         {
-                            l.v3 = reader.ReadVector3();
+                            command.v3 = reader.ReadVector3();
                         }
                         break;
                     case COMMAND_TYPES.VELOCITY:
                         {
-                            l.v3 = reader.ReadVector3();
+                            command.v3 = reader.ReadVector3();
                         }
                         break;
                 }
                 //Copy back
-                m_commands[i] = l;
+                m_commands[i] = command;
             }
         }
 
@@ -450,14 +450,12 @@ namespace Screens
             {
                 if ((int)m_localCommands[i].commandType < 8)
                 {
-                    byte b = (byte)Math.Pow(2, (int)m_localCommands[i].commandType);
-                    c1 |= b;
+                    c1 |= (byte)Math.Pow(2, (int)m_localCommands[i].commandType);
                 }
                 else
                 {
                     int j = (int)m_localCommands[i].commandType - 8;
-                    byte b = (byte)Math.Pow(2, j);
-                    c2 |= b;
+                    c2 |= (byte)Math.Pow(2, j);
                 }
             }
             writer.Write(c1);
@@ -571,24 +569,24 @@ namespace Screens
             }
         }
 
-        public void AddBlockAmmo(byte b, short index)
+        public void AddBlockAmmo(byte blockType, short index)
         {
-            m_blocksAvail[b] += 1;
-            NetworkableCommands a = new NetworkableCommands();
-            a.commandType = COMMAND_TYPES.GRAB_BLOCK;
-            a.s = index;
-            AddLocalCommand(a);
-            AddCommand(a);
+            m_blocksAvail[blockType] += 1;
+            NetworkableCommands command = new NetworkableCommands();
+            command.commandType = COMMAND_TYPES.GRAB_BLOCK;
+            command.s = index;
+            AddLocalCommand(command);
+            AddCommand(command);
         }
 
-        public void SubtractBlockAmmo(byte b)
+        public void SubtractBlockAmmo(byte blockType)
         {
-            m_blocksAvail[b] -= 1;
+            m_blocksAvail[blockType] -= 1;
         }
 
-        public int BlockAmmoAvail(byte b)
+        public int BlockAmmoAvail(byte blockType)
         {
-            return m_blocksAvail[b];
+            return m_blocksAvail[blockType];
         }
 
         public void AddCommand(NetworkableCommands c)
@@ -603,49 +601,49 @@ namespace Screens
 
         public void SetLocalCommands()
         {
-            NetworkableCommands a;
-            a = new NetworkableCommands();
-            a.commandType = COMMAND_TYPES.MOVE_INPUT;
-            a.v2 = m_leftThumb;
-            m_localCommands.Add(a);
-            a = new NetworkableCommands();
-            a.commandType = COMMAND_TYPES.LOOK_INPUT;
-            a.v2 = m_rightThumb;
-            m_localCommands.Add(a);
+            NetworkableCommands command;
+            command = new NetworkableCommands();
+            command.commandType = COMMAND_TYPES.MOVE_INPUT;
+            command.v2 = m_leftThumb;
+            m_localCommands.Add(command);
+            command = new NetworkableCommands();
+            command.commandType = COMMAND_TYPES.LOOK_INPUT;
+            command.v2 = m_rightThumb;
+            m_localCommands.Add(command);
             if (m_Screen.ShowFinalScores)
             {
-                a = new NetworkableCommands();
-                a.commandType = COMMAND_TYPES.SHOW_FINAL;
-                m_localCommands.Add(a);
+                command = new NetworkableCommands();
+                command.commandType = COMMAND_TYPES.SHOW_FINAL;
+                m_localCommands.Add(command);
             }
             m_iWaitDelay--;
             if (m_iWaitDelay == 0)
             {
                 m_iWaitDelay = 10;
 
-                a = new NetworkableCommands();
-                a.commandType = COMMAND_TYPES.LOCATION;
-                a.v3 = Position;
-                m_localCommands.Add(a);
-                a = new NetworkableCommands();
-                a.commandType = COMMAND_TYPES.ORIENTATION;
-                a.v2 = new Vector2(m_yaw, m_pitch);
-                m_localCommands.Add(a);
-                a = new NetworkableCommands();
-                a.commandType = COMMAND_TYPES.VELOCITY;
-                a.v3 = m_vVelocity;
-                m_localCommands.Add(a);
-                a = new NetworkableCommands();
-                a.commandType = COMMAND_TYPES.SCORE;
-                a.s = m_kills;
-                a.s2 = m_deaths;
-                m_localCommands.Add(a);
+                command = new NetworkableCommands();
+                command.commandType = COMMAND_TYPES.LOCATION;
+                command.v3 = Position;
+                m_localCommands.Add(command);
+                command = new NetworkableCommands();
+                command.commandType = COMMAND_TYPES.ORIENTATION;
+                command.v2 = new Vector2(m_yaw, m_pitch);
+                m_localCommands.Add(command);
+                command = new NetworkableCommands();
+                command.commandType = COMMAND_TYPES.VELOCITY;
+                command.v3 = m_vVelocity;
+                m_localCommands.Add(command);
+                command = new NetworkableCommands();
+                command.commandType = COMMAND_TYPES.SCORE;
+                command.s = m_kills;
+                command.s2 = m_deaths;
+                m_localCommands.Add(command);
             }
             if (m_iDeathTimer > 0)
             {
-                a = new NetworkableCommands();
-                a.commandType = COMMAND_TYPES.IS_DEAD;
-                m_localCommands.Add(a);
+                command = new NetworkableCommands();
+                command.commandType = COMMAND_TYPES.IS_DEAD;
+                m_localCommands.Add(command);
             }
         }
 
@@ -654,9 +652,9 @@ namespace Screens
             m_localCommands.Clear();
         }
 
-        public void Damage(float f, NetworkablePlayer shooter)
+        public void Damage(float damage, NetworkablePlayer shooter)
         {
-            if (f > 0)
+            if (damage > 0)
             {
                 m_color = Color.Red;
                 if (m_iDeathTimer <= 0)
@@ -804,17 +802,16 @@ namespace Screens
             Vector3 vec = oldPos - Position; vec.Y = 0; float d = vec.Length();
             if (d < 5 && OnGround)
             {
-                Vector3 f = Velocity;
-                if (f.Length() > .1f)
+                if (Velocity.Length() > .1f)
                 {
                     m_fWalkTimer += d;
                     if (m_fWalkTimer > WALK_DIST_CLICK)
                     {
                         m_fWalkTimer -= WALK_DIST_CLICK;
-                        float p = (Position - m_Screen.Camera.Position).Length();
-                        if (p < 50)
+                        float distToCamera = (Position - m_Screen.Camera.Position).Length();
+                        if (distToCamera < 50)
                         {
-                            SoundManager.AddSoundToPlay(m_walk[RandomGen.GetRandInt(0, m_walk.Count)], 1 - p / 50);
+                            SoundManager.AddSoundToPlay(m_walk[RandomGen.GetRandInt(0, m_walk.Count)], 1 - distToCamera / 50);
                             m_iWalkIndex += 1;
                             if (m_iWalkIndex >= m_walk.Count)
                             {
@@ -905,8 +902,8 @@ namespace Screens
                 {
                     m_fAnimTimer += gameTime.FractionOfSecond * 5;
                 }
-                Matrix rot2 = Matrix.CreateScale(.07f, .07f, .09f) * Matrix.CreateTranslation(new Vector3(.5f, -.9f + .05f * (float)Math.Sin(m_fAnimTimer), -3)) * Matrix.CreateRotationX(m_pitch + .1f) * Matrix.CreateRotationY(m_yaw) * Matrix.CreateTranslation(m_Screen.Camera.Position);
-                CharacterModelsContainer.GetAnimComponent(m_gunModelID).OptimizedFrames[0].Draw(rot2, m_Screen.Camera.ViewMatrix, m_Screen.Camera.ProjectionMatrix, Color.White, 62, m_Screen.Camera.Position, true);
+                Matrix gunWorld = Matrix.CreateScale(.07f, .07f, .09f) * Matrix.CreateTranslation(new Vector3(.5f, -.9f + .05f * (float)Math.Sin(m_fAnimTimer), -3)) * Matrix.CreateRotationX(m_pitch + .1f) * Matrix.CreateRotationY(m_yaw) * Matrix.CreateTranslation(m_Screen.Camera.Position);
+                CharacterModelsContainer.GetAnimComponent(m_gunModelID).OptimizedFrames[0].Draw(gunWorld, m_Screen.Camera.ViewMatrix, m_Screen.Camera.ProjectionMatrix, Color.White, 62, m_Screen.Camera.Position, true);
                 if (m_iDeathTimer > 0 && m_blackBack.Alpha < 1)
                 {
                     m_blackBack.Alpha += gameTime.FractionOfSecond * 4;
@@ -921,18 +918,18 @@ namespace Screens
             {
                 if (m_avatar.Renderer != null)
                 {
-                    Matrix rot;
+                    Matrix gunWorld;
                     if (m_avatar.AnimType == AnimationType.IDLE)
                     {
-                        rot = Matrix.CreateTranslation(-1.5f, -2, -19) * Matrix.CreateFromYawPitchRoll(gunYaw - .2f, gunPitch - .2f, gunRoll - .3f) * Matrix.CreateScale(.04f, .04f, .04f) *
+                        gunWorld = Matrix.CreateTranslation(-1.5f, -2, -19) * Matrix.CreateFromYawPitchRoll(gunYaw - .2f, gunPitch - .2f, gunRoll - .3f) * Matrix.CreateScale(.04f, .04f, .04f) *
                             m_avatar.BonesWorldSpace((AvatarBone)GUN_BONE);
                     }
                     else
                     {
-                        rot = Matrix.CreateTranslation(-1.5f, -2, -19) * Matrix.CreateFromYawPitchRoll(gunYaw, gunPitch, gunRoll) * Matrix.CreateScale(.04f, .04f, .04f) *
+                        gunWorld = Matrix.CreateTranslation(-1.5f, -2, -19) * Matrix.CreateFromYawPitchRoll(gunYaw, gunPitch, gunRoll) * Matrix.CreateScale(.04f, .04f, .04f) *
                             m_avatar.BonesWorldSpace((AvatarBone)GUN_BONE);
                     }
-                    CharacterModelsContainer.GetAnimComponent(m_gunModelID).OptimizedFrames[0].Draw(rot, m_Screen.Camera.ViewMatrix, m_Screen.Camera.ProjectionMatrix, Color.White, 62, m_Screen.Camera.Position, false);
+                    CharacterModelsContainer.GetAnimComponent(m_gunModelID).OptimizedFrames[0].Draw(gunWorld, m_Screen.Camera.ViewMatrix, m_Screen.Camera.ProjectionMatrix, Color.White, 62, m_Screen.Camera.Position, false);
                 }
 
             }

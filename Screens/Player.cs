@@ -33,7 +33,7 @@ namespace Screens
 
             m_screen = screen;
             Position = new Vector3(40, 20, 40);
-            m_playerRep = new CubePrimitive(SceneRenderer.GetGraphicsDevice(), (byte)63);
+            m_playerRep = new CubePrimitive(SceneRenderer.GetGraphicsDevice(), 63);
             m_color = new Color(1, 1, 1);
 
             m_avatar = new AnimatedAvatarHandler();

@@ -118,31 +118,31 @@ namespace Screens
             Vector3 pos = m_screen.Camera.Position;
             Vector3 lookDir = m_screen.Camera.Forward * 10;
 
-            Vector3 blah;
+            Vector3 blankCell;
             // Guards Vector3.Normalize against a near-zero forward vector.
             if (lookDir.LengthSquared() < .01f)
             {
-                blah = new Vector3(-1, -1, -1);
+                blankCell = new Vector3(-1, -1, -1);
             }
             else
             {
-                blah = m_screen.Level.FindNearestBlankAdjacent(pos, Vector3.Normalize(lookDir), 30);
+                blankCell = m_screen.Level.FindNearestBlankAdjacent(pos, Vector3.Normalize(lookDir), 30);
             }
-            if (blah.X >= 0)
+            if (blankCell.X >= 0)
             {
                 // Truncate to whole grid cells.
-                blah.X = (int)blah.X;
-                blah.Y = (int)blah.Y;
-                blah.Z = (int)blah.Z;
+                blankCell.X = (int)blankCell.X;
+                blankCell.Y = (int)blankCell.Y;
+                blankCell.Z = (int)blankCell.Z;
 
                 // Rejects cells the player stands in: within 0.8 horizontally and 1 vertically.
-                if (Math.Abs(m_player.Position.X - blah.X) > .8f ||
-                   Math.Abs(m_player.Position.Y - blah.Y) > 1f ||
-                   Math.Abs(m_player.Position.Z - blah.Z) > .8f)
+                if (Math.Abs(m_player.Position.X - blankCell.X) > .8f ||
+                   Math.Abs(m_player.Position.Y - blankCell.Y) > 1f ||
+                   Math.Abs(m_player.Position.Z - blankCell.Z) > .8f)
                 {
-                    int xFind = (int)blah.X;
-                    int yFind = (int)blah.Y;
-                    int zFind = (int)blah.Z;
+                    int xFind = (int)blankCell.X;
+                    int yFind = (int)blankCell.Y;
+                    int zFind = (int)blankCell.Z;
                     // No block is placed one or two cells above a COLLIDABLE_BLACK block.
                     if (!m_screen.Level.IsBlock(xFind, yFind - 1, zFind) || m_screen.Level.BlockType(xFind, yFind - 1, zFind) != (byte)COLOR_TYPES.COLLIDABLE_BLACK)
                     {
@@ -271,7 +271,7 @@ namespace Screens
                 {
                     // Even spacing on a circle of radius 270. With 4 blocks they sit a quarter
                     // turn apart.
-                    float angle = ((float)x / (float)m_blocksUsed.Count) * 2 * (float)Math.PI;
+                    float angle = ((float)x / m_blocksUsed.Count) * 2 * (float)Math.PI;
                     m_blocksUsed[x].Position = VectorTools.Rotate(new Vector2(0, -270), angle);
                     m_blocksUsed[x].Draw(gameTime);
                     // Cleared after drawing; only the chosen block is set to flat colour again
@@ -301,8 +301,7 @@ namespace Screens
                     int minIndex = 0;
                     for (int x = 0; x < m_blocksUsed.Count; ++x)
                     {
-                        Vector2 t = (m_blocksUsed[minIndex].Position - m_arrow.Position);
-                        if ((t).LengthSquared() > (m_blocksUsed[x].Position - m_arrow.Position).LengthSquared())
+                        if ((m_blocksUsed[minIndex].Position - m_arrow.Position).LengthSquared() > (m_blocksUsed[x].Position - m_arrow.Position).LengthSquared())
                         {
                             minIndex = x;
                         }
