@@ -174,10 +174,10 @@ namespace Networking
             try
             {
                 m_networkSession = NetworkSession.JoinInvited(GetGamers());
-                int? val = m_networkSession.SessionProperties[0];
+                int? mode = m_networkSession.SessionProperties[0];
                 // Edit mode only when property 0 is present and equal to 0; a missing property
                 // counts as play mode.
-                bool isEditmode = val == 0 && val != null;
+                bool isEditmode = mode == 0 && mode != null;
 
                 HookSessionEvents();
 

@@ -17,14 +17,14 @@ namespace Screens
         private long m_fileLen;
         private string m_fileName;
         private System.IO.BinaryWriter m_fileWriter;
-        private int m_sentPackets;
+        private int m_receivedPackets;
         private byte[] m_buffer;
         private System.IO.BinaryReader m_reader;
 
         public LevelReceiver()
         {
             m_area = null;
-            m_buffer = new byte[2000];
+            m_buffer = new byte[LevelSender.PACKET_LEN];
             // Any nonzero start value keeps Update from treating the transfer as finished before
             // the first packet arrives.
             m_fileLen = 100;
@@ -39,19 +39,19 @@ namespace Screens
 
         public void GetPacket(PacketReader reader)
         {
-            if (m_sentPackets == 0)
+            if (m_receivedPackets == 0)
             {
                 // Only the first packet carries the Int64 total length ahead of its data.
                 m_fileLen = reader.ReadInt64();
                 m_fileName = "BufferLevel";
                 m_fileWriter = SaveManager.GetBinaryWriter(m_fileName);
             }
-            m_sentPackets++;
-            int len = reader.Read(m_buffer, 0, (int)Math.Min(2000, m_fileLen));
+            m_receivedPackets++;
+            int len = reader.Read(m_buffer, 0, (int)Math.Min(LevelSender.PACKET_LEN, m_fileLen));
             m_fileWriter.Write(m_buffer, 0, len);
             // Counts down by the expected chunk size, e.g. 4500 bytes arrive as 2000, 2000 and
             // 500.
-            m_fileLen -= Math.Min(2000, m_fileLen);
+            m_fileLen -= Math.Min(LevelSender.PACKET_LEN, m_fileLen);
         }
 
         public void Update()

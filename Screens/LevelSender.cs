@@ -77,7 +77,7 @@ namespace Screens
                     {
                         m_reader.Close();
                     }
-                    writer.Write((int)0);
+                    writer.Write(0);
                     // Reliable in-order delivery matters because the receiver appends chunks in
                     // arrival order and gets the length only from the first packet.
                     sender.SendData(writer, SendDataOptions.ReliableInOrder, gamer);

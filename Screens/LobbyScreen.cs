@@ -65,7 +65,7 @@ namespace Screens
         {
             // Starting at 2000 (over the 1000 ms wait StartGame asks for) lets the host start at
             // once if nobody has joined yet.
-            m_iTimeSinceLastJoin = PACKET_LEN;
+            m_iTimeSinceLastJoin = 2000;
             m_bUserLevel = false;
             m_iCurScoreLimit=20;
             // Milliseconds; 600000 is 10 minutes, matching the "N minutes" items built from

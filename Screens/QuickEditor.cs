@@ -54,7 +54,7 @@ namespace Screens
         List<LevelSender> m_levelSenders;
 
         int m_iPlayTimer;
-        int m_iKillCounter;
+        int m_iScoreLimit;
         bool m_bIsOnline;
         bool m_bDone;
         bool m_bWaitingStart;
@@ -89,7 +89,7 @@ namespace Screens
 
             m_bDone = false;
             m_iPlayTimer = 100000;
-            m_iKillCounter = 30;
+            m_iScoreLimit = 30;
 
             IsHost = isLocal || NetworkHandler.IsHost;
             m_area = area;
@@ -194,7 +194,7 @@ namespace Screens
             InitOtherPlayers(false);
             Init(game, area, isLocal, levelBuilder);
 
-            m_iKillCounter = scoreLimit;
+            m_iScoreLimit = scoreLimit;
             m_iPlayTimer = timeLimit;
 
         }
@@ -349,16 +349,16 @@ namespace Screens
 
         public List<int> GetPlayerDeaths()
         {
-            List<int> kills = new List<int>();
+            List<int> deaths = new List<int>();
 
-            kills.Add(m_player.Deaths);
+            deaths.Add(m_player.Deaths);
 
             for (int i = 0; i < m_PlayerTargets.Count; i++)
             {
-                kills.Add(m_PlayerTargets[i].Deaths);
+                deaths.Add(m_PlayerTargets[i].Deaths);
             }
 
-            return kills;
+            return deaths;
         }
 
         public void AddNeededGamers()
@@ -388,7 +388,7 @@ namespace Screens
                         if (m_stateText != null)
                         {
                             m_stateText.Add(gamer.Gamertag + " has joined");
-                            m_stateTimers.Add((int)6000);
+                            m_stateTimers.Add(6000);
                         }
 
                         if (IsHost && m_levelSenders!=null)
@@ -415,7 +415,7 @@ namespace Screens
                         if (m_stateText != null)
                         {
                             m_stateText.Add(m_PlayerTargets[i].PlayerName + " has left");
-                            m_stateTimers.Add((int)6000);
+                            m_stateTimers.Add(6000);
                         }
 
                         m_PlayerTargets.RemoveAt(i);
@@ -690,17 +690,17 @@ namespace Screens
 
                 foreach (LocalNetworkGamer localPlayer in session.LocalGamers)
                 {
-                    bool clear = m_player.WriteData(writer);
+                    bool isUnreliable = m_player.WriteData(writer);
 
                     if (IsHost)
                     {
                         if (m_createData.Count > 0)
-                            clear = false;
+                            isUnreliable = false;
 
                         SendModificationData(writer);
                     }
 
-                    if (clear)
+                    if (isUnreliable)
                         localPlayer.SendData(writer, SendDataOptions.None);
                     else
                         localPlayer.SendData(writer, SendDataOptions.ReliableInOrder);
@@ -770,7 +770,7 @@ namespace Screens
                 if (m_iPlayTimer < 0)
                     ShowFinalScores=true;//final scores
 
-                if (m_player.Kills >= m_iKillCounter)
+                if (m_player.Kills >= m_iScoreLimit)
                 {
                     ShowFinalScores=true;//final scores
 
@@ -781,7 +781,7 @@ namespace Screens
 
                 for (int i = 0; i < m_PlayerTargets.Count; i++)
                 {
-                    if (m_PlayerTargets[i].Kills >= m_iKillCounter)
+                    if (m_PlayerTargets[i].Kills >= m_iScoreLimit)
                     {
                         ShowFinalScores = true;
                         if (m_iPlayTimer > 0)
@@ -820,7 +820,7 @@ namespace Screens
                 {
                     if (NetworkHandler.Session.SessionState == NetworkSessionState.Lobby)
                     {
-                        ScreenStorage.PopScreen(""); ;
+                        ScreenStorage.PopScreen("");
                         new LobbyScreen(Game, 8);
                     }
 
@@ -867,7 +867,7 @@ namespace Screens
                 if(attacker.CanDamage()==true)
                 {
                     m_stateText.Add(attacker.PlayerName + " went somewhere bad");
-                    m_stateTimers.Add((int)6000);
+                    m_stateTimers.Add(6000);
 
                     attacker.SuicideInternal();
                 }
@@ -879,7 +879,7 @@ namespace Screens
                 {
                     m_player.Damage(dmg, attacker);
                     m_stateText.Add(attacker.PlayerName + " tagged " + m_player.PlayerName);
-                    m_stateTimers.Add((int)6000);
+                    m_stateTimers.Add(6000);
                 }
             }
             else
@@ -892,7 +892,7 @@ namespace Screens
                         {
                             m_PlayerTargets[i].Damage(dmg, attacker);
                             m_stateText.Add(attacker.PlayerName + " tagged " + m_PlayerTargets[i].PlayerName);
-                            m_stateTimers.Add((int)6000);
+                            m_stateTimers.Add(6000);
                         }
                     }
                 }
