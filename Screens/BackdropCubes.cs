@@ -29,7 +29,7 @@ namespace Screens
         int m_PreservedDiffPower, m_PreservedSpecPow, m_PreservedSpecIntensity, m_PreservedRenderStyle;
         Color m_PreservedLightColor;
 
-        public BackdropCubes(GraphicsDevice d)
+        public BackdropCubes(GraphicsDevice device)
         {
             m_bg = Renderer.TextureContainer.GetSprite("images/menuBg", new Vector2(0, 0), 10.0f);
             m_bg.SurfaceScale = new Vector2(1000, 600);
@@ -41,7 +41,7 @@ namespace Screens
             // is about 1365.
             m_bg2.WidthScale = 1280.0f * Renderer.SceneRenderer.GetScreenDim().Y / 720.0f;
 
-            m_device = d;
+            m_device = device;
 
             CubePrimitive cube = new CubePrimitive(m_device, 1, 2);
             m_shapeInstancer = new Renderer3D.ShapeInstanceHandler(0, cube);

@@ -12,10 +12,10 @@ namespace Screens
         string m_text;
         float m_scale;
 
-        public BasicTextMenuItem(string s,MenuAction a)
+        public BasicTextMenuItem(string text,MenuAction action)
         {
-            ActivationAction = a;
-            m_text = s;
+            ActivationAction = action;
+            m_text = text;
             m_scale = 0.6f;
             Size = (m_scale) * SceneRenderer.GetStringWidth(fonts.SmallText, m_text);
         }

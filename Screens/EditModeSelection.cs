@@ -21,7 +21,7 @@ namespace Screens
 
         BackdropCubes m_back;
 
-        bool m_bIsUsedLevel;
+        bool m_bIsUserLevel;
         bool m_bIsBox;
         int m_size;
 
@@ -41,7 +41,7 @@ namespace Screens
             m_back = Game1.GetBackdropCubes();
             m_fileName = filename;
             m_game = game;
-            m_bIsUsedLevel = isUserLevel;
+            m_bIsUserLevel = isUserLevel;
 
 		
             m_menu = new MenuContainer();
@@ -97,9 +97,9 @@ namespace Screens
             m_bNowCanLoad = false;
         }
 
-        public void LoadingInterrupt(QuickAction q)
+        public void LoadingInterrupt(QuickAction loadAction)
         {
-            m_loadaction = q;
+            m_loadaction = loadAction;
             m_bLoading = true; 
         }
 
@@ -112,7 +112,7 @@ namespace Screens
         {
             ScreenStorage.PopScreen("");
 
-            new QuickEditor(m_game, m_bIsUsedLevel, m_fileName, true, true, true, false, 0, false, m_size, m_bIsBox);
+            new QuickEditor(m_game, m_bIsUserLevel, m_fileName, true, true, true, false, 0, false, m_size, m_bIsBox);
 
         }
 
@@ -136,7 +136,7 @@ namespace Screens
             {
 
                 ScreenStorage.PopScreen("");
-                new QuickEditor(m_game, m_bIsUsedLevel, m_fileName, true, false, true, false, 0, true, m_size, m_bIsBox);
+                new QuickEditor(m_game, m_bIsUserLevel, m_fileName, true, false, true, false, 0, true, m_size, m_bIsBox);
                 return;
             }
 
@@ -162,7 +162,7 @@ namespace Screens
 
                 ScreenStorage.PopScreen("");
                 // Same as the public start except for the private-session argument.
-                new QuickEditor(m_game, m_bIsUsedLevel, m_fileName, true, false, true, true, 0, true, m_size, m_bIsBox);
+                new QuickEditor(m_game, m_bIsUserLevel, m_fileName, true, false, true, true, 0, true, m_size, m_bIsBox);
                 return;
             }
                

@@ -14,9 +14,9 @@ namespace Screens
         List<string> m_text;
         float m_scale, m_maxScale;
 
-        public ImageDescriptionItem(SpriteInstance spr, List<string> text, MenuAction a)
+        public ImageDescriptionItem(SpriteInstance spr, List<string> text, MenuAction action)
         {
-            ActivationAction = a;
+            ActivationAction = action;
             m_spr = spr;
             m_text = text;
             m_scale = 0.6f;
@@ -41,8 +41,8 @@ namespace Screens
             {
                 // Lines are spread down the sprite's height. The offset between lines grows with
                 // m_scale, so enlarged text does not overlap.
-                Vector2 pos2 = m_spr.Position + new Vector2(m_spr.SurfaceScale.X / 2.0f +50.0f, (i*5 -m_spr.SurfaceScale.Y / 2.0f)) + (m_scale * new Vector2(0.0f, (i * (m_spr.SurfaceScale.Y / m_text.Count + 1.0f))));
-                SceneRenderer.DrawString(fonts.SmallText, m_text[i], pos2, c, new Vector2(m_scale, m_scale), 1000.0f);
+                Vector2 linePos = m_spr.Position + new Vector2(m_spr.SurfaceScale.X / 2.0f +50.0f, (i*5 -m_spr.SurfaceScale.Y / 2.0f)) + (m_scale * new Vector2(0.0f, (i * (m_spr.SurfaceScale.Y / m_text.Count + 1.0f))));
+                SceneRenderer.DrawString(fonts.SmallText, m_text[i], linePos, c, new Vector2(m_scale, m_scale), 1000.0f);
             }
         }
 

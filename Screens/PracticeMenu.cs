@@ -148,9 +148,9 @@ namespace Screens
         }
 
 
-        public void LoadingInterrupt(QuickAction q)
+        public void LoadingInterrupt(QuickAction loadAction)
         {
-            this.m_loadaction = q;
+            this.m_loadaction = loadAction;
             this.m_bLoading = true;
         }
 
