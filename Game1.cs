@@ -181,8 +181,7 @@ public class Game1 : Microsoft.Xna.Framework.Game
 
     public void DrawComponentsEnd(TimeTracker gameTime)
     {
-        int effectMode = SceneRenderer.GetEffectMode();
-        SceneRenderer.SetEffect(effectMode);
+        SceneRenderer.SetEffect(SceneRenderer.GetEffectMode());
 
         SceneRenderer.RenderScene();
         ParticleManager.Draw(gameTime);

@@ -172,8 +172,8 @@ public static class SaveManager
             // save and reload.
             int year = reader.ReadInt32(), month = reader.ReadInt32(), day = reader.ReadInt32();
             int hour = reader.ReadInt32(), minute = reader.ReadInt32(), second = reader.ReadInt32();
-            DateTime modtime = new DateTime(year, month, day, hour, minute, second);
-            FolderCreationTime.Add(modtime);
+            DateTime creationTime = new DateTime(year, month, day, hour, minute, second);
+            FolderCreationTime.Add(creationTime);
             PropFiles.Add(new List<string>());
 			PropFileModTimes.Add(new List<DateTime>());
         }
@@ -242,9 +242,9 @@ public static class SaveManager
 	/// </summary>
 	public static void UpdateProp(string filename, int folderNum)
 	{
-		int folderindex = PropFiles[folderNum].IndexOf(filename);
-		PropFiles[folderNum].RemoveAt(folderindex);
-		PropFileModTimes[folderNum].RemoveAt(folderindex);
+		int propIndex = PropFiles[folderNum].IndexOf(filename);
+		PropFiles[folderNum].RemoveAt(propIndex);
+		PropFileModTimes[folderNum].RemoveAt(propIndex);
 		PropFiles[folderNum].Insert(0, filename);
 		PropFileModTimes[folderNum].Insert(0, DateTime.Now);
 		SavePropList();
@@ -288,9 +288,9 @@ public static class SaveManager
 	}
 	public static void DeleteProp(string filename, int folderNum)
 	{
-		int folderindex = PropFiles[folderNum].IndexOf(filename);
-		PropFiles[folderNum].RemoveAt(folderindex);
-		PropFileModTimes[folderNum].RemoveAt(folderindex);
+		int propIndex = PropFiles[folderNum].IndexOf(filename);
+		PropFiles[folderNum].RemoveAt(propIndex);
+		PropFileModTimes[folderNum].RemoveAt(propIndex);
 		SavePropList();
 		// The list is saved before the file is deleted, so an exception from DeleteFile does not
 		// leave a list entry behind.
@@ -551,8 +551,7 @@ public static class SaveManager
 		// folder does not exist.
 		if (m_file.DirectoryExists("userlevels") == true)
 		{
-			string[] filenames = m_file.GetFileNames("userlevels" + "/" + "*");
-			return filenames;
+			return m_file.GetFileNames("userlevels" + "/" + "*");
 		}
 		return new string[0];
 	}
