@@ -74,11 +74,11 @@ namespace Primitives3D
 			Color chunkOffs = Color.White;
             
             // This constructor always scans a fixed 16 by 16 by 16 range.
-            for (short i = 0; i < 16; i++)
+            for (short i = 0; i < BoxChunk.CHUNK_SIZE; i++)
             {
-                for (short j = 0; j < 16; j++)
+                for (short j = 0; j < BoxChunk.CHUNK_HEIGHT; j++)
                 {
-                    for (short k = 0; k < 16; k++)
+                    for (short k = 0; k < BoxChunk.CHUNK_SIZE; k++)
                     {
                         if (chunk.IsFilled(i, j, k))
                         {

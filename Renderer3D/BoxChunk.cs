@@ -40,7 +40,7 @@ namespace Renderer3D
 
         public BoxChunk()
         {
-            m_data = new blockdata[16 * 16 * 16];
+            m_data = new blockdata[CHUNK_SIZE * CHUNK_HEIGHT * CHUNK_SIZE];
             m_renderable = null;
             m_left = null;
             m_right = null;
@@ -120,9 +120,9 @@ namespace Renderer3D
         /// </summary>
         public void SetBlock(byte x, byte y, byte z, blockdata data)
         {
-            if (m_data[x + y * 16 + z * 16 * 16].type != data.type)
+            if (m_data[x + y * CHUNK_SIZE + z * CHUNK_SIZE * CHUNK_HEIGHT].type != data.type)
             {
-                m_data[x + y * 16 + z * 16 * 16] = data;
+                m_data[x + y * CHUNK_SIZE + z * CHUNK_SIZE * CHUNK_HEIGHT] = data;
 
                 SetModifieds(x, y, z);
             }
@@ -149,9 +149,9 @@ namespace Renderer3D
 
         public void ClearBlock(byte x, byte y, byte z)
         {
-            if (m_data[x + y * 16 + z * 16 * 16].type != 0)
+            if (m_data[x + y * CHUNK_SIZE + z * CHUNK_SIZE * CHUNK_HEIGHT].type != 0)
             {
-                m_data[x + y * 16 + z * 16 * 16].type = 0;
+                m_data[x + y * CHUNK_SIZE + z * CHUNK_SIZE * CHUNK_HEIGHT].type = 0;
 
                 SetModifieds(x, y, z);
             }
@@ -183,7 +183,7 @@ namespace Renderer3D
             {
                 m_left.Modified = true;
             }
-            else if (x == 15 && m_right != null)
+            else if (x == CHUNK_SIZE - 1 && m_right != null)
             {
                 m_right.Modified = true;
             }
@@ -193,7 +193,7 @@ namespace Renderer3D
             {
                 m_above.Modified = true;
             }
-            else if (y == 15 && m_below != null)
+            else if (y == CHUNK_HEIGHT - 1 && m_below != null)
             {
                 m_below.Modified = true;
             }
@@ -202,7 +202,7 @@ namespace Renderer3D
             {
                 m_back.Modified = true;
             }
-            else if (z == 15 && m_front != null)
+            else if (z == CHUNK_SIZE - 1 && m_front != null)
             {
                 m_front.Modified = true;
             }
@@ -217,32 +217,32 @@ namespace Renderer3D
         {
             if (x < 0)
             {
-                return m_left != null && m_left.IsFilled((short)(x + 16), y, z);
+                return m_left != null && m_left.IsFilled((short)(x + CHUNK_SIZE), y, z);
             }
-            else if (x >= 16)
+            else if (x >= CHUNK_SIZE)
             {
-                return (m_right != null && m_right.IsFilled((short)(x - 16), y, z));
+                return (m_right != null && m_right.IsFilled((short)(x - CHUNK_SIZE), y, z));
             }
 
             if (y < 0)
             {
-                return m_above != null && m_above.IsFilled(x, (short)(y + 16), z);
+                return m_above != null && m_above.IsFilled(x, (short)(y + CHUNK_HEIGHT), z);
             }
-            else if (y >= 16)
+            else if (y >= CHUNK_HEIGHT)
             {
-                return m_below != null && m_below.IsFilled(x, (short)(y - 16), z);
+                return m_below != null && m_below.IsFilled(x, (short)(y - CHUNK_HEIGHT), z);
             }
 
             if (z < 0)
             {
-                return m_back != null && m_back.IsFilled(x, y, (short)(z + 16));
+                return m_back != null && m_back.IsFilled(x, y, (short)(z + CHUNK_SIZE));
             }
-            else if (z >= 16)
+            else if (z >= CHUNK_SIZE)
             {
-                return m_front != null && m_front.IsFilled(x, y, (short)(z - 16));
+                return m_front != null && m_front.IsFilled(x, y, (short)(z - CHUNK_SIZE));
             }
 
-            return m_data[x + y * 16 + z * 16 * 16].type > 0;
+            return m_data[x + y * CHUNK_SIZE + z * CHUNK_SIZE * CHUNK_HEIGHT].type > 0;
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace Renderer3D
         /// </summary>
         public byte BlockType(int x, int y, int z)
         {
-            return m_data[x + y * 16 + z * 16 * 16].type;
+            return m_data[x + y * CHUNK_SIZE + z * CHUNK_SIZE * CHUNK_HEIGHT].type;
         }
     }
 }

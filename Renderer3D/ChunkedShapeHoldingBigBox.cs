@@ -69,7 +69,7 @@ namespace Renderer3D
             // m_totalLoadCount would overflow.
             if (xDim < 0 || yDim < 0 || zDim < 0 ||
                 !ProductFitsInt(xDim, yDim, zDim) ||
-                !ProductFitsInt(xDim / 16 + 1, yDim / 16 + 1, zDim / 16 + 1))
+                !ProductFitsInt(xDim / BoxChunk.CHUNK_SIZE + 1, yDim / BoxChunk.CHUNK_HEIGHT + 1, zDim / BoxChunk.CHUNK_SIZE + 1))
             {
                 throw new InvalidDataException("Invalid map dimensions.");
             }
@@ -136,9 +136,9 @@ namespace Renderer3D
 
             // The +1 adds one spare chunk per axis even when the size divides evenly. For example,
             // xDim 32 gives 3 chunks.
-            int xNum = xDim / 16 + 1;
-            int yNum = yDim / 16 + 1;
-            int zNum = zDim / 16 + 1;
+            int xNum = xDim / BoxChunk.CHUNK_SIZE + 1;
+            int yNum = yDim / BoxChunk.CHUNK_HEIGHT + 1;
+            int zNum = zDim / BoxChunk.CHUNK_SIZE + 1;
 
             m_xDim = xDim;
             m_yDim = yDim;
@@ -197,11 +197,11 @@ namespace Renderer3D
                 {
                     for (int x = 0; x < XDim; x++)
                     {
-                        int bx = x / 16;
-                        int by = y / 16;
-                        int bz = z / 16;
+                        int bx = x / BoxChunk.CHUNK_SIZE;
+                        int by = y / BoxChunk.CHUNK_HEIGHT;
+                        int bz = z / BoxChunk.CHUNK_SIZE;
 
-                        byte currType = m_boxes[bx + by * m_xNum + bz * m_xNum * m_yNum].BlockType(x % 16, y % 16, z % 16);
+                        byte currType = m_boxes[bx + by * m_xNum + bz * m_xNum * m_yNum].BlockType(x % BoxChunk.CHUNK_SIZE, y % BoxChunk.CHUNK_HEIGHT, z % BoxChunk.CHUNK_SIZE);
 
                         if (lastType == currType)
                         {
@@ -308,14 +308,14 @@ namespace Renderer3D
 
                     for (int i = 0; i < cnt; i++)
                     {
-                        int boxX = m_loadX / 16;
-                        int boxY = m_loadY / 16;
-                        int boxZ = m_loadZ / 16;
+                        int boxX = m_loadX / BoxChunk.CHUNK_SIZE;
+                        int boxY = m_loadY / BoxChunk.CHUNK_HEIGHT;
+                        int boxZ = m_loadZ / BoxChunk.CHUNK_SIZE;
 
                         blockdata data = new blockdata();
                         data.type = m_loadType;
 
-                        m_boxes[boxX + boxY * m_xNum + boxZ * m_xNum * m_yNum].SetBlock((byte)(m_loadX % 16), (byte)(m_loadY % 16), (byte)(m_loadZ % 16), data);
+                        m_boxes[boxX + boxY * m_xNum + boxZ * m_xNum * m_yNum].SetBlock((byte)(m_loadX % BoxChunk.CHUNK_SIZE), (byte)(m_loadY % BoxChunk.CHUNK_HEIGHT), (byte)(m_loadZ % BoxChunk.CHUNK_SIZE), data);
 
                         if (m_loadType == RESPAWN_TILE)
                         {
@@ -461,11 +461,11 @@ namespace Renderer3D
 
                 if (intersects || intersectsSphere)
                 {
-                    if (maxx - minx == 16 && maxy - miny == 16 && maxz - minz == 16)
+                    if (maxx - minx == BoxChunk.CHUNK_SIZE && maxy - miny == BoxChunk.CHUNK_HEIGHT && maxz - minz == BoxChunk.CHUNK_SIZE)
                     {
-                        int x = minx / 16;
-                        int y = miny / 16;
-                        int z = minz / 16;
+                        int x = minx / BoxChunk.CHUNK_SIZE;
+                        int y = miny / BoxChunk.CHUNK_HEIGHT;
+                        int z = minz / BoxChunk.CHUNK_SIZE;
 
                         int boxID = x + y * m_xNum + z * m_xNum * m_yNum;
 
@@ -507,9 +507,9 @@ namespace Renderer3D
                     }
                     else
                     {
-                        int halfx = minx + (maxx - minx) / 32 * 16;
-                        int halfy = miny + (maxy - miny) / 32 * 16;
-                        int halfz = minz + (maxz - minz) / 32 * 16;
+                        int halfx = minx + (maxx - minx) / (2 * BoxChunk.CHUNK_SIZE) * BoxChunk.CHUNK_SIZE;
+                        int halfy = miny + (maxy - miny) / (2 * BoxChunk.CHUNK_HEIGHT) * BoxChunk.CHUNK_HEIGHT;
+                        int halfz = minz + (maxz - minz) / (2 * BoxChunk.CHUNK_SIZE) * BoxChunk.CHUNK_SIZE;
 
                         OctDrawChoose(minx, halfx, miny, halfy, minz, halfz, world, camPos);
                         OctDrawChoose(halfx, maxx, miny, halfy, minz, halfz, world, camPos);
@@ -546,7 +546,7 @@ namespace Renderer3D
                 m_bindingFrustrum.Matrix = view * proj;
                 m_boundingSphere.Center = camPos;
                 // Every chunk holding blocks, a last partial one included.
-                OctDrawChoose(0, (m_xDim + 15) / 16 * 16, 0, (m_yDim + 15) / 16 * 16, 0, (m_zDim + 15) / 16 * 16, world, camPos);
+                OctDrawChoose(0, (m_xDim + BoxChunk.CHUNK_SIZE - 1) / BoxChunk.CHUNK_SIZE * BoxChunk.CHUNK_SIZE, 0, (m_yDim + BoxChunk.CHUNK_HEIGHT - 1) / BoxChunk.CHUNK_HEIGHT * BoxChunk.CHUNK_HEIGHT, 0, (m_zDim + BoxChunk.CHUNK_SIZE - 1) / BoxChunk.CHUNK_SIZE * BoxChunk.CHUNK_SIZE, world, camPos);
             }
             Profilehelper.EndTimer(ProfileTypes.ChunkedMapBoxDrawChoose);
 
@@ -669,19 +669,19 @@ namespace Renderer3D
         {
             if (x >= 0 && y >= 0 && z >= 0 && x < m_xDim && y < m_yDim && z < m_zDim)
             {
-                int chunkX = x / 16;
-                int chunkY = y / 16;
-                int chunkZ = z / 16;
+                int chunkX = x / BoxChunk.CHUNK_SIZE;
+                int chunkY = y / BoxChunk.CHUNK_HEIGHT;
+                int chunkZ = z / BoxChunk.CHUNK_SIZE;
 
-                x -= 16 * chunkX;
-                y -= 16 * chunkY;
-                z -= 16 * chunkZ;
+                x -= BoxChunk.CHUNK_SIZE * chunkX;
+                y -= BoxChunk.CHUNK_HEIGHT * chunkY;
+                z -= BoxChunk.CHUNK_SIZE * chunkZ;
 
                 if (canClearAll || m_boxes[chunkX + chunkY * m_xNum + chunkZ * m_yNum * m_xNum].BlockType(x, y, z) != RESPAWN_TILE)
                 {
                     if (canClearAll && m_boxes[chunkX + chunkY * m_xNum + chunkZ * m_yNum * m_xNum].BlockType(x, y, z) == RESPAWN_TILE)
                     {
-                        m_respawnPoints.Remove(new Vector3(chunkX * 16 + x, chunkY * 16 + y + 1.5f, chunkZ * 16 + z));
+                        m_respawnPoints.Remove(new Vector3(chunkX * BoxChunk.CHUNK_SIZE + x, chunkY * BoxChunk.CHUNK_HEIGHT + y + 1.5f, chunkZ * BoxChunk.CHUNK_SIZE + z));
                     }
                     m_boxes[chunkX + chunkY * m_xNum + chunkZ * m_yNum * m_xNum].ClearBlock((byte)x, (byte)y, (byte)z);
                     return true;
@@ -694,18 +694,18 @@ namespace Renderer3D
         {
             if (x >= 0 && y >= 0 && z >= 0 && x < m_xDim && y < m_yDim && z < m_zDim)
             {
-                int chunkX = x / 16;
-                int chunkY = y / 16;
-                int chunkZ = z / 16;
+                int chunkX = x / BoxChunk.CHUNK_SIZE;
+                int chunkY = y / BoxChunk.CHUNK_HEIGHT;
+                int chunkZ = z / BoxChunk.CHUNK_SIZE;
 
-                x -= 16 * chunkX;
-                y -= 16 * chunkY;
-                z -= 16 * chunkZ;
+                x -= BoxChunk.CHUNK_SIZE * chunkX;
+                y -= BoxChunk.CHUNK_HEIGHT * chunkY;
+                z -= BoxChunk.CHUNK_SIZE * chunkZ;
 
                 m_boxes[chunkX + chunkY * m_xNum + chunkZ * m_yNum * m_xNum].SetBlock((byte)x, (byte)y, (byte)z, data);
                 if (data.type == RESPAWN_TILE)
                 {
-                    m_respawnPoints.Add(new Vector3(chunkX * 16 + x, chunkY * 16 + y + 1.5f, chunkZ * 16 + z));
+                    m_respawnPoints.Add(new Vector3(chunkX * BoxChunk.CHUNK_SIZE + x, chunkY * BoxChunk.CHUNK_HEIGHT + y + 1.5f, chunkZ * BoxChunk.CHUNK_SIZE + z));
                 }
             }
         }
@@ -714,13 +714,13 @@ namespace Renderer3D
         {
             if (x >= 0 && y >= 0 && z >= 0 && x < m_xDim && y < m_yDim && z < m_zDim)
             {
-                int chunkX = x / 16;
-                int chunkY = y / 16;
-                int chunkZ = z / 16;
+                int chunkX = x / BoxChunk.CHUNK_SIZE;
+                int chunkY = y / BoxChunk.CHUNK_HEIGHT;
+                int chunkZ = z / BoxChunk.CHUNK_SIZE;
 
-                x -= 16 * chunkX;
-                y -= 16 * chunkY;
-                z -= 16 * chunkZ;
+                x -= BoxChunk.CHUNK_SIZE * chunkX;
+                y -= BoxChunk.CHUNK_HEIGHT * chunkY;
+                z -= BoxChunk.CHUNK_SIZE * chunkZ;
 
                 return m_boxes[chunkX + chunkY * m_xNum + chunkZ * m_yNum * m_xNum].IsFilled((byte)x, (byte)y, (byte)z);
             }
@@ -733,13 +733,13 @@ namespace Renderer3D
         /// </summary>
         public byte BlockType(int x, int y, int z)
         {
-            int chunkX = x / 16;
-            int chunkY = y / 16;
-            int chunkZ = z / 16;
+            int chunkX = x / BoxChunk.CHUNK_SIZE;
+            int chunkY = y / BoxChunk.CHUNK_HEIGHT;
+            int chunkZ = z / BoxChunk.CHUNK_SIZE;
 
-            x -= 16 * chunkX;
-            y -= 16 * chunkY;
-            z -= 16 * chunkZ;
+            x -= BoxChunk.CHUNK_SIZE * chunkX;
+            y -= BoxChunk.CHUNK_HEIGHT * chunkY;
+            z -= BoxChunk.CHUNK_SIZE * chunkZ;
 
             return m_boxes[chunkX + chunkY * m_xNum + chunkZ * m_yNum * m_xNum].BlockType(x, y, z);
         }
