@@ -23,7 +23,7 @@ namespace Screens
         /// <summary>
         /// A tiny random size offset keeps pickups from having identical boxes.
         /// </summary>
-        public ItemPickup() : base(0.7f + RandomGen.GetRand(0, 0.01f), 0.7f + RandomGen.GetRand(0, 0.01f), 0.7f + RandomGen.GetRand(0, 0.01f), true, true, 5)
+        public ItemPickup() : base(0.7f + RandomGen.GetRand(0, 0.01f), 0.7f + RandomGen.GetRand(0, 0.01f), 0.7f + RandomGen.GetRand(0, 0.01f), true, true, (int)OBJECT_GROUPS.PLAYER_PICKUP)
         {
             m_iTimer = 0;
             Position = new Vector3(40, 20, 40);

@@ -63,7 +63,7 @@ namespace Screens
         private int m_iWalkIndex;
 
         public NetworkablePlayer(QuickEditor screen, bool isLocal, byte networkID, string name, bool preLoad)
-            : base(0.9f, 1.8f, 0.9f, true, true,1)
+            : base(0.9f, 1.8f, 0.9f, true, true, (int)OBJECT_GROUPS.PLAYER)
         {
             m_blackBack = TextureContainer.GetSprite("images/whitesquare", new Vector2(), 10000);
             m_blackBack.FlatColor = true;

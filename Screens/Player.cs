@@ -26,7 +26,7 @@ namespace Screens
         List<Matrix> poseList = new List<Matrix>();
 
         public Player(QuickEditor screen, bool isLocal)
-            : base(0.9f, 1.8f, 0.9f, true, true, 1)
+            : base(0.9f, 1.8f, 0.9f, true, true, (int)OBJECT_GROUPS.PLAYER)
         {
             // The isLocal argument is ignored; every player is marked local.
             m_bIsLocal = true;
