@@ -64,7 +64,7 @@ public class Game1 : Microsoft.Xna.Framework.Game
         Graphics.PreferredBackBufferHeight = h;
         Graphics.PreferredBackBufferWidth = w;
 
-        Camera = new Camera(Vector3.Zero, Game1.GRAVITY, 0, 0, Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)w / (float)h, 0.1f, 90.0f));
+        Camera = new Camera(Vector3.Zero, Game1.GRAVITY, 0, 0, Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)w / h, 0.1f, 90.0f));
     }
 
     static bool isTrial = true;

@@ -42,7 +42,7 @@ namespace Primitives3D
 					AddIndex(tmp);
 					AddIndex(0);
 				}
-				//Cap Block
+				//Wall Indices
                 tmp = (ushort)((i + 5) % CurrentVertex);
                 // The wall quad joins this slice's side vertices to the next slice's (i+5, i+6),
                 // wrapping to the first slice.

@@ -62,7 +62,7 @@ namespace Renderer3D
         List<short3> m_registeredBlocks;
 
         /// <summary>
-        /// Initializes a new instance of the BoxChunk class.
+        /// Initializes a new instance of the ShapeHoldingBigBox class.
         /// </summary>
         public ShapeHoldingBigBox(int x, int y, int z)
         {

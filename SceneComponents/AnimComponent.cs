@@ -90,7 +90,7 @@ namespace SceneComponents
                         // stored one higher than the block type.
                         if (type > 0)
                         {
-                            Color col = new Color((int)(reader.ReadByte()), (int)(reader.ReadByte()), (int)(reader.ReadByte()));
+                            Color col = new Color(reader.ReadByte(), reader.ReadByte(), reader.ReadByte());
                             this.m_frames.Last().FillArea(offset, length, (byte)(type - 1), col);
                         }
 
